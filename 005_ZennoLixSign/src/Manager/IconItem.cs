@@ -1,0 +1,5 @@
+using System.Windows;
+using System.Windows.Controls;
+namespace ZennoLix.Sign.Manager
+{
+}
