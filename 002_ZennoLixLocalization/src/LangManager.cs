@@ -249,7 +249,7 @@ namespace ZennoLix.Localization
                 LoadLangFileToDic(ref _dicCurrLanguage, LocalizeDictionary.Instance.Culture);
 
                 // update
-                ProviderChanged(this, new ProviderChangedEventArgs(null));
+                ProviderChanged?.Invoke(this, new ProviderChangedEventArgs(null));
             }
         }
 
