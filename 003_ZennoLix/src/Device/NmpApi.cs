@@ -297,10 +297,10 @@ namespace ZennoLix.Device
                 if (target.FileType != file.FileType)
                     continue;
 
-                // The size filter, when target.Size is non-zero, skips files whose size equals
-                // target.Size.
+                // The size filter, when target.Size is non-zero, skips files whose size differs
+                // from target.Size.
                 if (target.Size != 0 &&
-                    (target.Size <= 0 || target.Size == file.Size))
+                    (target.Size <= 0 || target.Size != file.Size))
                     continue;
 
                 result.Add(file);

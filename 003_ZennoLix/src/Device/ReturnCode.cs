@@ -1,7 +1,9 @@
 namespace ZennoLix.Device
 {
 	/// <summary>
-	/// Ok is zero, so a default ReturnCode reads as success.
+	/// Ok is zero, so a default ReturnCode reads as success. Success, InvalidPassword and Fail
+	/// are Ok, Unauthorized and BadRequest under the names the sign library uses; ConnectionFail
+	/// is a request that got no answer.
 	/// </summary>
 	public enum ReturnCode
 	{
@@ -11,6 +13,14 @@ namespace ZennoLix.Device
 
 		Unauthorized,
 
-		Lockout
+		Lockout,
+
+		ConnectionFail,
+
+		Success = Ok,
+
+		InvalidPassword = Unauthorized,
+
+		Fail = BadRequest
 	}
 }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Web.Services.Protocols;
+using ZennoLix.Device.Adapi10;
 using ZennoLix.Net;
 
 namespace ZennoLix.Device
@@ -387,8 +388,23 @@ namespace ZennoLix.Device
 
         public bool Reboot()
         {
-            // Callers must not rely on Reboot for this driver; it always throws.
-            throw new NotImplementedException("xmpapi::reboot()");
+            try
+            {
+                m_oDeviceControl.Reboot();
+                return true;
+            }
+            catch (WebException)
+            {
+                return false;
+            }
+            catch (SoapException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         private DeviceFile[] _action_filelist()
@@ -460,7 +476,7 @@ namespace ZennoLix.Device
                 if (target.FileType != file.FileType)
                     continue;
 
-                if (target.Size != 0 && (target.Size <= 0 || target.Size == file.TransferedSize))
+                if (target.Size != 0 && (target.Size <= 0 || target.Size != file.TransferedSize))
                     continue;
 
                 // A target time of MinValue turns off the time filter. Otherwise the target is

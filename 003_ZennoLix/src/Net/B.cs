@@ -9,7 +9,7 @@ namespace ZennoLix.Net
 	[XmlRootAttribute("device")]
 	public class UpnpRawDevice
 	{
-		[XmlElement("DeviceType", IsNullable = true)]
+		[XmlElement("deviceType", IsNullable = true)]
 		public string DeviceType { get; set; }
 
 		[XmlElement("friendlyName", IsNullable = true)]

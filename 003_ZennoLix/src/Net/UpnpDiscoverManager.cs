@@ -31,6 +31,17 @@ namespace ZennoLix.Net
 
 		public event UpnpDiscoverDeviceFoundEventHandler UpnpDiscoverDeviceFound;
 
+		/// <summary>
+		/// Where the M-SEARCH probes go. Null, the default, sends them to the limited broadcast
+		/// address, the SSDP multicast group and each subnet broadcast, on port 1900.
+		/// </summary>
+		public static IPEndPoint[] DiscoverTargets { get; set; }
+
+		/// <summary>
+		/// When true, the default, replies whose location is on 127.0.0.1 or 169.254.x are dropped.
+		/// </summary>
+		public static bool DropLocalLocations { get; set; } = true;
+
 		public bool IsAutoDetect
 		{
 			get;
@@ -199,16 +210,16 @@ namespace ZennoLix.Net
 			_reset_udp_handler();
 
 			// send upnp discover request.
-			IPAddress[] upnp_discover_broadcast_list = _get_subnet_broadcast_adddress();
+			IPEndPoint[] upnp_discover_broadcast_list = DiscoverTargets ?? Array.ConvertAll(_get_subnet_broadcast_adddress(), address => new IPEndPoint(address, UPNP_DISCOVER_PORT));
 			// One socket per target address, all held in the pool so the next round or Stop can
 			// close them.
 			lock (m_UdpAsyncSocketPool)
 			{
-				foreach (IPAddress upnp_discover_broadcast in upnp_discover_broadcast_list)
+				foreach (IPEndPoint upnp_discover_broadcast in upnp_discover_broadcast_list)
 				{
 					// 基於 TRCS-943, 廣播改為每個網段的 broadcast ip + upnp 廣播 ip。
 					UdpAsyncSocketHandler udpAsyncSocket = new UdpAsyncSocketHandler(Encoding.ASCII.GetBytes(UPNP_DISCOVER_REQUEST),
-																						new IPEndPoint(upnp_discover_broadcast, UPNP_DISCOVER_PORT));
+																						upnp_discover_broadcast);
 					udpAsyncSocket.Received += _udpAsyncSocket_received;
 					m_UdpAsyncSocketPool.Add(udpAsyncSocket);
 					udpAsyncSocket.SendAsync();
@@ -246,8 +257,8 @@ namespace ZennoLix.Net
 
 			// Link-local and loopback locations are dropped because the player cannot be reached
 			// at those addresses.
-			if (descUri.Host.StartsWith ("169.254.", StringComparison.Ordinal)
-				 || descUri.Host.Equals ("127.0.0.1", StringComparison.Ordinal)) {
+			if (DropLocalLocations && (descUri.Host.StartsWith ("169.254.", StringComparison.Ordinal)
+				 || descUri.Host.Equals ("127.0.0.1", StringComparison.Ordinal))) {
 				return;
 			}
 

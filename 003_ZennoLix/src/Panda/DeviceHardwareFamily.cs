@@ -1,8 +1,9 @@
 namespace ZennoLix.Panda
 {
     /// <summary>
-    /// Flags enum that starts at bit 0 with Unknown, so a zero value matches no named family. A new
-    /// family takes the next free bit, 1 &lt;&lt; 13.
+    /// Flags enum that starts at bit 0 with Unknown, so a zero value (DeviceHardwareNone) matches no
+    /// family. A new family takes the next free bit, 1 &lt;&lt; 17. SMP86XX is SMP864X under the
+    /// firmware package's name, and SIGNAGE the family whose syncing content is T410_RK3188_NoX264's.
     /// </summary>
     [System.Flags]
     public enum DeviceHardwareFamily
@@ -19,6 +20,13 @@ namespace ZennoLix.Panda
         CDM         = 1 << 9,
         Generic     = 1 << 10,
         RK3368      = 1 << 11,
-        RK3566      = 1 << 12
+        RK3566      = 1 << 12,
+        T410_RK3188_NoX264 = 1 << 13,
+        T410_RK2918 = 1 << 14,
+        S900_AM8726m1U = 1 << 15,
+        OCTOPUS     = 1 << 16,
+        DeviceHardwareNone = 0,
+        SMP86XX     = SMP864X,
+        SIGNAGE     = T410_RK3188_NoX264
     }
 }

@@ -5,13 +5,9 @@ namespace ZennoLix.Panda
     /// <summary>
     /// Maps device models to hardware families and families to the API they speak.
     /// </summary>
-    public class DeviceTypeUtility
+    public static class DeviceTypeUtility
     {
-        private DeviceTypeUtility()
-        {
-        }
-
-        public static DeviceHardwareFamily FamilyOfType(DeviceType type)
+        public static DeviceHardwareFamily FamilyOfType(this DeviceType type)
         {
             switch (type)
             {
@@ -70,7 +66,7 @@ namespace ZennoLix.Panda
             }
         }
 
-        public static DeviceApi ApiOfType(DeviceType type)
+        public static DeviceApi ApiOfType(this DeviceType type)
         {
             // No model shown maps to ES6425 or SMP862X, so through FamilyOfType no type reaches
             // LanModeApi.

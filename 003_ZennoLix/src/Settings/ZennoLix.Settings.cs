@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;
-using ZennoLix.Configuration;
 
 namespace ZennoLix.Settings
 {

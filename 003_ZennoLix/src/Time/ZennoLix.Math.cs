@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Security.Permissions;
 using ZennoLix.Utility;
-using ZennoLix.Configuration;
 
 namespace ZennoLix.Time
 {

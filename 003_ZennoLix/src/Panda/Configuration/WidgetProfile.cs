@@ -65,7 +65,7 @@ namespace ZennoLix.Panda.Configuration
                     // A relative icon src is resolved under internalContentDir first, then the
                     // application's packaged content.
                     string iconPath = Path.Combine(internalContentDir, Xml.GetXmlNodeAttributeString(icon, "src", null));
-                    if (!File.Exists(iconPath))
+                    if (!System.IO.File.Exists(iconPath))
                     {
                         iconPath = Path.Combine("pack://application:,,,/AppData/content", Xml.GetXmlNodeAttributeString(icon, "src", null));
                     }

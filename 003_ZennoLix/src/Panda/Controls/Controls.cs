@@ -2,13 +2,6 @@ using System.Windows;
 
 namespace ZennoLix.Panda.Controls
 {
-	public enum ControlVisibility
-	{
-		Visible,
-		Disabled,
-		Collapsed
-	}
-
 	public enum HeaderOrButton
 	{
 		Header,
@@ -23,12 +16,5 @@ namespace ZennoLix.Panda.Controls
 		Ok,
 		Cancel,
 		OkDontAsk
-	}
-
-	public enum OkButton
-	{
-		Ok,
-		OkDontShow,
-		Save
 	}
 }

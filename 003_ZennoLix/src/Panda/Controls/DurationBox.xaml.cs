@@ -44,11 +44,7 @@ namespace ZennoLix.Panda.Controls
             ((DurationBox)d).FullDurationEnabled = (bool)e.NewValue;
         }
 
-        /// <summary>
-        /// The CLR name differs from the registered name "FullDurationText"; markup must use the
-        /// registered name to bind.
-        /// </summary>
-        public string FullDurationnText
+        public string FullDurationText
         {
             get { return (string)GetValue(FullDurationTextProperty); }
             set { SetValue(FullDurationTextProperty, value); }

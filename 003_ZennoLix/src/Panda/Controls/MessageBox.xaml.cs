@@ -37,6 +37,11 @@ namespace ZennoLix.Panda.Controls
             return MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.None);
         }
 
+        static public System.Windows.MessageBoxResult Show(string message, MessageBoxButton button)
+        {
+            return MessageBox.Show(message, button, MessageBoxImage.None);
+        }
+
         static public System.Windows.MessageBoxResult Show(string message, MessageBoxButton button, MessageBoxImage image)
         {
             return MessageBox.Show(message, button, image, System.Windows.MessageBoxResult.None);

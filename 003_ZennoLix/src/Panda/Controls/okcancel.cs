@@ -52,6 +52,13 @@ namespace ZennoLix.Panda.Controls
         public OkCancel()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The texts are chosen on load, once the OkButton set in XAML has been applied.
+        /// </summary>
+        private void _set_texts()
+        {
             string dont_show = Application.Current.TryFindResource("Button.Ok.DoNotShowAgain") as string;
             string ok = string.Empty;
             switch (OkButton)
@@ -62,7 +69,7 @@ namespace ZennoLix.Panda.Controls
                     break;
 
                 case OkButton.Save:
-                    string save = Application.Current.TryFindResource("Button.Save") as string;
+                    ok = Application.Current.TryFindResource("Button.Save") as string;
                     break;
             }
             string cancel = Application.Current.TryFindResource("Button.Cancel") as string;
@@ -92,6 +99,7 @@ namespace ZennoLix.Panda.Controls
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            _set_texts();
             btnDontShow.Visibility = OkButton == OkButton.OkDontShow ? Visibility.Visible : Visibility.Collapsed;
             btnOk.IsEnabled = OkButtonEnabled;
             btnCancel.Visibility = CancelButtonVisibility ? Visibility.Visible : Visibility.Collapsed;

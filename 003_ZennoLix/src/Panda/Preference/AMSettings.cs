@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using ZennoLix.Settings;
-using ZennoLix.XProject.Message;
 using ZennoLix.Panda.Configuration;
 
 namespace ZennoLix.Panda.Preference

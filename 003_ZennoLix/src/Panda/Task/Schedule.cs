@@ -1344,7 +1344,7 @@ namespace ZennoLix.Panda.Task
             this.SaveFile(temp, -1);
             ret.LoadFile(temp);
 
-            File.Delete(temp);
+            System.IO.File.Delete(temp);
 
             return ret;
         }

@@ -8,9 +8,6 @@ using System.Xml.Serialization;
 using System.Windows.Markup;
 using System.Web;
 using System.Runtime.InteropServices;
-using ZennoLix.XProject.Metafile;
-using ZennoLix.XProject.Common;
-using ZennoLix.Panda.Plugin;
 
 namespace ZennoLix.Panda.Task
 {
@@ -379,7 +376,7 @@ namespace ZennoLix.Panda.Task
         }
 
         /// <summary>
-        /// True when any child's playlist holds an internal TurnOffScreen item.
+        /// True when any child's playlist holds an internal VideOff item.
         /// </summary>
         public bool IsScreenOff
         {
@@ -389,7 +386,7 @@ namespace ZennoLix.Panda.Task
                 {
                     foreach (Playitem pi in child.Playlist.PlayitemsCopy)
                     {
-                        if (pi.Type == PlayitemType.Internal && ((InternalPlayitem)pi).InternalPlayitemType == InternalPlayitemType.TurnOffScreen)
+                        if (pi.Type == PlayitemType.Internal && ((InternalPlayitem)pi).InternalPlayitemType == InternalPlayitemType.VideOff)
                         {
                             return true;
                         }

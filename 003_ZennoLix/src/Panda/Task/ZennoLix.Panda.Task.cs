@@ -3,8 +3,6 @@ using System.IO;
 using System.Drawing;
 using System.Collections.Generic;
 
-using ScheduleFormatVersion = ZennoLix.Panda.Task.ScheduleFormatVersion;
-using MetadataOperation = ZennoLix.XML.MetadataOperation;
 
 namespace ZennoLix.Panda.Task
 {

@@ -5,7 +5,6 @@ using System.IO;
 using ZennoLix.Panda.Configuration;
 using System.Text;
 using ZennoLix.Panda.Task;
-using ZennoLix.Panda.Utility;
 using ZennoLix.Panda;
 using System.Drawing;
 using System.Windows.Media;
@@ -561,7 +560,7 @@ namespace ZennoLix.Panda.Translator
                                     // Video and volume commands go only into zone 0's playlist.
                                     if (i == 0) //First Zone
                                     {
-                                        if (item.Type == PlayitemType.Internal && (((InternalPlayitem)item).InternalPlayitemType == InternalPlayitemType.VideoOff))
+                                        if (item.Type == PlayitemType.Internal && (((InternalPlayitem)item).InternalPlayitemType == InternalPlayitemType.VideOff))
                                         {
                                             isVideoOff = true;
                                             this.insert_action_internel_command(i, "VIDEO:OFF");
@@ -645,7 +644,7 @@ namespace ZennoLix.Panda.Translator
                                             oPlayitemActions.Add("E");
                                             oPlayitemParams.Add("Stretch");
                                         }
-                                        else if (oPlayitem.DisplayMode == DisplayMode.Letterbox)
+                                        else if (oPlayitem.DisplayMode == DisplayMode.Meet)
                                         {
                                             oPlayitemActions.Add("E");
                                             oPlayitemParams.Add("LetterBox");
@@ -684,7 +683,7 @@ namespace ZennoLix.Panda.Translator
                                                 oPlayitemActions.Add("E");
                                                 oPlayitemParams.Add("Stretch");
                                             }
-                                            else if (oPlayitem.DisplayMode == DisplayMode.Letterbox)
+                                            else if (oPlayitem.DisplayMode == DisplayMode.Meet)
                                             {
                                                 oPlayitemActions.Add("E");
                                                 oPlayitemParams.Add("LetterBox");
@@ -1249,6 +1248,8 @@ namespace ZennoLix.Panda.Translator
                     case TimeSlotMode.GpioOnceInterruptible:
                     case TimeSlotMode.GpioOnceNoneInterruptibleTriggerWhenAudience:
                     case TimeSlotMode.GpioOnceInterruptibleTriggerWhenAudience:
+                    case TimeSlotMode.GpioLoop:
+                    case TimeSlotMode.GpioOnceUndefine:
                     case TimeSlotMode.AudienceLoop:
                         gpiContent = new Seq();
                         gpiContent.Restart = RestartType.WhenNotActive;
@@ -1346,6 +1347,8 @@ namespace ZennoLix.Panda.Translator
                             case TimeSlotMode.GpioOnceInterruptible:
                             case TimeSlotMode.GpioOnceNoneInterruptibleTriggerWhenAudience:
                             case TimeSlotMode.GpioOnceInterruptibleTriggerWhenAudience:
+                            case TimeSlotMode.GpioLoop:
+                            case TimeSlotMode.GpioOnceUndefine:
                             case TimeSlotMode.AudienceLoop:
                                 if (beginDefault)
                                 {
@@ -1427,11 +1430,6 @@ namespace ZennoLix.Panda.Translator
                                 break;
                             case TimeSlotMode.Loop:
                                 _timelost_to_par(consistOfTimeslotChildren, gpiContent, PlaylistEnd.Repeat, regionIdMap, settings, wp);
-                                break;
-                            // GpioLoop has no case in the first switch, so gpiContent stays null
-                            // for it. Building its periods then throws before this case is
-                            // reached.
-                            case TimeSlotMode.GpioLoop:
                                 break;
                         }
                     }
@@ -1525,10 +1523,10 @@ namespace ZennoLix.Panda.Translator
                     switch (item.Type)
                     {
                         case PlayitemType.Internal:
-                            if (((ZennoLix.Panda.Task.InternalPlayitem)item).InternalPlayitemType == InternalPlayitemType.VideoOff)
+                            if (((ZennoLix.Panda.Task.InternalPlayitem)item).InternalPlayitemType == InternalPlayitemType.VideOff)
                             {
-                            // This assigns the shared Element.VideoOff object and changes its
-                            // duration.
+                            // Element.VideoOff gives a new blank-screen object; its duration is
+                            // set here.
                             mo = Element.VideoOff;
                                 mo.Duration = Duration.Indefinite;
                             }
@@ -1566,7 +1564,7 @@ namespace ZennoLix.Panda.Translator
                             {
                                 mo.Fit = FitType.Fill;
                             }
-                            else if (((VideoPlayitem)item).DisplayMode == ZennoLix.Panda.Task.DisplayMode.Letterbox)
+                            else if (((VideoPlayitem)item).DisplayMode == ZennoLix.Panda.Task.DisplayMode.Meet)
                             {
                                 mo.Fit = FitType.Meet;
                             }
@@ -1583,7 +1581,7 @@ namespace ZennoLix.Panda.Translator
                             {
                                 mo.Fit = FitType.Fill;
                             }
-                            else if (((VideoInputPlayitem)item).DisplayMode == ZennoLix.Panda.Task.DisplayMode.Letterbox)
+                            else if (((VideoInputPlayitem)item).DisplayMode == ZennoLix.Panda.Task.DisplayMode.Meet)
                             {
                                 mo.Fit = FitType.Meet;
                             }
@@ -1603,7 +1601,7 @@ namespace ZennoLix.Panda.Translator
                             {
                                 mo.Fit = FitType.Fill;
                             }
-                            else if (((ImagePlayitem)item).DisplayMode == ZennoLix.Panda.Task.DisplayMode.Letterbox)
+                            else if (((ImagePlayitem)item).DisplayMode == ZennoLix.Panda.Task.DisplayMode.Meet)
                             {
                                 mo.Fit = FitType.Meet;
                             }
@@ -1670,7 +1668,7 @@ namespace ZennoLix.Panda.Translator
                         mo.Region = region_id_map[child.Region.UUID].ToString();
                         if (settings.NoCacheContent)
                         {
-                            mo.Add(ZennoLix.Adapi.Smil.Parameter.CacheContorl(CacheType.NoCache));
+                            mo.Add(ZennoLix.Adapi.Smil.Parameter.CacheContorl(CacheControl.NoCache));
                         }
 
                         var anim = item as IAnimation;

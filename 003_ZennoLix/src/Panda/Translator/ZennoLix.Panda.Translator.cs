@@ -2,11 +2,10 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using DeviceHardwareFamily = ZennoLix.Panda.Task.DeviceHardwareFamily;
+using DeviceHardwareFamily = ZennoLix.Panda.DeviceHardwareFamily;
 using Schedule = ZennoLix.Panda.Task.Schedule;
 using Configuration = ZennoLix.Panda.Configuration;
 using Utility = ZennoLix.Utility;
-using MetadataOperation = ZennoLix.XML.MetadataOperation;
 using AM = ZennoLix.Panda.Preference.AMSettings;
 
 namespace ZennoLix.Panda.Translator

@@ -220,7 +220,7 @@ namespace W3C.Smil
             writer.WriteAttributeString("left", this.Left.ToString());
             writer.WriteAttributeString("top", this.Top.ToString());
 
-            if (this.Fit != FitType.Default)
+            if (this.Fit != FitType.Hidden)
             {
                 string fit = string.Empty;
 
@@ -248,7 +248,7 @@ namespace W3C.Smil
                 writer.WriteAttributeString("z-index", this.Zindex.ToString(CultureInfo.InvariantCulture));
             }
 
-            if (this.MediaAlign != MediaAlignType.Default)
+            if (this.MediaAlign != MediaAlignType.None)
             {
                 string ma = string.Empty;
                 if (this.MediaAlign == MediaAlignType.Center)
