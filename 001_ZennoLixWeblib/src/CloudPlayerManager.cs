@@ -7,13 +7,6 @@ using System.Collections.Concurrent;
 
 namespace ZennoLix.Weblib
 {
-    public enum PlayerChangeMode
-    {
-        Add,
-        Update,
-        Remove,
-    }
-
     public class CloudPlayerStatusChangeEvent : EventArgs
     {
         public PlayerChangeMode Mode { get; private set; }

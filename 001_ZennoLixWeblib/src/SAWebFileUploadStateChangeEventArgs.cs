@@ -132,7 +132,7 @@ namespace ZennoLix.Weblib {
             };
         }
 
-        public static SAWebFileUploadStateChangeEventArgs CreateErrorUpdate(string errorMessage, string srcFilePath, HttpStatusCode? statusCode=null)
+        public static SAWebFileUploadStateChangeEventArgs CreateErrorUpdate(string errorMessage, string srcFilePath = null, HttpStatusCode? statusCode=null)
         {
             SAWebFileUploadStateChangeEventArgs args = new SAWebFileUploadStateChangeEventArgs();
             args.IsFault = true;

@@ -100,7 +100,7 @@ namespace ZennoLix.Weblib
 
             _serviceStatus = new WebServiceStatus();
 
-            InternetStatus = SAWebHelper.IsNetworkAvailable() ? NetworkStatus.Connected : NetworkStatus.Offline;
+            InternetStatus = SAWebHelper.IsNetworkAvailable() ? NetworkStatus.Connected : NetworkStatus.Disconnected;
 
             // This static event keeps a reference to this instance until Close unsubscribes it.
             NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
@@ -110,7 +110,7 @@ namespace ZennoLix.Weblib
         {
             // When the network comes back, the service is marked connected, which only happens if
             // it is enabled, and the subclass refreshes the login state.
-            InternetStatus = e.IsAvailable ? NetworkStatus.Connected : NetworkStatus.Offline;
+            InternetStatus = e.IsAvailable ? NetworkStatus.Connected : NetworkStatus.Disconnected;
             if (!e.IsAvailable)
             {
                 SetNetworkErrorStatus();
@@ -202,7 +202,7 @@ namespace ZennoLix.Weblib
 
         public string GetMediaWebPath(string webPlaylistFolderName, string mediaName)
         {
-            return "http://" + SAWebConstants.SignageAddress + SAWebConstants.SignageDriveUri + "/" + _driveID + "/root/" + SAWebConstants.SignDriveFolder + "/" + webPlaylistFolderName + "/SMIL/media/" + mediaName;
+            return "http://" + SAWebConstants.SignageWebHost + SAWebConstants.SignageDriveUri + "/" + _driveID + "/root/" + SAWebConstants.SignDriveFolder + "/" + webPlaylistFolderName + "/SMIL/media/" + mediaName;
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace ZennoLix.Weblib
                         // carries the URL of the AUTH page for this network and drive.
                         if (addDriveResponse.ResponseData.Message.Equals("drive need auth", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            return RegisterAccountResult.CreateSuccessResult(true, "http://api.signdrive.example" + SAWebConstants.SignageNetUri + "/" + _networkID + "/drives/" + _driveID + "/AUTH");
+                            return RegisterAccountResult.CreateSuccessResult(true, "http://" + SAWebConstants.SignageWebHost + SAWebConstants.SignageNetUri + "/" + _networkID + "/drives/" + _driveID + "/AUTH");
                         }
                         else
                         {
@@ -424,7 +424,7 @@ namespace ZennoLix.Weblib
                     // so on, in the order the dictionary yields its media. The prefetch and cache
                     // expressions below reuse these same keys, so the numbering must stay
                     // consistent across all three insertions.
-                    mediaNames.Add("__urlNew" + index.ToString("000"), "http://" + SAWebConstants.SignageAddress + SAWebConstants.SignageDriveUri + "/" + _driveID + "/root/" + uploadTargetContents.MediaFolderPath + "/" + mediaObj.TargetName);
+                    mediaNames.Add("__urlNew" + index.ToString("000"), "http://" + SAWebConstants.SignageWebHost + SAWebConstants.SignageDriveUri + "/" + _driveID + "/root/" + uploadTargetContents.MediaFolderPath + "/" + mediaObj.TargetName);
                     ++index;
                 }
 
@@ -527,13 +527,20 @@ namespace ZennoLix.Weblib
                 orgSmil = orgSmil.Insert(end, newSeq);
 
                 // 加入 refresh-webview
-                end = orgSmil.IndexOf("</par>", end) + 6;
+                end = orgSmil.IndexOf("</par>", end);
+                if (end < 0)
+                {
+                    //LOGGING
+                    SignStaticLogger.LogError("The format of A-smil is wrong . \"</par>\" missing.");
+                    return false;
+                }
+                end += 6;
 
                 //refresh-webview 等 __allPrefetched 完成後再開始播放
                 string xml = "\n"
                           + "<par id=\"__prefetchComplete\" begin=\"__allPrefetched.beginEvent + 1s;\" dur=\"indefinite\" restart=\"never\">\n"
                           + "<seq dur=\"indefinite\">\n"
-                          + "<ref src=\"http://" + SAWebConstants.SignageAddress + SAWebConstants.SignageSwapUri + "\" type=\"text/html\" region=\"swap_region\" />\n"
+                          + "<ref src=\"http://" + SAWebConstants.SignageWebHost + SAWebConstants.SignageSwapUri + "\" type=\"text/html\" region=\"swap_region\" />\n"
                           + "</seq>\n"
                           + "</par>\n";
 

@@ -9,7 +9,8 @@ namespace ZennoLix.Weblib
 {
     /// <summary>
     /// Adapter for the Google Drive v2 files endpoint; every call goes to GoogleServerAddress on
-    /// port 443 through GoogleAPIMultipartRequestAsync with the caller's OAuth token.
+    /// GoogleServicePort (the SAWebConstants settings, port 443 by default) through
+    /// GoogleAPIMultipartRequestAsync with the caller's OAuth token.
     /// </summary>
     internal class SAWebUploadFileAdapter
         : SAWebServiceAdapter<SAWebUploadFileAdapter.SAWebUploadFileRequest, SAWebUploadFileAdapter.SAWebUploadFileResponse>
@@ -20,8 +21,8 @@ namespace ZennoLix.Weblib
         /// the leading slash differs between the two, so the base adapter must accept both forms.
         /// </summary>
         internal static readonly string GoogleServiceFileUploadUri = @"/upload/" + GoogleServiceFileUri;
-        internal static readonly UInt16 GoogleServicePort = 443;
-        internal static readonly string GoogleServerAddress = @"www.googleapis.com";
+        internal static UInt16 GoogleServicePort { get { return SAWebConstants.GoogleApiPort; } }
+        internal static string GoogleServerAddress { get { return SAWebConstants.GoogleApiAddress; } }
 
         /// <summary>
         /// One entry of the "parents" array; Kind is fixed to "drive#fileLink" and FolderID names

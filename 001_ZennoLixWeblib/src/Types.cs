@@ -142,6 +142,18 @@ namespace ZennoLix.Weblib
         UpdateName = 3,
         UpdateChannel = 4,
         HeartBeat = 5,
+        /// <summary>
+        /// Export of a playlist to a paired player; not raised by WANPlayerManager.
+        /// </summary>
+        Export = 6,
+        /// <summary>
+        /// Export of a playlist to a cloud server player; not raised by WANPlayerManager.
+        /// </summary>
+        Export2CloudServer = 7,
+        /// <summary>
+        /// Lookup of a paired player's channel index; not raised by WANPlayerManager.
+        /// </summary>
+        QueryChannelIndex = 8,
     }
 
     public enum WebRequestJobErrorType

@@ -3,9 +3,10 @@ using System;
 namespace ZennoLix.Weblib.CloudServer
 {
     /// <summary>
-    /// The first member, unknown, is the default value of a field that was never set.
+    /// The first member, Unknown, is the default value of a field that was never set. Validating
+    /// lasts while the server checks its credential and bucket.
     /// </summary>
-    public enum AuthorityStatus { unknown, normal, unauthorized }
+    public enum AuthorityStatus { Unknown, Validating, Authorized, Forbidden }
 
     public interface ICloudServerProperty
     {

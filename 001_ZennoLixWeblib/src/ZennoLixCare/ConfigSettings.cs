@@ -46,6 +46,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
     {
         V0 = 0,
         V1 = 1,
+        v23July2019 = 2,
     }
 
     /// <summary>

@@ -38,18 +38,14 @@ namespace ZennoLix.Weblib.ZennoLixCare
             [JsonProperty("virtualDeviceID")]
             internal string virtualDeviceID { get; private set; }
 
-            /// <summary>
-            /// Declared as int although a name is sent as a string; a non-numeric name in the reply
-            /// fails deserialization.
-            /// </summary>
             [JsonProperty("virtualDeviceName")]
-            internal int virtualDeviceName { get; private set; }
+            internal string virtualDeviceName { get; private set; }
 
             /// <summary>
-            /// -1 and null mark fields that the response did not fill.
+            /// Null marks fields that the response did not fill.
             /// </summary>
             internal VirtualDeviceInfo() {
-                virtualDeviceName = -1;
+                virtualDeviceName = null;
                 virtualDeviceID = null;
             }
         }

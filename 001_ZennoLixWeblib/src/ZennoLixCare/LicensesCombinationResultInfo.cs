@@ -22,7 +22,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
             _licensesResult = licenseResult;
         }
 
-        public string expiryDate => (_licensesResult == null) ? string.Empty : _licensesResult.expiryDate;
+        public string expiryDate => (_licensesResult == null) ? string.Empty : (_licensesResult is LicensesCombinationResult r) ? r.expireDate : _licensesResult.expiryDate;
         public bool isCurrentActivated => (_licensesResult == null) ? false : (_licensesResult.currentActivated.Count > 0);
         /// <summary>
         /// With no result the licence counts as expired.

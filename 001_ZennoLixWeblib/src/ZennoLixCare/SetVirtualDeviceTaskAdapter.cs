@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using AWSSDK.Runtime;
 using Newtonsoft.Json;
 
 namespace ZennoLix.Weblib.ZennoLixCare
@@ -9,7 +8,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
     /// <summary>
     /// Queues one task on a virtual device by posting to its tasks collection.
     /// </summary>
-    internal class SetVirtualDeviceTaskAdapter : SAWebServiceAdapter<DBNull, SetVirtualDeviceTaskAdapter>
+    internal class SetVirtualDeviceTaskAdapter : SAWebServiceAdapter<DBNull, SetVirtualDeviceTaskAdapter.SetVirtualDeviceTaskResponse>
     {
         public static SAWSResponse SetVirutalDeviceTask(string applicationToken,
                                                         string virtualDeviceID, TaskActionID action,
@@ -18,7 +17,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
                                                         int retryTimeout = 0,
                                                         string lastStartDateTime = "0000-00-00 00:00:00",
                                                         string resourceData = null,
-                                                        IDictionary<string, object> taskParams = null)
+                                                        IDictionary<string, object> imageparams = null)
         {
             // Empty strings are rejected too, since either would produce a malformed request path
             // or unauthenticated call.
@@ -42,11 +41,11 @@ namespace ZennoLix.Weblib.ZennoLixCare
                 {"resourceData", resourceData}
             };
 
-            if (taskParams != null)
+            if (imageparams != null)
             {
-                foreach (var param in taskParams)
+                foreach (var param in imageparams)
                 {
-                    // Extra parameters never override the fixed keys; a taskParams entry named
+                    // Extra parameters never override the fixed keys; an imageparams entry named
                     // "actionID" is silently dropped.
                     if (!paramsPack.ContainsKey(param.Key))
                     {

@@ -729,7 +729,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
                             IEnumerable<string> headerValues;
                             // The server time is taken from the final page's headers only, so it
                             // reflects the end of the listing.
-                            if (listVirtualDeviceV1Result.ResponseHeader.TryGetValues("ZennoLix-Server-Timestamp-Milliseconds", out headerValues))
+                            if (listVirtualDeviceV1Result.ResponseHeader.TryGetValues("iCare-Server-Timestamp-Milliseconds", out headerValues))
                             {
                                 serverTime = headerValues.FirstOrDefault();
                             }
@@ -871,7 +871,8 @@ namespace ZennoLix.Weblib.ZennoLixCare
                     }
 
                     var getHeartbeatV1Result = GetHeartbeatV1Adapter.Send(virtualDeviceID, virtualDevicePairedID, this._dicToken[ZennoLixCareTokenType.User].Token);
-                    if (ZennoLixCareAPIV1Helper.IsRequestFail(getHeartbeatV1Result, false))
+                    // The heartbeat reply carries no data, only the time headers.
+                    if (ZennoLixCareAPIV1Helper.IsRequestFail(getHeartbeatV1Result, true))
                     {
                         ZennoLixCareAPIV1Helper.LogRequestError("Get heartbeat for vID " + virtualDeviceID + " fail: ", getHeartbeatV1Result);
                         return new HeartbeatData();
@@ -1330,7 +1331,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
                                 {
                                     AccountID = this._currentLoginAccount.accountID
                                 };
-                                var result = GetOwnerLicensesAdapter.GetLicenses(applicationToken, tmpDevice);
+                                var result = GetOwnerLicensesAdapter.GetLicenses(applicationToken, tmpDevice, false);
 
                                 if (!result.IsFault)
                                 {
@@ -1371,8 +1372,8 @@ namespace ZennoLix.Weblib.ZennoLixCare
         private static readonly Dictionary<ConfigNetworkSetting, string> ConfigNetworkSettingString = new Dictionary<ConfigNetworkSetting, string>()
         {
             {ConfigNetworkSetting.Ethernet_DHCP_Enable,     "net.ethernet.dhcp.enabled"},
-            {ConfigNetworkSetting.Ethernet_DNS1,            "net.ethernet.dns1	string"},
-            {ConfigNetworkSetting.Ethernet_DNS2,            "net.ethernet.dns2	string"},
+            {ConfigNetworkSetting.Ethernet_DNS1,            "net.ethernet.dns1"},
+            {ConfigNetworkSetting.Ethernet_DNS2,            "net.ethernet.dns2"},
             {ConfigNetworkSetting.Ethernet_Enable,          "net.ethernet.enabled"},
             {ConfigNetworkSetting.Ethernet_Gateway,         "net.ethernet.gateway"},
             {ConfigNetworkSetting.Ethernet_IP,              "net.ethernet.ip"},

@@ -124,7 +124,7 @@ namespace ZennoLix.Weblib.CloudServer.AWS
                     }
 
                     using (var stsClient =
-                    new AmazonSecurityTokenServiceClient(credential.AccessKeyID, credential.SecretAccessKey))
+                    new AmazonSecurityTokenServiceClient(credential.AccessKeyID, credential.SecretAccessKey, AWSEndpointSettings.CreateSTSConfig()))
                     {
                         var response = stsClient.GetCallerIdentity(new GetCallerIdentityRequest());
                         userId = response.UserId;

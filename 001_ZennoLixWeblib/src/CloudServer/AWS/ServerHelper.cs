@@ -292,6 +292,8 @@ namespace ZennoLix.Weblib.CloudServer.AWS
 
         public static string WebsiteHost(AWSS3ServerConfig config)
         {
+            // A set service URL serves the bucket's website path-style below that URL.
+            if (AWSEndpointSettings.IsOverridden) return string.Format("{0}/{1}", AWSEndpointSettings.ServiceUrl.TrimEnd('/'), config.BucketName);
             RegionEndpointInfo endpointInfo;
             // Unlisted regions throw instead of building a wrong host name. Some regions use a
             // dash and others a dot before the region in the website endpoint, so each is spelled
@@ -307,6 +309,7 @@ namespace ZennoLix.Weblib.CloudServer.AWS
 
         public static string ApiEndpoint(AWSS3ServerConfig config)
         {
+            if (AWSEndpointSettings.IsOverridden) return string.Format("{0}/{1}/{2}", AWSEndpointSettings.ServiceUrl.TrimEnd('/'), config.BucketName, ObjectKeyRoot(config.CredentialUserID));
             RegionEndpointInfo endpointInfo;
             if (!s_dirEndpointInfo.TryGetValue(config.BucketRegion, out endpointInfo)) throw new NotImplementedException("S3ApiEndpoint: unsupport region!");
             return string.Format("https://{0}/{1}/{2}", endpointInfo.APIEndpoint, config.BucketName, ObjectKeyRoot(config.CredentialUserID));
@@ -314,6 +317,7 @@ namespace ZennoLix.Weblib.CloudServer.AWS
 
         public static string ApiEndpoint(RegionEndpoint region)
         {
+            if (AWSEndpointSettings.IsOverridden) return AWSEndpointSettings.ServiceUrl.TrimEnd('/');
             RegionEndpointInfo endpointInfo;
             if (!s_dirEndpointInfo.TryGetValue(region, out endpointInfo)) throw new NotImplementedException("S3ApiEndpoint: unsupport region!");
             return string.Format("https://{0}", endpointInfo.APIEndpoint);

@@ -1,5 +1,4 @@
 using System;
-using AWSSDK.Runtime;
 using System.Net.Http;
 
 namespace ZennoLix.Weblib.ZennoLixCare.v1

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AWSSDK.Runtime;
 using System.Net.Http;
 
 namespace ZennoLix.Weblib.ZennoLixCare.v1

@@ -1,5 +1,4 @@
 using System;
-using AWSSDK.Runtime;
 using Newtonsoft.Json;
 using System.Net.Http;
 
