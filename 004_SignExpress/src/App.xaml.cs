@@ -70,7 +70,23 @@ namespace SignExpress {
         protected override void OnStartup(StartupEventArgs e) {
             ManagerService.Configure();
             ManagerService.StartUp();
+            _update_language_resources();
+            ManagerService.LangManager.CultureChanged += (sender, args) => _update_language_resources();
             base.OnStartup(e);
+        }
+
+        /// <summary>
+        /// Texts the XAML names as dynamic resources; they follow the current language.
+        /// </summary>
+        private static readonly string[] c_LanguageResourceKeys = new string[] {
+            "Header.EventTrigger", "Header.Presentation", "Header.Schedule.Title",
+            "Header.Menu.Copy", "Header.Menu.Delete", "Header.Menu.Duplicate", "Header.Menu.Option", "Header.Menu.Paste",
+        };
+
+        private void _update_language_resources() {
+            foreach (var key in c_LanguageResourceKeys) {
+                this.Resources[key] = ManagerService.LangManager.Text(key, true);
+            }
         }
 
         protected override void OnExit(ExitEventArgs e) {
@@ -196,7 +212,7 @@ namespace SignExpress {
                 }
 
                 if (eobj == null) {
-                    tw.WriteLine(eobj.ToString());
+                    tw.WriteLine("== No exception object ==");
                 } else {
                     tw.WriteLine("== Exception.Message ==");
                     tw.WriteLine(eobj.Message);

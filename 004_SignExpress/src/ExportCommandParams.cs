@@ -1,4 +1,4 @@
-using ZennoLix.Sign.Manager;
+using ZennoLix.Sign.Synchronizer;
 
 namespace SignExpress {
     /// <summary>

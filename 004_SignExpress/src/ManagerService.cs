@@ -3,11 +3,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using ZennoLix.Localization;
-using ZennoLix.Localization.Lang;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Manager.WidgetUpdater;
 using ZennoLix.Sign.Synchronizer;
-using ZennoLix.Sign.Product;
 using ZennoLix.Weblib;
 using SignApp.Web.Logger;
 
@@ -186,7 +184,7 @@ namespace SignExpress {
                 // Log 管理初始化
                 SignStaticLogger.SetParameter(10, 10 * 1024 * 1024);
                 SignStaticLogger.Initialize(Path.Combine(Settings.LogPath, "web.log"),
-                    SignLogLevel.Debug, SignLogType.All, true, true);
+                    SignLogLevel.Debug, SignLogType.LogDailyRollingFileSize, true, true);
                 SignStaticLogger.LogInfo("Init");
 
                 // 初始化 Cloud server
@@ -219,6 +217,9 @@ namespace SignExpress {
                 ContentSynchronizer.StartUp();
                 PresentationParser.Startup(Settings.SignLibDataDir);
 
+                // The serial protocols saved at the last shutdown, plus the product's built-in ones.
+                ZennoLix.Sign.RS232.RS232Manager.GetInstance().Load(_load_rs232_settings(), Settings.ProductName);
+
             }
         }
 
@@ -233,6 +234,7 @@ namespace SignExpress {
                 // even if a Close below throws.
                 g_Running = false;
                 Settings.Save();
+                _save_rs232_settings();
                 ContentSynchronizer.Close();
 
                 PlayerGroupManager.Close();
@@ -259,6 +261,36 @@ namespace SignExpress {
                 CloudServerManager.Close();
                 ZennoLixCareAuthenticationService.Close();
             }
+        }
+
+        /// <summary>
+        /// The serial protocols are kept in their own file in DataDir, as settings/rs-232.
+        /// </summary>
+        private static string RS232SettingsPath {
+            get {
+                return Path.Combine(Settings.DataDir, "rs232.xml");
+            }
+        }
+
+        /// <summary>
+        /// Null when there is no readable file yet; RS232Manager then starts with the built-ins.
+        /// </summary>
+        private static System.Xml.XmlDocument _load_rs232_settings() {
+            if (!File.Exists(RS232SettingsPath)) {
+                return null;
+            }
+            try {
+                var doc = new System.Xml.XmlDocument();
+                doc.Load(RS232SettingsPath);
+                return doc;
+            } catch (System.Xml.XmlException) {
+                return null;
+            }
+        }
+
+        private static void _save_rs232_settings() {
+            Directory.CreateDirectory(Settings.DataDir);
+            File.WriteAllText(RS232SettingsPath, "<settings>" + ZennoLix.Sign.RS232.RS232Manager.GetInstance().GenerateXml() + "</settings>", System.Text.Encoding.UTF8);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using ZennoLix.Sign.Manager;
+using ZennoLix.Sign.Manager.Utility;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Synchronizer;
 using ZennoLix.Weblib.CloudServer;
@@ -227,10 +228,11 @@ namespace SignExpress
             {
                 _autoUpdateCheckTimer.Stop();
                 _autoUpdateCheckTimer.Dispose();
+                // The flag is read before it is cleared. On the first start the check reports even
+                // when no update exists; later starts only ask for update info.
+                bool firstStartUp = ManagerService.Settings.FirstStartUp;
                 ManagerService.Settings.FirstStartUp = false;
-                // The arguments are read after FirstStartUp is set to false. With that value the
-                // check asks for update info only and shows nothing when no update exists.
-                _software_update_check(ManagerService.Settings.FirstStartUp ? true : false, ManagerService.Settings.FirstStartUp ? false : true);
+                _software_update_check(firstStartUp ? true : false, firstStartUp ? false : true);
             };
             _autoUpdateCheckTimer.Start();
 
@@ -321,13 +323,13 @@ namespace SignExpress
             _update_google_service_control();
             _initMenuItem();
 
-            if (SupportFeature.CloudServer == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Available)
+            if (SupportFeature.CloudServer == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support)
             {
                 // Check if on cloud content loading is required
                 var acsts = ManagerService.ZennoLixCareAuthenticationService.AccountLoginStatus;
                 // The loading bar is shown only while a named account is still logging in and at
                 // least one cloud server is known.
-                if (!string.IsNullOrEmpty(acsts.Account) && acsts.LoginStatus == ZennoLix.Weblib.LoginStatus.LoggingIn
+                if (!string.IsNullOrEmpty(acsts.Account) && acsts.LoginStatus == ZennoLix.Weblib.LoginStatus.ProcessingLogin
                     && ZennoLix.Weblib.CloudServerManager.GetInstance().AllCloudServerInfo.Count() > 0)
                 {
                     // The flag is set before subscribing. It makes RemoveCloudContentLoadingbar
@@ -467,7 +469,7 @@ namespace SignExpress
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                if (e.LoginStatus == ZennoLix.Weblib.LoginStatus.Fail)
+                if (e.LoginStatus == ZennoLix.Weblib.LoginStatus.Login_Fail)
                 {
                     RemoveCloudContentLoadingbar();
                 }
@@ -726,9 +728,9 @@ namespace SignExpress
                         }
                         break;
                     }
-                case PlaylistChangedMode.PlaylistChangedPlayerContent:
-                    // Player assignment affects the CanExecute answers of several commands, so WPF
-                    // is asked to query them again.
+                case PlaylistChangedMode.Update:
+                    // Player assignment (reported as an update) affects the CanExecute answers of
+                    // several commands, so WPF is asked to query them again.
                     CommandManager.InvalidateRequerySuggested();
                     break;
                 default:
@@ -1170,7 +1172,7 @@ namespace SignExpress
                                         }
                                         break;
                                     default:
-                                        throw new NotImplementedException();
+                                        break;
                                 }
                                 ManagerService.EditInfoManager.SetAddMode(EnumAddMode.None, null);
                             }
@@ -1197,7 +1199,7 @@ namespace SignExpress
             // view model and toolbar. The add step above must finish first.
             ManagerService.ViewManager.CurrentPage = pagegoto;
 
-            if (this.SupportFeature.RS232 == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Available)
+            if (this.SupportFeature.RS232 == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support)
             {
                 // The serial protocol entry appears only on the editor and schedule pages, and
                 // only for playlists whose filter supports RS232.
@@ -1217,7 +1219,7 @@ namespace SignExpress
             }
             // Player configuration is hidden on the template selector and otherwise follows the
             // DeviceConfigure feature flag.
-            menuDeviceConfig.Visibility = pagegoto == enumPage.PAGE_TEMPLATE_SELECT ? System.Windows.Visibility.Collapsed : (ManagerService.Settings.SupportFeature.DeviceConfigure == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Available) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            menuDeviceConfig.Visibility = pagegoto == enumPage.PAGE_TEMPLATE_SELECT ? System.Windows.Visibility.Collapsed : (ManagerService.Settings.SupportFeature.DeviceConfigure == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         /// <param name="autoSave">auto save when playlist was changed but not saved</param>
@@ -1328,7 +1330,7 @@ namespace SignExpress
                         CloudServerStatus status = ManagerService.CloudServerManager.GetCloudServerStatus(serverid);
                         // Cloud export needs a known server that is authorized and not already
                         // running a job.
-                        if (null == status || status.AuthorityStatus != AuthorityStatus.Authorized || status.JobStatus == JobStatus.InJob)
+                        if (null == status || status.AuthorityStatus != AuthorityStatus.Authorized || (status.JobStatus == JobStatus.pending || status.JobStatus == JobStatus.uploading || status.JobStatus == JobStatus.removing))
                         {
                             return false;
                         }
@@ -1371,7 +1373,9 @@ namespace SignExpress
                     return activeplaylist.IsContentChanged;
                 }
                 case CommandType.SetConfig:
-                    throw new NotImplementedException();
+                    // Only a page that answers SetConfig itself (the player configuration page)
+                    // enables it.
+                    return false;
                 case CommandType.ShowHideProgressBar:
                     // Hiding is refused when no dialog was ever created. Showing is always
                     // allowed.
@@ -1480,7 +1484,7 @@ namespace SignExpress
                     if (ExportMode.ToCloud == param.mode)
                     {
                         //Check export to cloud hint message
-                        if (ManagerService.EditInfoManager.CurrentPlaylist.ExportSettings.Mode != PlaylistExportMode.ToCloud)
+                        if (ManagerService.EditInfoManager.CurrentPlaylist.ExportSettings.Mode != PlaylistExportMode.CloudServer)
                         {
                             var result = new WarningDialog(ManagerService.LangManager.Text("Text.Notice.ExportPlaylistToCloud.Message", true), ManagerService.LangManager.Text("Text.Confirmed", true))
                             {
@@ -1495,7 +1499,7 @@ namespace SignExpress
                         }
                         ManagerService.EditInfoManager.CurrentPlaylist.ExportSettings = new ExportSettings()
                         {
-                            Mode = PlaylistExportMode.ToCloud,
+                            Mode = PlaylistExportMode.CloudServer,
                             Parameters = param.parameters
                         };
                     }
@@ -1869,7 +1873,7 @@ namespace SignExpress
         private void _remove_unused_cloud_server()
         {
             var acsts = ManagerService.ZennoLixCareAuthenticationService.AccountLoginStatus;
-            if (acsts.LoginStatus != ZennoLix.Weblib.LoginStatus.Success)
+            if (acsts.LoginStatus != ZennoLix.Weblib.LoginStatus.Login)
             {
                 return;
             }
@@ -2165,7 +2169,7 @@ namespace SignExpress
         private void menuPlaylistImport_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dlg_open = new Microsoft.Win32.OpenFileDialog();
-            dlg_open.Filter = " | *.pls";
+            dlg_open.Filter = "Playlist backup (*.pls)|*.pls";
             dlg_open.Multiselect = true;
             if (true == dlg_open.ShowDialog())
             {
@@ -2222,8 +2226,8 @@ namespace SignExpress
             pnlZennoLixCareIcon.DataContext = account;
             // An Unknown status collapses the panel. Any other status shows it, and a Fail status
             // keeps its error text for the icon's click.
-            pnlZennoLixCareIcon.Visibility = (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Unknown) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
-            if (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Fail)
+            pnlZennoLixCareIcon.Visibility = (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Logout) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            if (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Login_Fail)
             {
                 _cloudLoginErrorMessage = account.LoginErrorMessage;
             }
@@ -2266,7 +2270,7 @@ namespace SignExpress
 
         private void menuTemplateCreator_Click(object sender, RoutedEventArgs e)
         {
-            if (File.Exists(ZennoLix.Sign.Manager.Settings.GetInstance().TemplateCreatorExePath))
+            if (System.IO.File.Exists(ZennoLix.Sign.Manager.Settings.GetInstance().TemplateCreatorExePath))
             {
                 // The whole argument is quoted so a directory with spaces stays one argument, for
                 // example "dirSave=C:\My Templates".

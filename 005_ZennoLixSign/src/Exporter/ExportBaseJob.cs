@@ -318,7 +318,7 @@ namespace ZennoLix.Sign.Exporter
             //using playlist manager 拿出來獨立的playlist
             return new TranslateParams()
             {
-                Playlist = PlaylistManager.GetInstance().GetCompletePlaylist(_source.ID),
+                Playlist = (Playlist)PlaylistManager.GetInstance().GetCompletePlaylist(_source.ID),
                 ExportMode = _exportMode,
                 PlaylistZennolixName = _source.GetPlaylistCacheFolderName()
             };
@@ -396,7 +396,7 @@ namespace ZennoLix.Sign.Exporter
                 throw new ArgumentNullException();
             }
 
-            return new Uri(System.IO.Path.Combine(Settings.GetInstance().DataDir, DIR_CACHE_DATA_ROOT, plst.GetPlaylistCacheFolderName()));
+            return new Uri(System.IO.Path.Combine(Manager.Settings.GetInstance().DataDir, DIR_CACHE_DATA_ROOT, plst.GetPlaylistCacheFolderName()));
         }
 
         /// <summary>

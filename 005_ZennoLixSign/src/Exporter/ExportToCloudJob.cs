@@ -141,8 +141,8 @@ namespace ZennoLix.Sign.Exporter
         }
 
         /// <summary>
-        /// Uploads the files, then blocks until this server reports FAILURE or WARNING through the
-        /// status event, or until the job becomes Cancel.
+        /// Uploads the files, then blocks until this server reports the upload succeeded or failed
+        /// through the status event, or until the job is cancelled. True only for a success.
         /// </summary>
         private bool _upload_translated_content(string contentId, TranslateResult transResult)
         {
@@ -179,6 +179,7 @@ namespace ZennoLix.Sign.Exporter
             try
             {
                 this.UploadNewContentComplete = false;
+                this.UploadNewContentSucceeded = false;
                 // The subscription is made before Upload starts, so a status change that arrives
                 // right away is not missed. It is removed in finally on every path.
                 ZennoLix.Weblib.CloudServerManager.GetInstance().CloudServerStatusChanged += this.ExportToCloudJob_CloudServerStatusChanged;
@@ -186,7 +187,7 @@ namespace ZennoLix.Sign.Exporter
                 {
                     while (!this.UploadNewContentComplete)
                     {
-                        if (JobStatus == ExportJobStatus.Cancel)
+                        if (JobStatus == ExportJobStatus.Cancelling || JobStatus == ExportJobStatus.Cancel)
                         {
                             return false;
                         }
@@ -194,7 +195,7 @@ namespace ZennoLix.Sign.Exporter
                         Thread.Sleep(100);
                     }
 
-                    return true;
+                    return this.UploadNewContentSucceeded;
                 }
                 return false;
             }
@@ -213,9 +214,10 @@ namespace ZennoLix.Sign.Exporter
             if(this.ServerID == serverID)
             {
                 var status = ZennoLix.Weblib.CloudServerManager.GetInstance().GetCloudServerStatus(this.ServerID);
-                if (status.JobStatus == ZennoLix.Weblib.CloudServer.JobStatus.FAILURE
-                    || status.JobStatus == ZennoLix.Weblib.CloudServer.JobStatus.WARNING)
+                if (status.JobStatus == ZennoLix.Weblib.CloudServer.JobStatus.uploadSuccess
+                    || status.JobStatus == ZennoLix.Weblib.CloudServer.JobStatus.uploadFail)
                 {
+                    this.UploadNewContentSucceeded = status.JobStatus == ZennoLix.Weblib.CloudServer.JobStatus.uploadSuccess;
                     this.UploadNewContentComplete = true;
                 }
             }
@@ -230,5 +232,7 @@ namespace ZennoLix.Sign.Exporter
         }
 
         private bool UploadNewContentComplete { get; set; }
+
+        private bool UploadNewContentSucceeded { get; set; }
     }
 }

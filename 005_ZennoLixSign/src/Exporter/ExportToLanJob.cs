@@ -1,7 +1,6 @@
 using ZennoLix.Adapi20.Console;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Properties;
 using ZennoLix.Sign.Synchronizer;
 using ZennoLix.Weblib;
 using System;
@@ -287,9 +286,9 @@ namespace ZennoLix.Sign.Exporter
 
         private void ExportToLanJob_PlayerStatusChanged(object sender, PlayerStatusChangeEventArgs args)
         {
-            // Ignores non-LAN changes and players that are not part of this job or were removed
-            // from it.
-            if (args.Mode == PlayerChangeMode.LAN && _lanPlayerStatus.ContainsKey(args.PlayerID))
+            // Ignores changes that carry no LAN status and players that are not part of this job
+            // or were removed from it.
+            if (args.Status.LanStatus != null && _lanPlayerStatus.ContainsKey(args.PlayerID))
             {
                 _lanPlayerStatus[args.PlayerID] = args.Status.LanStatus.JobState;
             }

@@ -1,7 +1,6 @@
-using ZennoLix.Adapi.Interoperable;
+using ZennoLix.Sign.Player;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Properties;
 using ZennoLix.Sign.Synchronizer;
 using ZennoLix.Weblib;
 using System;
@@ -53,6 +52,14 @@ namespace ZennoLix.Sign.Exporter
         public override void Cancel()
         {
             JobStatus = ExportJobStatus.Cancel;
+        }
+
+        /// <summary>
+        /// A USB export has no players to take out, so nothing is removed and the job goes on.
+        /// </summary>
+        public override IEnumerable<Guid> Cancel(IEnumerable<Guid> playerIDs)
+        {
+            return Enumerable.Empty<Guid>();
         }
 
         public override void Do()
@@ -241,7 +248,7 @@ namespace ZennoLix.Sign.Exporter
                     string suffix = DateTime.Now.ToString("HHmmssffff");
                     tmp = Path.Combine(ZennoLix.Sign.Manager.Settings.GetInstance().TmpPath, suffix + EXPORT_FILENAME_CONFIG_XML);
 
-                    var configXml = new ConfigXml();
+                    var configXml = new PlayerConfigFile();
                     configXml.Security.Password = psw;
                     ZennoLix.Utility.Xml.SerializeToXml(configXml, tmp);
                     // config.xml goes to the drive root, not the playlist folder.

@@ -1,7 +1,6 @@
 using ZennoLix.Adapi20.Console;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Properties;
 using ZennoLix.Sign.Synchronizer;
 using ZennoLix.Weblib;
 using System;
@@ -44,12 +43,12 @@ namespace ZennoLix.Sign.Exporter
             {
                 if (JobStatus == ExportJobStatus.Exporting)
                 {
-                    if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.ServerUploadProgressing)
+                    if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdateUIStatus)
                     {
                         this.OnJobStatusChange(ExportJobStatus.Exporting, ExportMode.SERVER, args.Description, args.FinishCount.ToString() + "/" + args.TotalCount.ToString(), null);
                     }
-                    else if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UploadCompleted ||
-                        args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UploadSkipped)
+                    else if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdateSmilInfo ||
+                        args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdateMediaInfo)
                     {
                         // Saves the file ID and ETag, including for skipped uploads, so unchanged
                         // files can be skipped next time.

@@ -20,7 +20,7 @@ namespace ZennoLix.Sign.Manager
     /// </summary>
     public class EditInfoManager
     {
-        public enum PresentationType { None, Default, Interactivity };
+        public enum PresentationType { None, Slide, Interactivity, ScreenOff };
 
         #region Singleton
         static private EditInfoManager s_Instance = null;
@@ -567,7 +567,7 @@ namespace ZennoLix.Sign.Manager
 
 
         /// <summary>
-        /// Returns the sorted InteractivityIndex values of the slide's Prompt-mode interactivities,
+        /// Returns the sorted InteractivityIndex values of the slide's button-mode interactivities,
         /// for example [1, 3, 4]. Duplicates are kept. An unknown slide gives an empty list.
         /// </summary>
         public ReadOnlyCollection<int> InteractivityIndexInUse(SlideInfo slide)
@@ -582,7 +582,7 @@ namespace ZennoLix.Sign.Manager
                     if (d is InteractivitySetting)
                     {
                         InteractivitySetting act =d as InteractivitySetting;
-                        if (act.Mode == InteractivitySetting.EnumMode.Prompt)
+                        if (act.Mode == InteractivityMode.BUTTON)
                         {
                             indexInUse.Add(act.InteractivityIndex);
                         }
@@ -654,7 +654,7 @@ namespace ZennoLix.Sign.Manager
                 var activity = _get_activity_setting_object(CurrentActivityID);
 
                 if (activity is DefaultActivitySetting)
-                    return PresentationType.Default;
+                    return (activity.Content as Presentation) == Presentation.ScreenOff ? PresentationType.ScreenOff : PresentationType.Slide;
                 else if (activity is InteractivitySetting)
                     return PresentationType.Interactivity;
                 return PresentationType.None;
@@ -1382,7 +1382,7 @@ namespace ZennoLix.Sign.Manager
 
         /// <summary>
         /// Adds to the current slide. Siblings are synced to the new item's button effect when it
-        /// is a Prompt.
+        /// is a button.
         /// </summary>
         public bool AddInteractivity(InteractivityInfo actinfo)
         {
@@ -2255,15 +2255,15 @@ namespace ZennoLix.Sign.Manager
         }
 
         /// <summary>
-        /// Only Prompt-mode items share the button effect. When actsetting applies to all, the
-        /// other Prompt items copy its effect and interval. Otherwise they only clear their
+        /// Only button-mode items share the button effect. When actsetting applies to all, the
+        /// other button items copy its effect and interval. Otherwise they only clear their
         /// apply-to-all flag and keep their own effect.
         /// </summary>
         private void _update_interactivity_button_effect_to_siblings(
             SlideSetting sldsetting,
             InteractivitySetting actsetting)
         {
-            if (actsetting.Mode != InteractivitySetting.EnumMode.Prompt)
+            if (actsetting.Mode != InteractivityMode.BUTTON)
                 return;
 
             foreach (var d in _get_all_activity_setting_object(sldsetting))
@@ -2272,7 +2272,7 @@ namespace ZennoLix.Sign.Manager
                     d is InteractivitySetting)
                 {
                     InteractivitySetting act = d as InteractivitySetting;
-                    if (act.Mode == InteractivitySetting.EnumMode.Prompt)
+                    if (act.Mode == InteractivityMode.BUTTON)
                     {
                         if (actsetting.ButtonEffectApplyToAll)
                         {

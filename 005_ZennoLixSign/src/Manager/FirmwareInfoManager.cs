@@ -38,7 +38,13 @@ namespace ZennoLix.Sign.Manager
             return c_Instance;
         }
         
-        private static readonly string URL_Firmware_List = "http://updates.example/fw-upd/FWList.js";
+        /// <summary>
+        /// The firmware list lives at the root of the update server's host.
+        /// </summary>
+        private static string URL_Firmware_List
+        {
+            get { return new Uri(new Uri(Settings.GetInstance().UpdateServerURL), "/fw-upd/FWList.js").AbsoluteUri; }
+        }
 
         private Dictionary<string, FirmwareInfo> _dicFirmwareInfo = new Dictionary<string, FirmwareInfo>();
         private FirmwareInfoManager()

@@ -19,7 +19,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using ZennoLix.Sign.Utility;
 using System.Threading.Tasks;
-using System.Management;
 using ZennoLix.Panda;
 
 namespace ZennoLix.Sign.Manager
@@ -744,7 +743,7 @@ namespace ZennoLix.Sign.Manager
                     absolutePath = _get_new_screenshot_filepath(playerID);
                     try
                     {
-                        File.Copy(filepath, absolutePath);
+                        System.IO.File.Copy(filepath, absolutePath);
                     }
                     catch
                     {
@@ -757,6 +756,7 @@ namespace ZennoLix.Sign.Manager
         }
         private string _get_new_screenshot_filepath(Guid playerID)
         {
+            Directory.CreateDirectory(ScreenshotDirectory);
             return Path.Combine(ScreenshotDirectory, string.Format("{0}-{1}.jpg", playerID.ToString(), DateTime.Now.Ticks.ToString()));
         }
 
@@ -769,7 +769,7 @@ namespace ZennoLix.Sign.Manager
 
             //singled out this check only for generic device, change it to generic only following unified.
             if (!force && ((addStatus.Type & m_PlayerModelFilter) != addStatus.Type)
-                && !CommonAPIs.IsGenericDevice(addStatus.Uuid))
+                && !ZennoLix.Sign.Utility.CommonAPIs.IsGenericDevice(addStatus.Uuid))
             {
                 return false;
             }
@@ -1330,7 +1330,7 @@ namespace ZennoLix.Sign.Manager
             var xs = new System.Xml.Serialization.XmlSerializer(typeof(PlayerHistory));
             try
             {
-                var fs = File.Create(m_playerInfoInPlaylist.FullName);
+                var fs = System.IO.File.Create(m_playerInfoInPlaylist.FullName);
                 xs.Serialize(fs, history);
                 fs.Close();
             }
@@ -1350,7 +1350,7 @@ namespace ZennoLix.Sign.Manager
                 {
                     _history.Add(item);
                 }
-                var fs = File.Create(m_playerInfoManualAdd.FullName);
+                var fs = System.IO.File.Create(m_playerInfoManualAdd.FullName);
                 xs.Serialize(fs, _history);
                 fs.Close();
             }
@@ -1392,7 +1392,7 @@ namespace ZennoLix.Sign.Manager
                 if (count > LANPlayerConstant.MAX_ALLOW_PLAYERS)
                 {
                     //1.delete the other network ip cell
-                    string ipv4 = CommonAPIs.GetLocalIPAddress();
+                    string ipv4 = ZennoLix.Sign.Utility.CommonAPIs.GetLocalIPAddress();
                     if (!string.IsNullOrEmpty(ipv4))
                     {
                         int removeCount = count - LANPlayerConstant.MAX_ALLOW_PLAYERS;
@@ -2980,7 +2980,7 @@ namespace ZennoLix.Sign.Manager
                                 foreach (var pair in pairs)
                                 {
                                     PropertyType p = playerProperty.ConvertToPropertyType(pair.Key);
-                                    if (p != PropertyType.Unknown)
+                                    if (p != PropertyType.Unknnown)
                                     {
                                         playerProperty.AddOrUpdate(p, pair.Value);
                                     }
@@ -2989,7 +2989,7 @@ namespace ZennoLix.Sign.Manager
                                 playerProperty.AddOrUpdate(PropertyType.Password, _password);
                                 if (PlayerSettingUpdated != null)
                                 {
-                                    PlayerSettingUpdated(this, new PlayerSettingEventArgs(_playerID, playername, model, playerProperty));
+                                    PlayerSettingUpdated(this, new PlayerSettingEventArgs(_playerID, playername, _firmwareVersion, playerProperty));
                                 }
                             }
                             break;

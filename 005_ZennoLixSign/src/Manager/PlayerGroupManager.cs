@@ -193,7 +193,7 @@ namespace ZennoLix.Sign.Manager
 								}
 								break;
 							}
-                            case PlaylistChangedUpdateTypeArgs.UpdateMode.CloudContentUpdate: 
+                            case PlaylistChangedUpdateTypeArgs.UpdateMode.NewVersionOfCloudPlaylist: 
                             {
                                 break;
                             }

@@ -79,7 +79,7 @@ namespace ZennoLix.Sign.Manager
                 int finishSubTaskCount = 0;
                 int percentage = 0;
 
-                if (args.Category == WebRequestJobCategory.SetToWANMode)
+                if (args.Category == WebRequestJobCategory.UpdateChannel)
                 {
                     totalSubTaskCount = args.TotalSubTaskCount;
                     finishSubTaskCount = args.TotalSubTaskCount - args.RemainingSubTaskCount;
@@ -100,7 +100,7 @@ namespace ZennoLix.Sign.Manager
                     {
                         status.TranStatus.Description = args.Description;
                         status.TranStatus.Percentage = percentage;
-                        this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                        this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                     }
                 }
                 else        // for finish message
@@ -111,18 +111,18 @@ namespace ZennoLix.Sign.Manager
                         if (this._map.TryGetValue(args.PlayerID, out status))
                         {
                             status.Category = PlayerCategory.LAN;
-                            this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                            this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                         }
                     }
                     else
                     {
-                        if (args.Category == WebRequestJobCategory.SetToWANMode)
+                        if (args.Category == WebRequestJobCategory.UpdateChannel)
                         {
                             bool sipcontinue = false;
                             PlayerStatus2 status;
                             if (this._map.TryGetValue(args.PlayerID, out status))
                             {
-                                if (status.LanStatus != null && status.LanStatus.OnlineState == OnlineState.Accessible)
+                                if (status.LanStatus != null && status.LanStatus.OnlineState == OnlineState.Online)
                                 {
                                     // 如果連得到 player, 但網路上的名稱與現有名稱不同, 則將其設回現有名稱
                                     if (args.Request is string requestName && requestName.Equals(status.LanStatus.Name) == false)
@@ -139,7 +139,7 @@ namespace ZennoLix.Sign.Manager
                                 if (sipcontinue == false)
                                 {
                                     status.Category = PlayerCategory.WAN;
-                                    this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                                    this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                                 }
                             }
                         }
@@ -152,11 +152,11 @@ namespace ZennoLix.Sign.Manager
                                 status.TranStatus.Description = args.Description;
                                 status.TranStatus.Percentage = percentage;
 
-                                if (status.LanStatus != null && status.LanStatus.OnlineState == OnlineState.Accessible)
+                                if (status.LanStatus != null && status.LanStatus.OnlineState == OnlineState.Online)
                                 {
                                     this.LanJobConfigureToWan(args.PlayerID);
                                 }
-                                this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                                this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                             }
                         }
                         else if (args.Category == WebRequestJobCategory.QueryChannelIndex)
@@ -165,7 +165,7 @@ namespace ZennoLix.Sign.Manager
                             if (this._map.TryGetValue(args.PlayerID, out status))
                             {
                                 status.Category = PlayerCategory.LAN;
-                                this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                                this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                             }
                         }
                     }
@@ -182,7 +182,7 @@ namespace ZennoLix.Sign.Manager
                     {
                         LANPlayerStatus lanPlayer = lanPlayers.FirstOrDefault(item => item.Uuid.Equals(wanPlayer.PlayerID));
                         if (lanPlayer != null &&
-                            lanPlayer.OnlineState == OnlineState.Accessible &&
+                            lanPlayer.OnlineState == OnlineState.Online &&
                             string.IsNullOrEmpty(lanPlayer.Name) == false &&
                             lanPlayer.Name.Equals(wanPlayer.PlayerName) == false)
                         {
@@ -221,7 +221,7 @@ namespace ZennoLix.Sign.Manager
                                 }
                             }
 
-                            this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                            this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                         }
                     }
                     else if (args.Status == JobState.Failed || args.Status == JobState.Canceled)
@@ -234,7 +234,7 @@ namespace ZennoLix.Sign.Manager
                                 this._wanPlayerManager.UnpairAsync(args.PlayerID);
                                 status.Category = PlayerCategory.LAN;
                             }
-                            this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, status);
+                            this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, status);
                         }
                     }
                 }
@@ -243,7 +243,7 @@ namespace ZennoLix.Sign.Manager
 
         private void _wanPlayerManager_WanPlayerStatusChanged(object sender, WanPlayerStatusChangeEvent args)
         {
-            if (args.Mode == PlayerChangeMode.New)
+            if (args.Mode == PlayerChangeMode.Add)
             {
                 this._map.AddOrUpdate(
                     args.Status.PlayerID,
@@ -266,12 +266,12 @@ namespace ZennoLix.Sign.Manager
             PlayerStatus2 player;
             if (this._map.TryGetValue(args.Status.PlayerID, out player))
             {
-                if (args.Mode == PlayerChangeMode.Deleted)
+                if (args.Mode == PlayerChangeMode.Remove)
                 {
                     player.Category = PlayerCategory.LAN;
                 }
 
-                this.OnPlayerStatusChange(args.Status.PlayerID, PlayerChangeMode.Updated, player);
+                this.OnPlayerStatusChange(args.Status.PlayerID, PlayerChangeMode.Update, player);
             }
         }
 
@@ -295,7 +295,7 @@ namespace ZennoLix.Sign.Manager
 
         private void _cloudPlayerManager_PlayerStatusChanged(object sender, CloudPlayerStatusChangeEvent args)
         {
-            if (args.Mode == PlayerChangeMode.New || args.Mode == PlayerChangeMode.Updated)
+            if (args.Mode == PlayerChangeMode.Add || args.Mode == PlayerChangeMode.Update)
             {
                 PlayerStatus2 player = this._map.AddOrUpdate(
                                                 args.Status.ID,
@@ -315,18 +315,18 @@ namespace ZennoLix.Sign.Manager
             PlayerStatus2 status;
             if (this._map.TryGetValue(args.Status.ID, out status))
             {
-                if (args.Mode == PlayerChangeMode.Deleted)
+                if (args.Mode == PlayerChangeMode.Remove)
                 {
                     status.Category = PlayerCategory.LAN;
                 }
 
-                this.OnPlayerStatusChange(args.Status.ID, PlayerChangeMode.Updated, status);
+                this.OnPlayerStatusChange(args.Status.ID, PlayerChangeMode.Update, status);
             }
         }
 
         private void _virtualDeviceManager_VirtualDeviceStatusChanged(object sender, VirtualDeviceStatusChangeEvent args)
         {
-            if (args.Mode == PlayerChangeMode.New || args.Mode == PlayerChangeMode.Updated)
+            if (args.Mode == PlayerChangeMode.Add || args.Mode == PlayerChangeMode.Update)
             {
                 this._map.AddOrUpdate(args.Status.PlayerID, new PlayerStatus2(args.Status.PlayerID)
                 {
@@ -349,9 +349,9 @@ namespace ZennoLix.Sign.Manager
             PlayerStatus2 player;
             if (this._map.TryGetValue(args.Status.PlayerID, out player))
             {
-                if (args.Mode == PlayerChangeMode.Deleted)
+                if (args.Mode == PlayerChangeMode.Remove)
                 {
-                    if (player.CloudStatus != null && player.CloudStatus.OnlineStatus == CloudPlayerOnlineStatus.Accessible)
+                    if (player.CloudStatus != null && player.CloudStatus.OnlineStatus == CloudPlayerOnlineStatus.Online)
                     {
                         player.Category = PlayerCategory.Cloud;
                     }
@@ -361,13 +361,13 @@ namespace ZennoLix.Sign.Manager
                     }
                 }
 
-                this.OnPlayerStatusChange(args.Status.PlayerID, PlayerChangeMode.Updated, player);
+                this.OnPlayerStatusChange(args.Status.PlayerID, PlayerChangeMode.Update, player);
             }
         }
 
         private void _webSvcManager_SAWebFileUploadStatusChanged(object sender, SAWebFileUploadStateChangeEventArgs args)
         {
-            if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.Query &&
+            if (args.UpdateType == SAWebFileUploadStateChangeEventArgs.SAWebFileUploadStateType.UpdatePlayerStatus &&
                  args.PlayerID != Guid.Empty)
             {
                 PlayerStatus2 playerStatus;
@@ -376,7 +376,7 @@ namespace ZennoLix.Sign.Manager
                     playerStatus.TranStatus.Description = args.Description;
                     playerStatus.TranStatus.Percentage = (args.FinishCount * 100) / args.TotalCount;
 
-                    this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Updated, playerStatus);
+                    this.OnPlayerStatusChange(args.PlayerID, PlayerChangeMode.Update, playerStatus);
                 }
             }
         }
@@ -471,7 +471,7 @@ namespace ZennoLix.Sign.Manager
         {
             if (this._map.TryGetValue(playerID, out var player))
             {
-                if (player.LanStatus != null && player.LanStatus.OnlineState == OnlineState.Accessible)
+                if (player.LanStatus != null && player.LanStatus.OnlineState == OnlineState.Online)
                 {
                     return this._lanPlayerManager.GetAppStart(player.LanStatus.Host, player.LanStatus.Port, player.LanStatus.Password);
                 }
@@ -557,9 +557,9 @@ namespace ZennoLix.Sign.Manager
             }
 
             // 已知的 ZennoLixCare 機器, 且不為 missing
-            if (status.VirtualDeviceStatus != null && status.VirtualDeviceStatus.OnlineStatus != VirtualDeviceOnlineStatus.Missing)
+            if (status.VirtualDeviceStatus != null && status.VirtualDeviceStatus.OnlineStatus != VirtualDeviceOnlineStatus.Offline)
             {
-                if (AuthenticationServiceManager.Instance.GetDeviceFunction(playerID, status.VirtualDeviceStatus.VirtualDeviceID).HasFlag(ZennoLixCareDeviceFunction.Content))
+                if (AuthenticationServiceManager.Instance.GetDeviceFunction(playerID, status.VirtualDeviceStatus.VirtualDeviceID).HasFlag(DeviceFunction.UpdateCloudContent))
                 {
                     return true;
                 }
@@ -669,12 +669,12 @@ namespace ZennoLix.Sign.Manager
 
             foreach (TransFileInfo file in exportInfo.ContentFiles)
             {
-                transFiles.Add(file.SourceFile, new DeviceFile($"/{exportInfo.ContentDir}", file.TransedValue, FileType.MediaContent));
+                transFiles.Add(file.SourceFile, new DeviceFile($"/{exportInfo.ContentDir}", file.TransedValue, Device.FileType.MediaContent));
             }
 
             foreach (TransFileInfo file in exportInfo.ScriptFiles)
             {
-                transFiles.Add(file.SourceFile, new DeviceFile($"/", file.TransedValue, FileType.MediaContent));
+                transFiles.Add(file.SourceFile, new DeviceFile($"/", file.TransedValue, Device.FileType.MediaContent));
             }
 
             return transFiles;
@@ -739,7 +739,7 @@ namespace ZennoLix.Sign.Manager
                         success = true;
                         Task.Factory.StartNew(() =>
                         {
-                            this.OnPlayerStatusChange(playerID, PlayerChangeMode.Updated, status);
+                            this.OnPlayerStatusChange(playerID, PlayerChangeMode.Update, status);
                         });
                     }
                 }
@@ -757,7 +757,7 @@ namespace ZennoLix.Sign.Manager
                 if (this._map.TryGetValue(playerID, out PlayerStatus2 status))
                 {
                     status.Category = PlayerCategory.LAN;
-                    this.OnPlayerStatusChange(playerID, PlayerChangeMode.Updated, status);
+                    this.OnPlayerStatusChange(playerID, PlayerChangeMode.Update, status);
                 }
             }
         }
@@ -770,7 +770,7 @@ namespace ZennoLix.Sign.Manager
                 {
                     status.Category = PlayerCategory.Transition;
                     status.TranStatus.Description = "Waiting...";
-                    this.OnPlayerStatusChange(playerID, PlayerChangeMode.Updated, status);
+                    this.OnPlayerStatusChange(playerID, PlayerChangeMode.Update, status);
                 }
             }
         }
@@ -859,7 +859,7 @@ namespace ZennoLix.Sign.Manager
             if (this._map.TryGetValue(playerID, out PlayerStatus2 playerStatus))
             {
                 playerStatus.Category = PlayerCategory.WAN;
-                this.OnPlayerStatusChange(playerID, PlayerChangeMode.Updated, playerStatus);
+                this.OnPlayerStatusChange(playerID, PlayerChangeMode.Update, playerStatus);
             }
         }
 
@@ -1017,7 +1017,7 @@ namespace ZennoLix.Sign.Manager
                                 if (this.GetPlayerStatus(playerID, out PlayerStatus2 currentStatus))
                                 {
                                     if (currentStatus.FirmwareVersion == info.FWVersion &&
-                                        currentStatus.LanStatus.OnlineState == OnlineState.Accessible)
+                                        currentStatus.LanStatus.OnlineState == OnlineState.Online)
                                     {
                                         if (this._pair_lan_player_to_ZennoLixCare(playerID))
                                         {
@@ -1052,7 +1052,7 @@ namespace ZennoLix.Sign.Manager
                     if (GetPlayerStatus(playerID, out PlayerStatus2 currentStatus))
                     {
                         if (currentStatus.VirtualDeviceStatus != null &&
-                            currentStatus.VirtualDeviceStatus.OnlineStatus == VirtualDeviceOnlineStatus.Available)
+                            currentStatus.VirtualDeviceStatus.OnlineStatus == VirtualDeviceOnlineStatus.Online)
                         {
                             return true;
                         }
@@ -1095,7 +1095,7 @@ namespace ZennoLix.Sign.Manager
             Dictionary<string, DeviceFile> syncFiles = new Dictionary<string, DeviceFile>();
             syncFiles.Add(
                 Path.Combine(Settings.GetInstance().InternalContentDir, "__sync.smil"),
-                new DeviceFile($"", "__sync.smil", FileType.MediaContent));
+                new DeviceFile($"", "__sync.smil", Device.FileType.MediaContent));
             this._lanPlayerManager.AddPlayerSyncingContent(DeviceHardwareFamily.SIGNAGE, syncFiles);
 
             // PlayerInfo 檔案路徑
@@ -1142,48 +1142,48 @@ namespace ZennoLix.Sign.Manager
                 switch (pair.Key)
                 {
                     case PlayerPropTypes.PlayerName:
-                        basicSettings[WAOperationMode.Name] = pair.Value;
+                        basicSettings[WAOperationMode.PlayerName] = pair.Value;
                         break;
                     case PlayerPropTypes.TimezoneDescription:
                         basicSettings[WAOperationMode.TimeZone] = pair.Value;
                         break;
                     case PlayerPropTypes.DisplayFormat:
-                        basicSettings[WAOperationMode.ResolutionMode] = pair.Value;
+                        basicSettings[WAOperationMode.Screen_Resolution] = pair.Value;
                         break;
                     case PlayerPropTypes.DisplayRotation:
-                        basicSettings[WAOperationMode.DisplayRotation] = pair.Value;
+                        basicSettings[WAOperationMode.Screen_Orientation] = pair.Value;
                         break;
                     case PlayerPropTypes.Schedule_Reboot_Time:
-                        basicSettings[WAOperationMode.RestartTime] = pair.Value;
+                        basicSettings[WAOperationMode.ScheduleReboot_Time] = pair.Value;
                         break;
                     case PlayerPropTypes.Schedule_Reboot_Days:
                         if (string.IsNullOrEmpty(pair.Value))
                         {
-                            basicSettings[WAOperationMode.EnableRestartTime] = bool.FalseString;
+                            basicSettings[WAOperationMode.ScheduleReboot_Enable] = bool.FalseString;
                         }
                         else
                         {
-                            basicSettings[WAOperationMode.EnableRestartTime] = bool.TrueString;
+                            basicSettings[WAOperationMode.ScheduleReboot_Enable] = bool.TrueString;
                         }
                         break;
                     case PlayerPropTypes.ContentServerUrl:
-                        basicSettings[WAOperationMode.CloudAddress] = pair.Value;
+                        basicSettings[WAOperationMode.Content_ServerUrl] = pair.Value;
                         break;
                     case PlayerPropTypes.BootFromServer:
-                        basicSettings[WAOperationMode.Auto_Update] = pair.Value;
+                        basicSettings[WAOperationMode.Content_bootFromServer] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_DHCP_Enabled:
-                        networkSettings[WANetworkSettingType.Ethernet_DHCP_Enabled] = pair.Value;
+                        networkSettings[WANetworkSettingType.Ethernet_DHCP_Enable] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_DnsServers:
                         string[] dnsList = pair.Value.Split(',');
                         if (dnsList.Count() > 0)
                         {
-                            networkSettings[WANetworkSettingType.Ethernet_DnsServer1] = dnsList[0].Trim();
+                            networkSettings[WANetworkSettingType.Ethernet_DNS1] = dnsList[0].Trim();
                         }
                         if (dnsList.Count() > 1)
                         {
-                            networkSettings[WANetworkSettingType.Ethernet_DnsServer2] = dnsList[1].Trim();
+                            networkSettings[WANetworkSettingType.Ethernet_DNS2] = dnsList[1].Trim();
                         }
                         break;
                     case PlayerPropTypes.Ethernet_Enable:
@@ -1199,17 +1199,17 @@ namespace ZennoLix.Sign.Manager
                         networkSettings[WANetworkSettingType.Ethernet_Netmask] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_DHCP_Enabled:
-                        networkSettings[WANetworkSettingType.Wifi_DHCP_Enabled] = pair.Value;
+                        networkSettings[WANetworkSettingType.Wifi_DHCP_Enable] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_DnsServers:
                         string[] dnsList2 = pair.Value.Split(',');
                         if (dnsList2.Count() > 0)
                         {
-                            networkSettings[WANetworkSettingType.Wifi_DnsServer1] = dnsList2[0].Trim();
+                            networkSettings[WANetworkSettingType.Wifi_DNS1] = dnsList2[0].Trim();
                         }
                         if (dnsList2.Count() > 1)
                         {
-                            networkSettings[WANetworkSettingType.Wifi_DnsServer2] = dnsList2[1].Trim();
+                            networkSettings[WANetworkSettingType.Wifi_DNS2] = dnsList2[1].Trim();
                         }
                         break;
                     case PlayerPropTypes.Wifi_Enabled:
@@ -1225,7 +1225,7 @@ namespace ZennoLix.Sign.Manager
                         networkSettings[WANetworkSettingType.Wifi_Netmask] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_Ssid:
-                        networkSettings[WANetworkSettingType.Wifi_Ssid] = pair.Value;
+                        networkSettings[WANetworkSettingType.Wifi_SSID] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_Authentication:
                         networkSettings[WANetworkSettingType.Wifi_Authentication] = pair.Value;

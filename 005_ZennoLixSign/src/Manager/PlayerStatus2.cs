@@ -4,7 +4,6 @@ using ZennoLix.Panda;
 
 using ZennoLix.Weblib;
 using ZennoLix.Sign.Player;
-using ZennoLix.Sign.Segment;
 using ZennoLix.Sign.Utility;
 
 namespace ZennoLix.Sign.Manager {
@@ -110,7 +109,7 @@ namespace ZennoLix.Sign.Manager {
 				//		This fixes an issue of 'MyDisplay' is incorrect on IMM for some devices. 
 				//
 				//		One of these device example, is DS-04N8-D1.				
-				if (VirtualDeviceStatus != null && VirtualDeviceStatus.OnlineStatus == VirtualDeviceOnlineStatus.VirtualDeviceOnlineStatus_Online && string.IsNullOrEmpty (v)) {
+				if (VirtualDeviceStatus != null && VirtualDeviceStatus.OnlineStatus == VirtualDeviceOnlineStatus.Online && string.IsNullOrEmpty (v)) {
 					v = VirtualDeviceStatus.FirmwareVersion;
 				}
 				return v;
@@ -133,7 +132,7 @@ namespace ZennoLix.Sign.Manager {
 	
 				//		Change kind of Type returned by Model. Players with 'Unknown' Type are treated as 
 				//		generic devices. 
-				return (type == DeviceType.Unknown) && CommonAPIs.IsGenericDevice (ID) ? DeviceType.GenericDevice : type;
+				return (type == DeviceType.Unknown) && ZennoLix.Sign.Utility.CommonAPIs.IsGenericDevice (ID) ? DeviceType.GenericDevice : type;
 			} 
 		}
 		public string GetProperty (PropertyType pt) {

@@ -409,7 +409,7 @@ namespace ZennoLix.Sign.Manager
 							RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_ElementRectangle(itemId, eleContent.Rect));
 						}
 
-						RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(itemId, eleContent.Display == Model.ELEMENT_DISPLAY_OPTION.On ? Task_Set_Display.DisplayType.SHOW : Task_Set_Display.DisplayType.HIDE));
+						RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(itemId, eleContent.Display == ElementBaseInfo.Visibility.display ? Task_Set_Display.DisplayType.inline : Task_Set_Display.DisplayType.none));
 					}
 
 					switch (eleContent.ElementType)
@@ -443,7 +443,7 @@ namespace ZennoLix.Sign.Manager
 							break;
 						case Model.ELEMENT_TYPE.Logo:
 							{
-								RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(itemId, info.Presentation.IsLogoEnabled ? Task_Set_Display.DisplayType.SHOW : Task_Set_Display.DisplayType.HIDE));
+								RenderEngineWrapper.DoTask(info.Presentation.UUID, new Task_Set_Display(itemId, info.Presentation.IsLogoEnabled ? Task_Set_Display.DisplayType.inline : Task_Set_Display.DisplayType.none));
 
 								Uri image = null;
 								Color colorbackground;

@@ -3,10 +3,7 @@ using System.Xml;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
-using ZennoLix.Sign.Core;
-using ZennoLix.Sign.Mgr;
 using ZennoLix.Sign.Utility;
-using MgrLib;
 using System.IO.Compression;
 using System.Windows;
 using System.Collections.Concurrent;
@@ -85,15 +82,27 @@ namespace ZennoLix.Sign.Manager
     /// </summary>
     public class PlaylistChangedUpdateTypeArgs
     {
+        /// <summary>
+        /// With PlaylistChangedMode.Update: Rename (content: the new name), PlayerAdd/PlayerRemove
+        /// and CloudPlayerAdd/CloudPlayerRemove (content: the player id), PropertyChange (content:
+        /// the property name), All (everything may have changed) and ContentChanged (content: the
+        /// name of the changed property). With CloudPlaylistChangedContent: LocalEdit,
+        /// LoadFromLocalRepository, NewVersionOfCloudPlaylist and NewVersionOfMarkedVerParam.
+        /// </summary>
         public enum UpdateMode
         {
             Rename,
             PlayerAdd,
             PlayerRemove,
-            CloudContentUpdate,
             CloudPlayerAdd,
             CloudPlayerRemove,
-            PropertyChange
+            PropertyChange,
+            All,
+            ContentChanged,
+            LocalEdit,
+            LoadFromLocalRepository,
+            NewVersionOfCloudPlaylist,
+            NewVersionOfMarkedVerParam
         }
         public UpdateMode UpdateType { get; private set; }
         public object Content { get; set; }

@@ -220,7 +220,7 @@ namespace ZennoLix.Sign.Manager
                         // crop, using the stretch scale setting, and then recursing. The caller's
                         // item is not changed. If the scale setting fails, the plain zone
                         // rectangle is returned.
-                        case FillOption.Strech:
+                        case FillOption.Stretch:
                             ImagePlayitem pi = item.Clone() as ImagePlayitem;
                             pi.FillOption = FillOption.Crop;
                             if (GetImageScaleSetting(strID, FitOption.Stretch, ref pi))
@@ -1078,7 +1078,7 @@ namespace ZennoLix.Sign.Manager
                 return;
             }
 
-            _parser.DoTask(new Task_Set_Visibility(id, visible ? Task_Set_Visibility.VisibilityType.visible : Task_Set_Visibility.VisibilityType.hidden));
+            _parser.DoTask(new Task_Set_Visibility(id, visible ? Task_Set_Visibility.VisibilityType.Visible : Task_Set_Visibility.VisibilityType.Hidden));
         }
 
         public List<Type> GetSupportedPlayloopItemType(string zoneID, TemplateSpecialType specialType)
@@ -1731,7 +1731,7 @@ namespace ZennoLix.Sign.Manager
                 switch (pi.FillOption)
                 {
                     case FillOption.Fit:
-                    case FillOption.Strech:
+                    case FillOption.Stretch:
                         previewimage = _get_fill_strech_image(rect, new Uri(pi.LocalFilePath), pi.FillOption, specialType);
                         break;
                     case FillOption.Crop:
@@ -1815,7 +1815,7 @@ namespace ZennoLix.Sign.Manager
                 case FillOption.Fit:
                     previewimage = ResourcePool.GetInstance().GetFitImage(srcUri, rect.Size, specialType);
                     break;
-                case FillOption.Strech:
+                case FillOption.Stretch:
                     previewimage = ResourcePool.GetInstance().GetStrechImage(srcUri, rect.Size, specialType);
                     break;
             }

@@ -58,7 +58,7 @@ namespace ZennoLix.Sign.Manager
     {
         public enum TemplateChangedType
         {
-            Add,Update,Delete
+            Added,Modified,Deleted
         }
         public Guid TemplateID { get; internal set; }
         public TemplateChangedType ChangedType { get; internal set; }
@@ -79,6 +79,7 @@ namespace ZennoLix.Sign.Manager
         public bool IsLoaded { get; private set; }
 
         private System.Threading.CancellationTokenSource _cancelSrc = new System.Threading.CancellationTokenSource();
+        private Task _loadTask;
         private System.IO.FileSystemWatcher _userTemplateWatcher;
 
         private ConcurrentDictionary<Guid, Model.TaskFileInfo> _listTemplates = new ConcurrentDictionary<Guid, Model.TaskFileInfo>();
@@ -134,9 +135,9 @@ namespace ZennoLix.Sign.Manager
             if (IsLoaded == false)
             {
                 _cancelSrc.Cancel();
-                // IsLoaded is set only when the load finishes without a fault; if it faults or
-                // never starts, this wait does not end.
-                SpinWait.SpinUntil(() => IsLoaded);
+                // IsLoaded is set only when the load finishes without a fault, so the wait also
+                // ends once the load task is over, or when no load was started.
+                SpinWait.SpinUntil(() => IsLoaded || _loadTask == null || _loadTask.IsCompleted);
             }
             if (this._userTemplateWatcher != null)
             {
@@ -225,8 +226,8 @@ namespace ZennoLix.Sign.Manager
                                         TemplateChanged(this, new TemplateChangedEventArgs()
                                         {
                                             TemplateID = newTempInfo.UUID,
-                                            ChangedType = newTemplate ? TemplateChangedEventArgs.TemplateChangedType.Add :
-                                                                        TemplateChangedEventArgs.TemplateChangedType.Update
+                                            ChangedType = newTemplate ? TemplateChangedEventArgs.TemplateChangedType.Added :
+                                                                        TemplateChangedEventArgs.TemplateChangedType.Modified
                                         });
                                     }
                                 }
@@ -253,7 +254,7 @@ namespace ZennoLix.Sign.Manager
                                     TemplateChanged(this, new TemplateChangedEventArgs()
                                     {
                                         TemplateID = id,
-                                        ChangedType = TemplateChangedEventArgs.TemplateChangedType.Delete
+                                        ChangedType = TemplateChangedEventArgs.TemplateChangedType.Deleted
                                     });
                                 } 
                             }
@@ -280,7 +281,7 @@ namespace ZennoLix.Sign.Manager
             {
                 // Loading runs on a background task; the token is handed in as state so the loop
                 // can stop early.
-                Task.Factory.StartNew((o) =>
+                _loadTask = Task.Factory.StartNew((o) =>
                 {
                     var cancelToken = ((System.Threading.CancellationToken)o);
                     var sys_dir_info = new DirectoryInfo(Settings.GetInstance().SysTemplateDir);

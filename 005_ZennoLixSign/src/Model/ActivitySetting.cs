@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Xml.Serialization;
 using ZennoLix.Utility;
-using ZennoLix.Web;
 using ZennoLix.Sign.Utility;
 
 namespace ZennoLix.Sign.Model

@@ -9,17 +9,10 @@ using Wpf = System.Windows;
 using ZennoLix.Weblib;
 using ZennoLix.Weblib.CloudServer;
 using ZennoLix.Weblib.Manager;
-using ZennoLix.Sign.Dialog;
 using ZennoLix.Sign.Manager;
-using ZennoLix.Sign.Settings;
-using ZennoLix.Sign.Cloud;
-using ZennoLix.Sign.History;
-using ZennoLix.Sign.Timeline;
 using ZennoLix.Sign.Player;
 using ZennoLix.Sign.Utility;
-using ZennoLix.Sign.Localization;
-using ZennoLix.Sign.FileFormat;
-using ZennoLix.Sign.FileType;
+using CommonAPIs = ZennoLix.Sign.Utility.CommonAPIs;
 
 
 namespace ZennoLix.Sign.Model
@@ -101,7 +94,7 @@ namespace ZennoLix.Sign.Model
                 {
                     // The cloud thumbnail cache is preferred; the loaded playlist's own thumbnail
                     // is the fallback.
-                    var cacheFile = ResourcePool.GetInstance().GetCloudServerUrlCacheFile(CloudContent.ThumbnailUrl);
+                    var cacheFile = ResourcePool.GetInstance().GetCloudServerUrlCacheFile(new Uri(CloudContent.ThumbnailUrl));
                     if (cacheFile != null)
                     {
                         uri = new Uri(cacheFile.LocalFilePath);
@@ -193,8 +186,8 @@ namespace ZennoLix.Sign.Model
                     try
                     {
                         var targetDir = Path.Combine(ZennoLix.Sign.Manager.Settings.GetInstance().DataDir,
-                                                     ZennoLix.Sign.TaskFileInfo.STR_UNZIP_DIR,
-                                                     ZennoLix.Sign.TaskFileInfo.STR_USERUNZIP);
+                                                     TaskFileInfo.STR_UNZIP_DIR,
+                                                     TaskFileInfo.STR_USERUNZIP);
                         // Download failures that throw are swallowed and fall through to loading
                         // whatever files are present; only a false return aborts.
                         if (!CloudContentManager.GetInstance().DownloadContent(CloudContent.ServerID, CloudContent.ContentID, targetDir, CommonAPIs.ConvertToZennoLixID, _cancelToken.Token))
@@ -212,7 +205,7 @@ namespace ZennoLix.Sign.Model
 
                 //3. 读取播片表文件
                 if (RealPlaylist.UpdatedKey != CloudContent.UpdateKey)
-                    return !RealPlaylist.Load(until_all_file_exist: true).IsFault;
+                    return !RealPlaylist.Load(loadContent: true).IsFault;
                 else if (RealPlaylist.Content == null)
                     return RealPlaylist.LoadContent();
             }
@@ -407,7 +400,7 @@ namespace ZennoLix.Sign.Model
         {
             // Only the thumbnail URL of this content raises ThumbnailChanged, with this proxy as
             // sender.
-            if (e.Url == CloudContent.ThumbnailUrl && ThumbnailChanged != null)
+            if (CloudContent.ThumbnailUrl != null && e.Url == new Uri(CloudContent.ThumbnailUrl) && ThumbnailChanged != null)
                 ThumbnailChanged(this, ID);
         }
 

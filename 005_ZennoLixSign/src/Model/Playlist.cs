@@ -15,6 +15,7 @@ using System.Windows.Media;
 using System.Xml;
 using System.Xml.Linq;
 using ZipFile = System.IO.Compression.ZipFile;
+using File = System.IO.File;
 using ZennoLixID = ZennoLix.Utility.Id;
 
 namespace ZennoLix.Sign.Model
@@ -393,7 +394,7 @@ namespace ZennoLix.Sign.Model
             // A thumbnail-only change raises ThumbnailChanged without marking the content changed;
             // every other notification marks it changed and so renews the update key on the next
             // save.
-            if (param is IPresentationDataChanged && (param as IPresentationDataChanged).ChangedType == ZENNOLIX_DATA_CHANGED_TYPE.THUMBNAIL) // thumbnail changed(only)
+            if (param is IPresentationDataChanged && (param as IPresentationDataChanged).ChangedType == ChangedType.Thumbnail) // thumbnail changed(only)
             {
                 if (ThumbnailChanged != null)
                 {
@@ -715,9 +716,13 @@ namespace ZennoLix.Sign.Model
             DefaultActivitySetting actsetting = new DefaultActivitySetting();
             Composite acts = new Composite();
             acts.Attach(this);
-            // Version 1.0.0 puts the presentation straight into the slide with no activity
-            // wrapper, so actsetting above is never used.
-            acts.Add(new SlideSetting { Content = presentation });
+            // Version 1.0.0 keeps one presentation per time slot; it becomes the default activity
+            // of the slot's only slide.
+            actsetting.Content = presentation;
+            Composite tmp = new Composite();
+            tmp.Attach(this);
+            tmp.Add(actsetting);
+            acts.Add(new SlideSetting { Content = tmp });
             timesetting.Content = acts;
             return CommonResult.Success();
         }
@@ -873,9 +878,7 @@ namespace ZennoLix.Sign.Model
                             SlideSetting newSSub = sSub.Duplicate();
 
                             Composite cSub = new Composite();
-                            // c is attached again here while cSub is never attached to this
-                            // playlist.
-                            c.Attach(pl);
+                            cSub.Attach(pl);
                             newSSub.Content = cSub;
 
                             for (int k = 0; k < sSub.Content.ChildCount; k++)
@@ -986,7 +989,7 @@ namespace ZennoLix.Sign.Model
                             SlideSetting new_sSub = sSub.Clone() as SlideSetting;
 
                             Composite cSub = new Composite();
-                            c.Attach(pl);
+                            cSub.Attach(pl);
                             new_sSub.Content = cSub;
 
                             for (int k = 0; k < sSub.Content.ChildCount; k++)
@@ -1728,7 +1731,7 @@ namespace ZennoLix.Sign.Model
             string playlistFolderName = this.GetPlaylistCacheFolderName();
             if ( !string.IsNullOrEmpty( folderName ) && !string.IsNullOrEmpty(playlistFolderName) )
             {
-                return Path.Combine( Settings.GetInstance().DataDir, TaskFileInfo.STR_UNZIP_DIR, TaskFileInfo.STR_USERUNZIP, playlistFolderName, folderName );
+                return Path.Combine( Manager.Settings.GetInstance().DataDir, TaskFileInfo.STR_UNZIP_DIR, TaskFileInfo.STR_USERUNZIP, playlistFolderName, folderName );
             }
             return string.Empty;
         }

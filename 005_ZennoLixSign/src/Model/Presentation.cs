@@ -12,6 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
+using CommonAPIs = ZennoLix.Weblib.CommonAPIs;
 
 namespace ZennoLix.Sign.Model
 {
@@ -219,7 +220,7 @@ namespace ZennoLix.Sign.Model
 			}
 		}
 
-        Uri CachedImageRootPath { get { return new Uri(Path.Combine(Settings.GetInstance().TmpPath, STR_CACHE_IMAGE, UUID.ToString())); } }
+        Uri CachedImageRootPath { get { return new Uri(Path.Combine(Manager.Settings.GetInstance().TmpPath, STR_CACHE_IMAGE, UUID.ToString())); } }
 
         public string BgmID { get { return ID_BGM; } }
 
@@ -1655,7 +1656,7 @@ namespace ZennoLix.Sign.Model
                         // A hidden dynamic element has both its content node and its position node
                         // removed. Its content is then no longer saved, and the template default
                         // applies on the next load.
-                        if (ElementBaseInfo.Visibility.Hide == info.Display)
+                        if (ElementBaseInfo.Visibility.hidden == info.Display)
                         {
                             // A node that was just created has no parent yet, so it must not be
                             // removed from data.

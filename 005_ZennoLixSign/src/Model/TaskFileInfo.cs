@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using ZennoLix.Utility;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Utility;
+using File = System.IO.File;
 
 namespace ZennoLix.Sign.Model
 {
@@ -110,7 +111,7 @@ namespace ZennoLix.Sign.Model
          if (null == s_CacheSysTaskUnzipDir)
             _create_cache_sys_task_unzip_dir();
 
-         var unzipRootDir = System.IO.Path.Combine(Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_SYSUNZIP);
+         var unzipRootDir = System.IO.Path.Combine(Manager.Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_SYSUNZIP);
          var taskInfo = new TaskFileInfo();
          var result = taskInfo._loadTask(strTaskFilePath, unzipRootDir, TaskFileInfo.TaskType.SYSLOC);
          if (result.IsFault)
@@ -128,7 +129,7 @@ namespace ZennoLix.Sign.Model
       private static void _create_cache_user_task_unzip_dir()
       {
          s_CacheUserTaskUnzipDir = new Dictionary<string,bool>();
-         var dir  = Path.Combine(Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_USERUNZIP);
+         var dir  = Path.Combine(Manager.Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_USERUNZIP);
          var dirInfo = new DirectoryInfo(dir);
          if (!dirInfo.Exists)
             return;
@@ -143,7 +144,7 @@ namespace ZennoLix.Sign.Model
       private static void _create_cache_sys_task_unzip_dir()
       {
          s_CacheSysTaskUnzipDir = new Dictionary<string,bool>();
-         var dir  = Path.Combine(Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_SYSUNZIP);
+         var dir  = Path.Combine(Manager.Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_SYSUNZIP);
          var dirInfo = new DirectoryInfo(dir);
          if (!dirInfo.Exists)
             return;
@@ -167,7 +168,7 @@ namespace ZennoLix.Sign.Model
          if (null == s_CacheUserTaskUnzipDir)
             _create_cache_user_task_unzip_dir();
 
-         var unzipRootDir = Path.Combine(Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_USERUNZIP, parentRootID);
+         var unzipRootDir = Path.Combine(Manager.Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_USERUNZIP, parentRootID);
          var taskInfo = new TaskFileInfo();
          var result = taskInfo._loadTask(strTaskFilePath, unzipRootDir, TaskFileInfo.TaskType.USER);
          if (result.IsFault)
@@ -190,7 +191,7 @@ namespace ZennoLix.Sign.Model
          if (null == s_CacheUserTaskUnzipDir)
             _create_cache_user_task_unzip_dir();
 
-         string[] unzipPath = new string[] { Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_USERUNZIP, CommonAPIs.ConvertToZennoLixID(parentRootID), CommonAPIs.ConvertToZennoLixID(taskID) };
+         string[] unzipPath = new string[] { Manager.Settings.GetInstance().DataDir, STR_UNZIP_DIR, STR_USERUNZIP, CommonAPIs.ConvertToZennoLixID(parentRootID), CommonAPIs.ConvertToZennoLixID(taskID) };
          var path = Path.Combine(unzipPath);
 
          // Path or IO errors are returned as the message instead of propagating.

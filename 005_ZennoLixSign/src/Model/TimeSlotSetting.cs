@@ -1,5 +1,4 @@
 using ZennoLix.Sign.Utility;
-using mgrlib;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -377,36 +376,10 @@ namespace ZennoLix.Sign.Model
             }
         }
 
-        public struct struActTimes
-        {
-            public struActTimes(bool allTimes, TimeSpan beginTime, TimeSpan endTime) : this()
-            {
-                AllTimes = allTimes;
-                BeginTime = beginTime;
-                EndTime = endTime;
-            }
-
-            public bool AllTimes { get; set; }
-            public TimeSpan BeginTime { get; set; }
-            public TimeSpan EndTime { get; set; }
-        }
-
         /// <summary>
         /// // 固定時間播放之起始時間設定。
         /// </summary>
         public struActTimes ActTimes { get { return m_ActTimes; } set { _assign_datamember_value(ref m_ActTimes, ref value); } }
-
-        public struct struActDates
-        {
-            public struActDates(DateTime beginDate, DateTime endDate) : this()
-            {
-                BeginDate = beginDate;
-                EndDate = endDate;
-            }
-
-            public DateTime BeginDate { get; set; }
-            public DateTime EndDate { get; set; }
-        }
 
         /// <summary>
         /// 用於指定播放的起訖日期設定。

@@ -67,7 +67,7 @@ namespace ZennoLix.Sign.Model
                 FileInfo fiSub = new FileInfo(wgt.WidgetFilePath.LocalPath);
 
                 // Create tmp path
-                string tmpDirFullpath = Path.Combine(Settings.GetInstance().TmpPath, new DirectoryInfo(wgt.ContentDir).Name + DateTime.Now.TimeOfDay.Ticks.ToString());
+                string tmpDirFullpath = Path.Combine(Manager.Settings.GetInstance().TmpPath, new DirectoryInfo(wgt.ContentDir).Name + DateTime.Now.TimeOfDay.Ticks.ToString());
                 if (Directory.Exists(tmpDirFullpath))
                     DirectoryIO.Delete(tmpDirFullpath);
 
@@ -184,7 +184,7 @@ namespace ZennoLix.Sign.Model
         // 解壓縮
         private bool _unzip_widget_file()
         {
-            string path = Path.Combine(Settings.GetInstance().TmpPath, WidgetFile.DIR_WIDGET);
+            string path = Path.Combine(Manager.Settings.GetInstance().TmpPath, WidgetFile.DIR_WIDGET);
             // 若指定工作目錄不存在則建立之
             if (false == Directory.Exists(path)) Directory.CreateDirectory(path);
             

@@ -244,7 +244,7 @@ namespace ZennoLix.Sign.RS232
             _savedProtocols.Remove(protocolName);
         }
         /// <summary>
-        /// Merges protocols from Defaults\RS232.builtIn.specific.xml beside the assembly; a missing
+        /// Merges protocols from Defaults/RS232.builtIn.specific.xml beside the assembly; a missing
         /// or unreadable file leaves the dictionary unchanged.
         /// </summary>
         private void AddBuiltInProtocol(String productName)
@@ -256,7 +256,7 @@ namespace ZennoLix.Sign.RS232
             {
                 // CodeBase is a file URI, so the path is unescaped before taking its directory.
                 UriBuilder canonicalDir = new UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
-                String settingPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Uri.UnescapeDataString(canonicalDir.Path)), "Defaults\\RS232.builtIn.specific.xml");
+                String settingPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Uri.UnescapeDataString(canonicalDir.Path)), "Defaults", "RS232.builtIn.specific.xml");
                 if (!File.Exists(settingPath))
                 {
                     return;

@@ -154,10 +154,11 @@ namespace ZennoLix.Sign.RS232
         // 深層複製 IClonable 實作
         public Object Clone()
         {
-            // Name is not copied, so the clone keeps Name null. Commands are rebuilt only through
-            // the two screen-power properties, so any other category is lost.
+            // Commands are rebuilt only through the two screen-power properties, so any other
+            // category is lost.
             RS232Protocol clone = new RS232Protocol()
             {
+                Name = this.Name,
                 DisplayName = this.DisplayName,
                 IsBuiltIn = this.IsBuiltIn,
 

@@ -248,8 +248,8 @@ namespace SAUpdater
          }
          try
          {
-            // check to make sure that the computer is connected to the internet
-            System.Net.Dns.GetHostEntry("www.google.com");
+            // check to make sure that the computer reaches the network of the update server
+            System.Net.Dns.GetHostEntry(new Uri(UpdateServerLocation).Host);
          }
          catch (SocketException)
          {

@@ -148,7 +148,7 @@ namespace ZennoLix.Sign.Translator
         {
             get
             {
-                var path = Path.Combine(Settings.GetInstance().TmpPath,
+                var path = Path.Combine(Manager.Settings.GetInstance().TmpPath,
                     PlaylistTranslatorConstant.EXPORT_ROOT_DIR_NAME,
                     Source.ID.ToString(),
                     DateTime.Now.ToString("yyyyMMddHHmmss"),
@@ -793,9 +793,9 @@ namespace ZennoLix.Sign.Translator
             }
             else
             {
-                if (Settings.GetInstance().SupportFeature.Lightbar == Setting.FeatureSupportFlag.Support)
+                if (Manager.Settings.GetInstance().SupportFeature.Lightbar == Manager.Setting.FeatureSupportFlag.Support)
                 {
-                    if (this.Source.LEDMode == LEDControlMode.Normal)
+                    if (this.Source.LEDMode == LEDMode.ByPlaylist)
                     {
                         if (this.Source.LEDPlaylistMode == LEDPlaylistMode.Static)
                         {
@@ -805,7 +805,7 @@ namespace ZennoLix.Sign.Translator
                                 _smil.LED_Playlist.Add(Smil_API_LightControl.CreateStaticLightbar(Source.LEDStaticColorText, true));
                         }
 
-                        // In normal mode the LED playlist starts at 0 and never ends; in any other
+                        // In ByPlaylist mode the LED playlist starts at 0 and never ends; in any other
                         // playlist mode it gets no light control here.
                         _smil.LED_Playlist.Duration = Smil_DurationType.Indefinite;
                         _smil.LED_Playlist.Begin.Add(0);

@@ -10,24 +10,16 @@ using System.Windows.Media;
 using System.Security.Cryptography;
 
 using ZennoLix.Utility;
-using ZennoLix.Media.Video;
 
 using ZennoLix.Sign.Manager;
-using ZennoLix.Sign.Manager.PlaylistLoop;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
-using ZennoLix.Sign.Model.Templates;
-
-using ZennoLix.Sign.Device.SerialPort;
 
 using ZennoLix.Sign.Translator.Smil;
-using ZennoLix.Sign.Translator.Smil.Schema;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
 using ZennoLix.Sign.Translator.Smil.Element.TimeContainerElement;
 using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Translator.Smil.Element;
-using ZennoLix.Sign.Translator.Smil.Element.TransitionElement;
-using ZennoLix.Sign.Translator.Smil.Animate;
 using ZennoLix.Sign.Translator.Smil.API;
 
 using ZennoLix.Sign.RS232;
@@ -95,11 +87,11 @@ namespace ZennoLix.Sign.Translator
 							}
 							else
 							{
-								element_timeslot.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.IndefiniteValue));
+								element_timeslot.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.Indefinite));
 							}
 
 							element_timeslot.RepeatCount = Smil_RepeatCountType.None;
-							element_timeslot.Duration = Smil_DurationType.IndefiniteValue;
+							element_timeslot.Duration = Smil_DurationType.Indefinite;
 
 						}
 					}
@@ -123,7 +115,7 @@ namespace ZennoLix.Sign.Translator
 										}
 										else
 										{
-											element_timeslot.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.IndefiniteValue));
+											element_timeslot.Add(Smil_API_ScreenPowerControl.CreateDefaultScreenOff(Smil_DurationType.Indefinite));
 										}
 
 										element_timeslot.RepeatCount = Smil_RepeatCountType.None;
@@ -131,7 +123,7 @@ namespace ZennoLix.Sign.Translator
 										//time slot is in the last slide, and duration is zero.
 										if (ss.Duration == -1)
 										{
-											element_timeslot.Duration = Smil_DurationType.IndefiniteValue;
+											element_timeslot.Duration = Smil_DurationType.Indefinite;
 										}
 										else
 										{
@@ -366,7 +358,7 @@ namespace ZennoLix.Sign.Translator
 
 			// The default behavior plays the content once. Any other behavior loops it until the
 			// trigger ends.
-			if (act.Behavior == default(InteractivityBehavior))
+			if (act.Behavior == default(PlaybackBehavior))
 			{
 				element_act_content.RepeatCount = 1;
 			}
@@ -412,7 +404,7 @@ namespace ZennoLix.Sign.Translator
 			// -1 means the slide runs indefinitely, as with the screen-off case in _translate.
 			if (slide.Duration == -1)
 			{
-				ele_slide_default.Duration = Smil_DurationType.IndefiniteValue;
+				ele_slide_default.Duration = Smil_DurationType.Indefinite;
 			}
 			else
 			{
@@ -577,7 +569,7 @@ namespace ZennoLix.Sign.Translator
 							#region Playloop
 							if (elementPos != Rectangle.Empty)
 							{
-								if (t_ElementBaseInfo.Display != ElementBaseInfo.Visibility.Hide)
+								if (t_ElementBaseInfo.Display != ElementBaseInfo.Visibility.hidden)
 								{
 									// This is integer division, so the scale factor is truncated.
 									// For example, a 1920-wide root layout with a 960-wide
@@ -634,7 +626,7 @@ namespace ZennoLix.Sign.Translator
 							bool bNeedBlackBg = false;
 							bool bNeedEmptySmilSeqAtPlayloop = false;
 
-							bool bLight = (Settings.GetInstance().SupportFeature.Lightbar == Setting.FeatureSupportFlag.Support) &&
+							bool bLight = (Manager.Settings.GetInstance().SupportFeature.Lightbar == Manager.Setting.FeatureSupportFlag.Support) &&
 								Source.IsLEDEnable &&
 								Source.LEDMode == LEDMode.ByContent &&
 								element_id.Equals(presentation.LEDControlZoneID, StringComparison.OrdinalIgnoreCase);
@@ -663,7 +655,7 @@ namespace ZennoLix.Sign.Translator
 								{
 									if (need_assign_duration)
 									{
-										media_list.MediaSmil.Duration = Smil_DurationType.IndefiniteValue;
+										media_list.MediaSmil.Duration = Smil_DurationType.Indefinite;
 									}
 
 									#region LED
@@ -676,7 +668,7 @@ namespace ZennoLix.Sign.Translator
 										// An indefinite par would never end by itself, so it is
 										// tied to the end of its media element. Otherwise the
 										// lightbar child would keep it alive past the media.
-										if (media_list.MediaSmil.Duration == Smil_DurationType.IndefiniteValue)
+										if (media_list.MediaSmil.Duration == Smil_DurationType.Indefinite)
 											par.End.Add(new Smil_TimingItem_Event(media_list.MediaSmil.ID,
 												Smil_TimingItem_Event.Smil_TimingItem_EventType.End));
 
@@ -783,7 +775,7 @@ namespace ZennoLix.Sign.Translator
 							if (bNeedBlackBg)
 							{
 								Uri img_uri = new Uri(
-									System.IO.Path.Combine(Settings.GetInstance().SignLibDataDir, "images", "blackbox.jpg"));
+									System.IO.Path.Combine(Manager.Settings.GetInstance().SignLibDataDir, "images", "blackbox.jpg"));
 
 								FileInfo fi = new FileInfo(img_uri.LocalPath);
 								if (!fi.Exists)

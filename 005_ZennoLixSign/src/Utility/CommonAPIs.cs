@@ -36,7 +36,7 @@ namespace ZennoLix.Sign.Utility
         /// Returns true even when no video stream is found, leaving the size at 0x0; only a probe
         /// exception gives false.
         /// </summary>
-        public static bool GetVideoResolution(string video_path, out Size videoSize)
+        public static bool GetVideoResolution(string video_path, ref Size videoSize)
         {
             videoSize = new Size();
             int width = 0, height = 0;
@@ -230,16 +230,16 @@ namespace ZennoLix.Sign.Utility
 			return tb;
 		}
 
-		public static BitmapImage GetBitmapImage(Uri filepath, int DecodeWidth = 0)
+		public static BitmapImage GetBitmapImage(this Uri filepath, int sizes = 0)
 		{
 			BitmapImage bi = new BitmapImage();
 			bi.BeginInit();
 			bi.UriSource = filepath;
 			bi.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
 			bi.CacheOption = BitmapCacheOption.OnLoad;
-			if (DecodeWidth != 0)
+			if (sizes != 0)
 			{
-				bi.DecodePixelWidth = DecodeWidth;
+				bi.DecodePixelWidth = sizes;
 			}
 			bi.EndInit();
 
@@ -513,7 +513,7 @@ namespace ZennoLix.Sign.Utility
 		/// Turns page numbers into text such as [1,2,3,5,7,8] giving "1-3, 5, 7-8"; duplicates are
 		/// removed and order does not matter.
 		/// </summary>
-		public static string ConvertToRangeExpansion(List<int> integers)
+		public static string ConvertToRangeExpansion(this List<int> integers)
 		{
 			var unique_integers = integers.Distinct().ToList();
 			unique_integers.Sort();
@@ -890,7 +890,7 @@ namespace ZennoLix.Sign.Utility
 			return true;
 		}
 
-		public static string ConvertToZennoLixID(Guid id)
+		public static string ConvertToZennoLixID(this Guid id)
 		{
 			if (id == Guid.Empty)
 				throw new ArgumentException("Not support empty guid");

@@ -70,7 +70,7 @@ namespace ZennoLix.Sign.Utility
                 // bytes.
                 _handle = System.Runtime.InteropServices.Marshal.AllocHGlobal(_count * size);
 
-                int pos = (int)_handle;
+                long pos = _handle.ToInt64();
                 foreach (Recipient recipient in outer)
                 {
                     // fDeleteOld is false because freshly allocated memory holds no earlier
@@ -92,7 +92,7 @@ namespace ZennoLix.Sign.Utility
                 {
                     Type recipDescType = typeof(MapiMailMessage.MAPIHelperInterop.MapiRecipDesc);
                     int size = System.Runtime.InteropServices.Marshal.SizeOf(recipDescType);
-                    int pos = (int)_handle;
+                    long pos = _handle.ToInt64();
                     // DestroyStructure frees the memory that StructureToPtr allocated for each
                     // entry's fields, so it must run before the block itself is freed.
                     for (int i = 0; i < _count; i++)

@@ -9,7 +9,7 @@ namespace ZennoLix.Sign.Utility
         /// Returns the nearest visual ancestor of type T, never the child itself, or null at the
         /// root.
         /// </summary>
-        public static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindVisualParent<T>(this DependencyObject child) where T : DependencyObject
         {
             //get parent item
             DependencyObject parentObject = VisualTreeHelper.GetParent(child);

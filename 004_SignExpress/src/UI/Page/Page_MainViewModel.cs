@@ -11,22 +11,18 @@ using GongSolutions.Wpf.DragDrop;
 using ZennoLix.Panda.Controls;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
-using ZennoLix.Sign.Params;
 using ZennoLix.Sign.Synchronizer;
 using ZennoLix.Sign.UI.Utility;
 using ZennoLix.Sign.Utility;
 using ZennoLix.Weblib;
 using ZennoLix.Weblib.CloudServer;
-using SignExpress.UI.File;
 using SignExpress.UI.Utility.Adapter;
-using SignExpress.UI.Widget;
 using DataFormats = System.Windows.DataFormats;
 using DragEventArgs = System.Windows.DragEventArgs;
-using FileSystemTree = SignExpress.UI.Utility.FileSystemTree;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using MessageBox = ZennoLix.Panda.Controls.MessageBox;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 using PlaylistInfo = SignExpress.UI.Utility.Adapter.PlaylistInfo;
-using WidgetData = SignExpress.UI.Utility.WidgetData;
 
 namespace SignExpress.UI.Page
 {
@@ -533,7 +529,7 @@ namespace SignExpress.UI.Page
                         }
                     }
                     
-                    if (args.Mode == PlayerChangeMode.Search)
+                    if (args.Mode == PlayerChangeMode.Add)
                     {
                         var player = NotAssociatedDevices.FirstOrDefault(i => i.Uuid.Equals(args.Status.ID));
                         if (null == player)
@@ -549,7 +545,7 @@ namespace SignExpress.UI.Page
                                 FunctionalComparer<Device>.Create((x, y) => x.Name.CompareTo(y.Name)));
                         }
                     }
-                    else if (args.Mode == PlayerChangeMode.Verify)
+                    else if (args.Mode == PlayerChangeMode.Update)
                     {
                         var player = NotAssociatedDevices.FirstOrDefault(i => i.Uuid.Equals(args.Status.ID));
                         if (null != player)
@@ -874,7 +870,7 @@ namespace SignExpress.UI.Page
             
             if (PlaylistChanged != null)
             {
-                PlaylistChanged(this, new MainPagePlaylistChangeEventArgs(PlaylistChangedMode.Insert));
+                PlaylistChanged(this, new MainPagePlaylistChangeEventArgs(PlaylistChangedMode.Add));
             }
         }
 
@@ -890,7 +886,7 @@ namespace SignExpress.UI.Page
                     Playlists.Remove(info);
                     if (PlaylistChanged != null)
                     {
-                        PlaylistChanged(this, new MainPagePlaylistChangeEventArgs(PlaylistChangedMode.Delete));
+                        PlaylistChanged(this, new MainPagePlaylistChangeEventArgs(PlaylistChangedMode.Remove));
                     }
                 }
             }
@@ -947,7 +943,7 @@ namespace SignExpress.UI.Page
         #region Handler.Manager
 
         /// <summary>
-        /// An empty ID and modes other than Insert and Delete are ignored. The new playlist is read
+        /// An empty ID and modes other than Add and Remove are ignored. The new playlist is read
         /// on the event's thread, and only the UI change is queued.
         /// </summary>
         private void PlaylistManager_StatusChanged(object sender, PlaylistChangedEventArgs e)
@@ -956,7 +952,7 @@ namespace SignExpress.UI.Page
 
             switch (e.Mode)
             {
-                case PlaylistChangedMode.Insert:
+                case PlaylistChangedMode.Add:
                     var newPlaylist = ManagerService.PlaylistManager.GetPlaylist(e.PlaylistID);
                     if (null != newPlaylist)
                     {
@@ -966,7 +962,7 @@ namespace SignExpress.UI.Page
                         }));
                     }
                     break;
-                case PlaylistChangedMode.Delete:
+                case PlaylistChangedMode.Remove:
                     Application.Current.Dispatcher.BeginInvoke(
                         new Action<Guid>(_remove_ui_playlistinfo), e.PlaylistID);
                     break;

@@ -1,11 +1,5 @@
 using ZennoLix.Sign;
 using ZennoLix.Sign.Player;
-using ZennoLix.Types.Display;
-using ZennoLix.Types.Player;
-using ZennoLix.Types.Rotation;
-using SignExpress.UI.Dialog;
-using SignExpress.UI.Messager;
-using SignExpress.UI.Model;
 using SignExpress.UI.Utility;
 using System;
 using System.Collections.Generic;
@@ -37,6 +31,13 @@ namespace SignExpress.UI.Page
 
       public void CanExecute(ref CommandExcuteArgs args, CommandType command)
       {
+         // SetConfig sends this page's settings to the selected players.
+         if(command == CommandType.SetConfig)
+         {
+            var vm = this.DataContext as PlayerConfigViewModel;
+            args.handled = true;
+            args.result = vm != null && vm.CanApply;
+         }
       }
 
       public bool ConfirmSwitch(enumPage nextPage)
@@ -46,6 +47,28 @@ namespace SignExpress.UI.Page
 
       public void Execute(ref CommandExcuteArgs args, CommandType command)
       {
+         if(command == CommandType.SetConfig)
+         {
+            var vm = this.DataContext as PlayerConfigViewModel;
+            if(vm != null)
+            {
+               vm.Apply();
+            }
+            args.handled = true;
+         }
+      }
+
+      /// <summary>
+      /// The reboot time is kept as hh:mm:ss.
+      /// </summary>
+      private void timeScheduleReboot_ValueChange(object sender, RoutedEventArgs e)
+      {
+         var vm = this.DataContext as PlayerConfigViewModel;
+         var args = e as ZennoLix.Sign.UI.Controls.TimePickerValueChangeEventArgs;
+         if(vm != null && args != null && args.NewTime.HasValue)
+         {
+            vm.ScheduleRebootTime = args.NewTime.Value.ToString(@"hh\:mm\:ss");
+         }
       }
 
       public void Refresh()
@@ -170,10 +193,10 @@ namespace SignExpress.UI.Page
             switch(_nwtype)
             {
             case NetworkType.Ethernet:
-               value = _callback_get_property_value(PropertyType.TYPE_DHCP_ENABLED_WIRED);
+               value = _callback_get_property_value(PropertyType.Ethernet_DHCP_Enabled);
                break;
             case NetworkType.Wifi:
-               value = _callback_get_property_value(PropertyType.TYPE_DHCP_ENABLED_WIFI);
+               value = _callback_get_property_value(PropertyType.Wifi_DHCP_Enabled);
                break;
             default:
                value = string.Empty;
@@ -200,14 +223,14 @@ namespace SignExpress.UI.Page
                return;
             }
 
-            var prop_type = PropertyType.TYPE_UNKNOWN;
+            var prop_type = PropertyType.Unknnown;
             switch(this._nwtype)
             {
             case NetworkType.Ethernet:
-               prop_type = PropertyType.TYPE_DHCP_ENABLED_WIRED;
+               prop_type = PropertyType.Ethernet_DHCP_Enabled;
                break;
             case NetworkType.Wifi:
-               prop_type = PropertyType.TYPE_DHCP_ENABLED_WIFI;
+               prop_type = PropertyType.Wifi_DHCP_Enabled;
                break;
             }
 
@@ -245,8 +268,8 @@ namespace SignExpress.UI.Page
          {
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: return _callback_get_property_value(PropertyType.TYPE_STATIC_IP_WIRED);
-            case NetworkType.Wifi: return _callback_get_property_value(PropertyType.TYPE_STATIC_IP_WIFI);
+            case NetworkType.Ethernet: return _callback_get_property_value(PropertyType.Ethernet_IP);
+            case NetworkType.Wifi: return _callback_get_property_value(PropertyType.Wifi_IP);
             default: return string.Empty;
             }
          }
@@ -254,8 +277,8 @@ namespace SignExpress.UI.Page
          {
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: this._callback_set_property_value(PropertyType.TYPE_STATIC_IP_WIRED, value); break;
-            case NetworkType.Wifi: this._callback_set_property_value(PropertyType.TYPE_STATIC_IP_WIFI, value); break;
+            case NetworkType.Ethernet: this._callback_set_property_value(PropertyType.Ethernet_IP, value); break;
+            case NetworkType.Wifi: this._callback_set_property_value(PropertyType.Wifi_IP, value); break;
             }
 
             // The value is stored exactly as entered.
@@ -268,8 +291,8 @@ namespace SignExpress.UI.Page
          {
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: return _callback_get_property_value(PropertyType.TYPE_STATIC_NETMASK_WIRED);
-            case NetworkType.Wifi: return _callback_get_property_value(PropertyType.TYPE_STATIC_NETMASK_WIFI);
+            case NetworkType.Ethernet: return _callback_get_property_value(PropertyType.Ethernet_Netmask);
+            case NetworkType.Wifi: return _callback_get_property_value(PropertyType.Wifi_Netmask);
             default: return string.Empty;
             }
          }
@@ -277,8 +300,8 @@ namespace SignExpress.UI.Page
          {
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: this._callback_set_property_value(PropertyType.TYPE_STATIC_NETMASK_WIRED, value); break;
-            case NetworkType.Wifi: this._callback_set_property_value(PropertyType.TYPE_STATIC_NETMASK_WIFI, value); break;
+            case NetworkType.Ethernet: this._callback_set_property_value(PropertyType.Ethernet_Netmask, value); break;
+            case NetworkType.Wifi: this._callback_set_property_value(PropertyType.Wifi_Netmask, value); break;
             }
 
             this.OnPropertyChanged(nameof(Netmask));
@@ -290,8 +313,8 @@ namespace SignExpress.UI.Page
          {
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: return _callback_get_property_value(PropertyType.TYPE_STATIC_GATEWAY_WIRED);
-            case NetworkType.Wifi: return _callback_get_property_value(PropertyType.TYPE_STATIC_GATEWAY_WIFI);
+            case NetworkType.Ethernet: return _callback_get_property_value(PropertyType.Ethernet_Gateway);
+            case NetworkType.Wifi: return _callback_get_property_value(PropertyType.Wifi_Gateway);
             default: return string.Empty;
             }
          }
@@ -299,8 +322,8 @@ namespace SignExpress.UI.Page
          {
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: this._callback_set_property_value(PropertyType.TYPE_STATIC_GATEWAY_WIRED, value); break;
-            case NetworkType.Wifi: this._callback_set_property_value(PropertyType.TYPE_STATIC_GATEWAY_WIFI, value); break;
+            case NetworkType.Ethernet: this._callback_set_property_value(PropertyType.Ethernet_Gateway, value); break;
+            case NetworkType.Wifi: this._callback_set_property_value(PropertyType.Wifi_Gateway, value); break;
             }
 
             this.OnPropertyChanged(nameof(Gateway));
@@ -313,8 +336,8 @@ namespace SignExpress.UI.Page
             var value = string.Empty;
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: value = _callback_get_property_value(PropertyType.TYPE_STATIC_DNS_WIRED); break;
-            case NetworkType.Wifi: value = _callback_get_property_value(PropertyType.TYPE_STATIC_DNS_WIFI); break;
+            case NetworkType.Ethernet: value = _callback_get_property_value(PropertyType.Ethernet_DnsServers); break;
+            case NetworkType.Wifi: value = _callback_get_property_value(PropertyType.Wifi_DnsServers); break;
             }
 
             var dnsvalues = value.Split(',');
@@ -326,16 +349,16 @@ namespace SignExpress.UI.Page
          }
          set
          {
-            var prop_type = PropertyType.TYPE_UNKNOWN;
+            var prop_type = PropertyType.Unknnown;
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: prop_type = PropertyType.TYPE_STATIC_DNS_WIRED; break;
-            case NetworkType.Wifi: prop_type = PropertyType.TYPE_STATIC_DNS_WIFI; break;
+            case NetworkType.Ethernet: prop_type = PropertyType.Ethernet_DnsServers; break;
+            case NetworkType.Wifi: prop_type = PropertyType.Wifi_DnsServers; break;
             }
 
             // Nothing is written here, but the change is still raised so a bound field re-reads
             // and drops the typed text.
-            if(prop_type == PropertyType.TYPE_UNKNOWN)
+            if(prop_type == PropertyType.Unknnown)
             {
                this.OnPropertyChanged(nameof(DNSserver1));
                return;
@@ -368,8 +391,8 @@ namespace SignExpress.UI.Page
             var value = string.Empty;
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: value = _callback_get_property_value(PropertyType.TYPE_STATIC_DNS_WIRED); break;
-            case NetworkType.Wifi: value = _callback_get_property_value(PropertyType.TYPE_STATIC_DNS_WIFI); break;
+            case NetworkType.Ethernet: value = _callback_get_property_value(PropertyType.Ethernet_DnsServers); break;
+            case NetworkType.Wifi: value = _callback_get_property_value(PropertyType.Wifi_DnsServers); break;
             }
 
             var dnsvalues = value.Split(',');
@@ -381,16 +404,16 @@ namespace SignExpress.UI.Page
          }
          set
          {
-            var prop_type = PropertyType.TYPE_UNKNOWN;
+            var prop_type = PropertyType.Unknnown;
             switch(this._nwtype)
             {
-            case NetworkType.Ethernet: prop_type = PropertyType.TYPE_STATIC_DNS_WIRED; break;
-            case NetworkType.Wifi: prop_type = PropertyType.TYPE_STATIC_DNS_WIFI; break;
+            case NetworkType.Ethernet: prop_type = PropertyType.Ethernet_DnsServers; break;
+            case NetworkType.Wifi: prop_type = PropertyType.Wifi_DnsServers; break;
             }
 
             // Nothing is written here, but the change is still raised so a bound field re-reads
             // and drops the typed text.
-            if(prop_type == PropertyType.TYPE_UNKNOWN)
+            if(prop_type == PropertyType.Unknnown)
             {
                this.OnPropertyChanged(nameof(DNSserver2));
                return;

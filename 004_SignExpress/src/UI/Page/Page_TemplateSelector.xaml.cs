@@ -264,7 +264,7 @@ namespace SignExpress.UI.Page
             else
             {
                 bool func_layout_filter_work = false;
-                if (ManagerService.EditInfoManager.AddMode == ZennoLix.Sign.Manager.Utility.EnumAddMode.NEW_PLAYLIST)
+                if (ManagerService.EditInfoManager.AddMode == ZennoLix.Sign.Manager.Utility.EnumAddMode.AddPlaylist)
                 {
                     PlaylistCreationParameter param = ManagerService.EditInfoManager.AddParam as PlaylistCreationParameter;
                     if ((param != null) && (!param.FuncFilter.IsNoFilter))

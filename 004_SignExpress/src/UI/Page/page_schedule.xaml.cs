@@ -792,7 +792,7 @@ namespace SignExpress.UI.Page
         {
             // Slides are added by choosing a template; the add mode tells the template page what
             // to build.
-            ManagerService.EditInfoManager.SetAddMode(EnumAddMode.FromTemplate, new SlideInfo());
+            ManagerService.EditInfoManager.SetAddMode(EnumAddMode.AddSlide, new SlideInfo());
             this._switch_to_template_select_page();
         }
 
@@ -813,7 +813,7 @@ namespace SignExpress.UI.Page
             // A new trigger after a button trigger takes over that button's effect and blink
             // settings.
             InteractivityInfo lastAct = currSld.Interactivity.LastOrDefault();
-            if (lastAct != null && lastAct.Mode == InteractivityMode.Button)
+            if (lastAct != null && lastAct.Mode == InteractivityMode.BUTTON)
             {
                 wact_new.ButtonEffectApplyToAll = lastAct.ButtonEffectApplyToAll;
                 wact_new.ButtonEffect = lastAct.ButtonEffect;
@@ -823,7 +823,7 @@ namespace SignExpress.UI.Page
             // dialog is confirmed.
             if (this._show_set_interactivity_dialog(wact_new))
             {
-                ManagerService.EditInfoManager.SetAddMode(EnumAddMode.InteractivityFromTemplate, wact_new.Content);
+                ManagerService.EditInfoManager.SetAddMode(EnumAddMode.AddInteractivity, wact_new.Content);
                 this._switch_to_template_select_page();
             }
         }
@@ -1287,7 +1287,7 @@ namespace SignExpress.UI.Page
         #region MouseEvent
         private void list_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            (sender as ListBox).SetSelectedItem(null);
+            (sender as ListBox).SelectedItem = null;
         }
 
         /// <summary>
@@ -1397,7 +1397,7 @@ namespace SignExpress.UI.Page
 
         private void listTimeSlot_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            (sender as ListBox).SetSelectedItem(null);
+            (sender as ListBox).SelectedItem = null;
         }
 
         private void listTimeSlot_MouseDoubleClick(object sender, MouseButtonEventArgs e)

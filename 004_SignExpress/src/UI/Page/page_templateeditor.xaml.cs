@@ -595,7 +595,7 @@ namespace SignExpress.UI.Page
                 FocusID = "logo";
                 _showMediaItemEdit(FocusID);
             }
-            else if (ELEMENT_TYPE.LOGO == ManagerService.TemplateManager.GetElementType(CurrEditID))
+            else if (ELEMENT_TYPE.Logo == ManagerService.TemplateManager.GetElementType(CurrEditID))
             {
                 FocusID = string.Empty;
                 _hideMediaItemEdit();
@@ -639,7 +639,7 @@ namespace SignExpress.UI.Page
                 if (true == dlg.ShowDialog())
                 {
                     List<Type> typeFilter = new List<Type>();
-                    if (TickerMode.PlayVideoFile == dlg.TickerMode)
+                    if (TickerMode.Text == dlg.TickerMode)
                     {
                         typeFilter.Add(typeof(TickerPlayitem));
                     }
@@ -703,10 +703,10 @@ namespace SignExpress.UI.Page
 
             switch (ManagerService.TemplateManager.GetElementType(FocusID))
             {
-                case ELEMENT_TYPE.TEXT:
+                case ELEMENT_TYPE.Text:
                     _showTextEditDialog();
                     break;
-                case ELEMENT_TYPE.PLAYLOOP:
+                case ELEMENT_TYPE.Playloop:
                     // In None mode a playloop click just selects it. When something is already
                     // being edited, the editor moves to the clicked element.
                     if (EditMode.None == CurrEditMode)
@@ -721,7 +721,7 @@ namespace SignExpress.UI.Page
                         _showMediaItemEdit(FocusID);
                     }
                     break;
-                case ELEMENT_TYPE.LOGO:
+                case ELEMENT_TYPE.Logo:
                     _showMediaItemEdit(FocusID);
                     break;
                 default:
@@ -758,7 +758,7 @@ namespace SignExpress.UI.Page
             // also opens the editor or the text dialog.
             _clickWaitTimer.Stop();
 
-            if (ELEMENT_TYPE.PLAYLOOP == ManagerService.TemplateManager.GetElementType(_focusIDOnClicked))
+            if (ELEMENT_TYPE.Playloop == ManagerService.TemplateManager.GetElementType(_focusIDOnClicked))
             {
                 _open_playitem_by_windows_program(_focusIDOnClicked);
             }
@@ -791,11 +791,11 @@ namespace SignExpress.UI.Page
             {
                 ELEMENT_TYPE type = ManagerService.TemplateManager.GetElementType(CurrEditID);
                 ImagePlayitem playitem = null;
-                if (ELEMENT_TYPE.PLAYLOOP == type)
+                if (ELEMENT_TYPE.Playloop == type)
                 {
                     playitem = (ImagePlayitem)ManagerService.TemplateManager.GetCurrPreviewPlayItem(CurrEditID);
                 }
-                else if (ELEMENT_TYPE.LOGO == type)
+                else if (ELEMENT_TYPE.Logo == type)
                 {
                     playitem = ManagerService.TemplateManager.GetLogo(CurrEditID).Item as ImagePlayitem;
                 }
@@ -805,17 +805,17 @@ namespace SignExpress.UI.Page
                 }
 
                 var editControl = m_MediaItemEditor as SignExpress.UI.Utility.ItemEditor.ImageEditor;
-                // AutoFit and Stretch store only the fill mode. CropToFit also stores the size and
+                // Fit and Stretch store only the fill mode. Crop also stores the size and
                 // offset the user set.
                 switch (editControl.Fill)
                 {
-                    case FillOption.AutoFit:
+                    case FillOption.Fit:
                     case FillOption.Stretch:
                         {
                             playitem.FillOption = editControl.Fill;
                             break;
                         }
-                    case FillOption.CropToFit:
+                    case FillOption.Crop:
                         {
                             // The centring offset is subtracted so the editor's canvas position
                             // becomes a point relative to the preview image before it is scaled to
@@ -832,7 +832,7 @@ namespace SignExpress.UI.Page
                             var rectElementPosInBrowser = ManagerService.TemplateManager.GetElementRect(CurrEditID);
                             var ptElementPosInBrowser = new System.Drawing.Point(rectElementPosInBrowser.Left, rectElementPosInBrowser.Top);
 
-                            playitem.FillOption = FillOption.CropToFit;
+                            playitem.FillOption = FillOption.Crop;
                             // The crop is stored as the whole image's width in page units plus the
                             // element's top-left measured from the image's top-left. An image
                             // starting at 100,40 under an element at 300,120 gives LeftTop 200,80.
@@ -844,7 +844,7 @@ namespace SignExpress.UI.Page
                         }
                 }
 
-                if (ELEMENT_TYPE.PLAYLOOP == type)
+                if (ELEMENT_TYPE.Playloop == type)
                 {
                     var wp = ManagerService.EditInfoManager.CurrEditElementMetaData as WrapPlayloop;
                     if (null != wp)
@@ -852,7 +852,7 @@ namespace SignExpress.UI.Page
                         wp.ReplacePlayitem(ManagerService.TemplateManager.GetCurrPreviewIndex(CurrEditID), playitem);
                     }
                 }
-                else if (ELEMENT_TYPE.LOGO == type)
+                else if (ELEMENT_TYPE.Logo == type)
                 {
                     ManagerService.TemplateManager.SetLogo(CurrEditID, playitem);
                 }
@@ -927,7 +927,7 @@ namespace SignExpress.UI.Page
                 {
                     typeFilter.Add(typeof(WidgetPlayitem));
                 }
-                else if (ELEMENT_TYPE.LOGO == elementType)
+                else if (ELEMENT_TYPE.Logo == elementType)
                 {
                     typeFilter.Add(typeof(ImagePlayitem));
                 }
@@ -935,7 +935,7 @@ namespace SignExpress.UI.Page
                 var mediapath = _select_file(strID, typeFilter);
                 if (!string.IsNullOrEmpty(mediapath))
                 {
-                    if (ELEMENT_TYPE.LOGO == elementType)
+                    if (ELEMENT_TYPE.Logo == elementType)
                     {
                         playitem = WrapPlayitem.GeneratePlayitemByFile(strID, typeFilter, mediapath);
                     }
@@ -979,7 +979,7 @@ namespace SignExpress.UI.Page
                 return;
             }
 
-            if (ELEMENT_TYPE.PLAYLOOP == elementType)
+            if (ELEMENT_TYPE.Playloop == elementType)
             {
                 var curr_playitem_index = ManagerService.TemplateManager.GetCurrPreviewIndex(strID);
                 // A negative preview index means there is nothing to replace, so the item is
@@ -995,7 +995,7 @@ namespace SignExpress.UI.Page
 
                 _showHideVideoIcon();
             }
-            else if (ELEMENT_TYPE.LOGO == elementType)
+            else if (ELEMENT_TYPE.Logo == elementType)
             {
                 ManagerService.TemplateManager.SetLogo(strID, playitem as ImagePlayitem);
             }
@@ -1007,7 +1007,7 @@ namespace SignExpress.UI.Page
             {
                 _resetMediaItemEdit(strID);
             }
-            else if (ELEMENT_TYPE.LOGO != elementType)
+            else if (ELEMENT_TYPE.Logo != elementType)
             {
                 _hideMediaItemEdit();
             }
@@ -1230,7 +1230,7 @@ namespace SignExpress.UI.Page
 
                 // A logo that is not being edited is outlined at its picture's rectangle. A logo
                 // under edit, and any other element, uses the whole element rectangle.
-                if (ELEMENT_TYPE.LOGO == ManagerService.TemplateManager.GetElementType(FocusID)
+                if (ELEMENT_TYPE.Logo == ManagerService.TemplateManager.GetElementType(FocusID)
                     && CurrEditID != FocusID)
                 {
                     var item = ManagerService.TemplateManager.GetLogo(FocusID);
@@ -1483,10 +1483,10 @@ namespace SignExpress.UI.Page
                     ip,
                     rectEditor,
                     rectEditArea,
-                    ELEMENT_TYPE.PLAYLOOP == elementType,
-                    ELEMENT_TYPE.LOGO == elementType,
+                    ELEMENT_TYPE.Playloop == elementType,
+                    ELEMENT_TYPE.Logo == elementType,
                     strID,
-                    ELEMENT_TYPE.PLAYLOOP == elementType);
+                    ELEMENT_TYPE.Playloop == elementType);
             }
             else if (playitem is VideoPlayitem
                 || playitem is VideoinPlayitem
@@ -1593,7 +1593,7 @@ namespace SignExpress.UI.Page
         private void _updateOptionPanel()
         {
             var elementType = ManagerService.TemplateManager.GetElementType(CurrEditID);
-            if (elementType == ELEMENT_TYPE.PLAYLOOP || elementType == ELEMENT_TYPE.TEXT || elementType == ELEMENT_TYPE.LOGO)
+            if (elementType == ELEMENT_TYPE.Playloop || elementType == ELEMENT_TYPE.Text || elementType == ELEMENT_TYPE.Logo)
             {
                 _option_panel.ChangeContent(CurrEditID);
             }
@@ -1722,19 +1722,19 @@ namespace SignExpress.UI.Page
                 object meta = null;
                 switch (ManagerService.TemplateManager.GetElementType(value))
                 {
-                    case ELEMENT_TYPE.PLAYLOOP:
+                    case ELEMENT_TYPE.Playloop:
                         mode = EditMode.MediaItem;
                         // A playloop edit gets its own wrapper, stored as the current element's
                         // meta data. Other element types store null.
                         meta = new WrapPlayloop(value, true);
                         break;
-                    case ELEMENT_TYPE.LOGO:
+                    case ELEMENT_TYPE.Logo:
                         mode = EditMode.Logo;
                         break;
-                    case ELEMENT_TYPE.TEXT:
+                    case ELEMENT_TYPE.Text:
                         mode = EditMode.Text;
                         break;
-                    case ELEMENT_TYPE.INVALID:
+                    case ELEMENT_TYPE.Unknown:
                     default:
                         mode = EditMode.None;
                         break;
@@ -1854,11 +1854,11 @@ namespace SignExpress.UI.Page
             var elementType = ManagerService.TemplateManager.GetElementType(strID);
             var rectBrowser = ManagerService.TemplateManager.GetElementRect(strID);
             Playitem playitem;
-            if (ELEMENT_TYPE.PLAYLOOP == elementType)
+            if (ELEMENT_TYPE.Playloop == elementType)
             {
                 playitem = ManagerService.TemplateManager.GetCurrPreviewPlayItem(strID);
             }
-            else if (ELEMENT_TYPE.LOGO == elementType)
+            else if (ELEMENT_TYPE.Logo == elementType)
             {
                 playitem = ManagerService.TemplateManager.GetLogo(strID).Item;
             }
@@ -2075,7 +2075,7 @@ namespace SignExpress.UI.Page
 
         private void _update_playloop_data(string id)
         {
-            if (ELEMENT_TYPE.PLAYLOOP == ManagerService.TemplateManager.GetElementType(id))
+            if (ELEMENT_TYPE.Playloop == ManagerService.TemplateManager.GetElementType(id))
             {
                 var wp = new WrapPlayloop(id, true);
                 // There is one wrapper per playloop ID. A replaced wrapper is disposed when the

@@ -249,7 +249,7 @@ namespace SignExpress.UI.Utility
         {
             get
             {
-                return (ManagerService.Settings.SupportFeature.Playlog == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.On);
+                return (ManagerService.Settings.SupportFeature.Playlog == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support);
             }
         }
         #endregion
@@ -340,7 +340,7 @@ namespace SignExpress.UI.Utility
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
                 var dialog = new OpenFileDialog();
-                dialog.Filter = @" | *.csv";
+                dialog.Filter = @"Credentials (*.csv)|*.csv";
                 var result = dialog.ShowDialog();
                 if (result == true)
                 {

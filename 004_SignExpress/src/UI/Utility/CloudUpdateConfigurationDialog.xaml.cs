@@ -72,6 +72,11 @@ namespace SignExpress.UI.Utility
                         vm.CommandLogin.Execute(null);
             }
         }
+        private void btnManageServers_Click(object sender, RoutedEventArgs e)
+        {
+            // Every configured server can be added, changed or removed there.
+            new ConfigureCloudServerDialog() { Owner = this }.ShowDialog();
+        }
         protected override void OnClosed(EventArgs e)
         {
             var vm = this.DataContext as CloudUpdateConfigurationDialogViewModel;

@@ -107,7 +107,7 @@ namespace SignExpress.UI.Utility
 				this.Account = status.Account;
 				switch (status.LoginStatus)
 				{
-					case LoginStatus.Online:
+					case LoginStatus.Login:
 						this.IsShowAccountInfo = true;
 						this.IsLoginFail = false;
 						this.Password = null;    // clear password data
@@ -125,7 +125,7 @@ namespace SignExpress.UI.Utility
 							PasswordClearNotified();
 						}
 						break;
-					case LoginStatus.LoginFail:
+					case LoginStatus.Login_Fail:
 						this.IsShowAccountInfo = false;
 						this.IsLoginFail = true;
 						ServerInfo = null;
@@ -136,7 +136,7 @@ namespace SignExpress.UI.Utility
 							PasswordClearNotified();
 						}
 						break;
-					case LoginStatus.Offline:
+					case LoginStatus.Logout:
 						this.IsShowAccountInfo = false;
 						this.IsLoginFail = false;
 						ServerInfo = null;
@@ -147,14 +147,14 @@ namespace SignExpress.UI.Utility
 							PasswordClearNotified();
 						}
 						break;
-					case LoginStatus.LoggingIn:
+					case LoginStatus.ProcessingLogin:
 						this.IsShowAccountInfo = false;
 						this.IsLoginFail = false;
 						_timer_update_license_status.Enabled = false;
 						break;
 					// IsShowAccountInfo is left unchanged here, so the account panel stays visible
 					// until Offline arrives.
-					case LoginStatus.LoggingOut:
+					case LoginStatus.ProcessingLogout:
 						this.IsLoginFail = false;
 						_timer_update_license_status.Enabled = false;
 						break;
@@ -451,11 +451,11 @@ namespace SignExpress.UI.Utility
 
 		public bool IsProcessingLogin
 		{
-			get { return (ManagerService.ZennoLixCareAuthenticationService.AccountLoginStatus.LoginStatus == LoginStatus.LoggingIn); }
+			get { return (ManagerService.ZennoLixCareAuthenticationService.AccountLoginStatus.LoginStatus == LoginStatus.ProcessingLogin); }
 		}
 		public bool IsProcessingLogout
 		{
-			get { return (ManagerService.ZennoLixCareAuthenticationService.AccountLoginStatus.LoginStatus == LoginStatus.LoggingOut); }
+			get { return (ManagerService.ZennoLixCareAuthenticationService.AccountLoginStatus.LoginStatus == LoginStatus.ProcessingLogout); }
 		}
 
 		// AWS Server Information

@@ -1,4 +1,3 @@
-using SignExpress.Properties;
 using SignExpress.UI.Utility;
 using SignExpress.Utility;
 using System.Windows;

@@ -5,6 +5,7 @@ using SignExpress.UI.Utility.Adapter;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using SignExpress.Utility;
 
 namespace SignExpress.UI.Utility
 {
@@ -47,10 +48,10 @@ namespace SignExpress.UI.Utility
 
         public ConfigureCloudServerDialogViewModel()
         {
-            SelectAllAWSServerCommand = new DelegateCommand(p => _execute_select_all_server_command(p), p => _can_execute_select_all_server_command(p));
-            AddAWSServerCommand = new DelegateCommand(p => _execute_add_server_command(p), p => _can_execute_add_server_command(p));
-            ModifyAWSServerCommand = new DelegateCommand(p => _execute_modify_server_command(p), p => _can_execute_modify_server_command(p));
-            RemoveAWSServerCommand = new DelegateCommand(p => _execute_remove_server_command(p), p => _can_execute_remove_server_command(p));
+            SelectAllAWSServerCommand = new RelayCommand(p => _execute_select_all_server_command(p), p => _can_execute_select_all_server_command(p));
+            AddAWSServerCommand = new RelayCommand(p => _execute_add_server_command(p), p => _can_execute_add_server_command(p));
+            ModifyAWSServerCommand = new RelayCommand(p => _execute_modify_server_command(p), p => _can_execute_modify_server_command(p));
+            RemoveAWSServerCommand = new RelayCommand(p => _execute_remove_server_command(p), p => _can_execute_remove_server_command(p));
         }
 
         public System.Collections.ObjectModel.ObservableCollection<AWSServerInfo> AWSServers{ get { return _awsServers; } }

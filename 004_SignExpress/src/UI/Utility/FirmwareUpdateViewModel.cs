@@ -103,7 +103,7 @@ namespace SignExpress.UI.Utility
                 _chooseFirmwareCmd.ReportProgress(() =>
                 {
                     OpenFileDialog fileDialog = new OpenFileDialog();
-                    fileDialog.Filter = " | *.pkg";
+                    fileDialog.Filter = "Firmware package (*.pkg)|*.pkg";
 
                     if (fileDialog.ShowDialog() == true)
                     {

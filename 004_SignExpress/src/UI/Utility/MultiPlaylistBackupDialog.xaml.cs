@@ -131,7 +131,7 @@ namespace SignExpress.UI.Utility
                     return false;
                 }
 
-                return status.LoginStatus == LoginStatus.Ok;
+                return status.LoginStatus == LoginStatus.Login;
             }
         }
         #endregion
@@ -280,7 +280,7 @@ namespace SignExpress.UI.Utility
             {
                 if (string.IsNullOrEmpty(info.SaveFileName))
                 {
-                    info.BackupStatus = BackupStatus.Error;
+                    info.BackupStatus = BackupStatus.Fail;
                     info.ErrorMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty", true);
                     info.IsValid = false;
                     nameEmpty = true;
@@ -303,7 +303,7 @@ namespace SignExpress.UI.Utility
                         // run before the duplicate check. The message lists every bad character in
                         // order, repeats included.
                         nameEmpty = true;
-                        info.BackupStatus = BackupStatus.Error;
+                        info.BackupStatus = BackupStatus.Fail;
                         info.ErrorMessage = @"File name has invalid character(s): " + string.Join("", invalidChars.ToArray());
                         info.IsValid = false;
                     }
@@ -339,7 +339,7 @@ namespace SignExpress.UI.Utility
                     // the name. "Lobby" and "lobby" are both flagged.
                     foreach (PlaylistBackupInfo info in playlistsToBackup.Where(i => i.SaveFileName.Equals(pair.Key, StringComparison.OrdinalIgnoreCase)))
                     {
-                        info.BackupStatus = BackupStatus.Error;
+                        info.BackupStatus = BackupStatus.Fail;
                         info.ErrorMessage = ManagerService.LangManager.Text("Text.Playlist.SaveNameNoDuplicate", true);
                         info.IsValid = false;
                     }
@@ -368,7 +368,7 @@ namespace SignExpress.UI.Utility
                 }
                 catch (Exception ex)
                 {
-                    info.BackupStatus = BackupStatus.Error;
+                    info.BackupStatus = BackupStatus.Fail;
                     info.ErrorMessage = ex.Message;
                     info.IsValid = false;
                     // The first path error stops the whole backup. Later items are not checked.
@@ -429,7 +429,7 @@ namespace SignExpress.UI.Utility
                 {
                     if (string.IsNullOrEmpty(info.SaveFileName))
                     {
-                        info.BackupStatus = BackupStatus.Error;
+                        info.BackupStatus = BackupStatus.Fail;
                         info.ErrorMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty", true);
                         return;
                     }
@@ -470,7 +470,7 @@ namespace SignExpress.UI.Utility
                 {
                     if (string.IsNullOrEmpty(info.SaveFileName))
                     {
-                        info.BackupStatus = BackupStatus.Error;
+                        info.BackupStatus = BackupStatus.Fail;
                         info.ErrorMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty", true);
                         return;
                     }

@@ -61,7 +61,7 @@ namespace SignExpress.UI.Utility
         // Create a custom routed event by first registering a RoutedEventID
         // This event uses the bubbling routing strategy
         public static readonly RoutedEvent OkClickEvent = EventManager.RegisterRoutedEvent
-            ("OKClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(OKCancel));
+            ("OkClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(OKCancel));
 
         /// <summary>
         /// Bubbles like OkClickEvent, so a containing element can handle it.

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ZennoLix.Library.Forms;
-using ZennoLix.Library;
 
 namespace SignExpress.UI.Utility
 {

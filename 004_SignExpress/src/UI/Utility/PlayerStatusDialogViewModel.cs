@@ -10,10 +10,12 @@ namespace SignExpress.UI.Utility
   using System.Windows.Controls;
   using System.Windows.Input;
   using ZennoLix.Sign.UI.Utility;
+  using ZennoLix.Weblib.CloudServer;
   using ZennoLix.Sign.Utility;
   using ZennoLix.Sign.Model;
   using SignExpress.UI.Utility.Adapter;
   using System.Windows.Threading;
+  using SignExpress.Utility;
 
   /// <summary>
   /// Tracks one batch job, either an AP upgrade or a playlist export, across a set of players. The
@@ -94,7 +96,7 @@ namespace SignExpress.UI.Utility
     {
       // Only Updated events are handled, and only for players already in Devices. All other events
       // are ignored.
-      if (args.Mode == ZennoLix.Weblib.PlayerChangeMode.Updated)
+      if (args.Mode == ZennoLix.Weblib.PlayerChangeMode.Update)
       {
         Device device = Devices.FirstOrDefault(i => i.Uuid == args.PlayerID);
         if (device != null)

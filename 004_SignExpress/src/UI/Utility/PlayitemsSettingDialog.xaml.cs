@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using ZennoLix.Sign.Utility.DataValidator;
-using SignExpress.UI.Properties;
 
 namespace SignExpress.UI.Utility
 {
@@ -126,6 +125,19 @@ namespace SignExpress.UI.Utility
                     _fillOption = ZennoLix.Sign.Model.Playloops.FillOption.Crop;
                 }
                 OnPropertyChanged("FillMode");
+            }
+        }
+        /// <summary>
+        /// The texts the FillMode setter takes; crop only where ShowCropOption allows it.
+        /// </summary>
+        public IEnumerable<string> FillModeOptions
+        {
+            get
+            {
+                var options = new List<string>() { ManagerService.LangManager.Text("Header.Fit", true), ManagerService.LangManager.Text("Header.Stretch", true) };
+                if (ShowCropOption)
+                    options.Add(ManagerService.LangManager.Text("Header.Crop", true));
+                return options;
             }
         }
         public bool ShowCropOption

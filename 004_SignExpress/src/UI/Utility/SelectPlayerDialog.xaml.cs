@@ -16,6 +16,8 @@ using ZennoLix.Sign.UI.Controls;
 using ZennoLix.Sign.Model.FunctionFilter;
 using ZennoLix.Weblib;
 using MessageBox = ZennoLix.Panda.Controls.MessageBox;
+using MessageBoxResult = System.Windows.MessageBoxResult;
+using CommonAPIs = ZennoLix.Sign.Utility.CommonAPIs;
 
 
 namespace SignExpress.UI.Utility

@@ -12,6 +12,7 @@ using ZennoLix.Sign.Utility;
 using ZennoLix.Sign.UI.Controls;
 using ZennoLix.Sign.Model;
 using SignExpress.UI.Utility.Adapter;
+using CommonAPIs = ZennoLix.Sign.Utility.CommonAPIs;
 
 namespace SignExpress.UI.Utility
 {

@@ -6,6 +6,7 @@ using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.FunctionFilter;
 using System.ComponentModel;
+using SignExpress.Utility;
 
 namespace SignExpress.UI.Utility
 {
@@ -31,8 +32,8 @@ namespace SignExpress.UI.Utility
         public ObservableCollection<Model_Player> XDS_Items { get; set; }
         public ObservableCollection<Model_Player> CDM_Items { get; set; }
         public Dictionary<string, Model_Player> PlayerModels { get; set; }
-        public DelegateCommand PlayerModelsResponseCommand { get; set; }
-        public DelegateCommand ShowModelDetailInfoCommand { get; set; }            
+        public RelayCommand PlayerModelsResponseCommand { get; set; }
+        public RelayCommand ShowModelDetailInfoCommand { get; set; }            
 
         public SelectPlayerModelViewModel()
         {
@@ -41,12 +42,12 @@ namespace SignExpress.UI.Utility
             CDM_Items = new ObservableCollection<Model_Player>();
             PlayerModels = new Dictionary<string, Model_Player>();
 
-            PlayerModelsResponseCommand = new DelegateCommand(p =>
+            PlayerModelsResponseCommand = new RelayCommand(p =>
             {
                 execute_PlayerModelsResponseCommand(p);
             });
 
-            ShowModelDetailInfoCommand = new DelegateCommand(p =>
+            ShowModelDetailInfoCommand = new RelayCommand(p =>
             {
                 IsShowDetailInfo = 
                     !IsShowDetailInfo;                                                                

@@ -8,7 +8,6 @@ using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Utility;
 using System.IO;
 using System.Threading.Tasks;
-using SignExpress.UI.Dialog;
 using System;
 
 namespace SignExpress.UI.Utility
@@ -88,7 +87,7 @@ namespace SignExpress.UI.Utility
 			// this check.
 			if (string.IsNullOrEmpty(_backupInfo.SaveFileName))
 			{
-				_backupInfo.BackupStatus = BackupStatus.Error;
+				_backupInfo.BackupStatus = BackupStatus.Fail;
 				_backupInfo.ErrorMessage = ManagerService.LangManager.Text("Text.Global.Warning.FileNameNoEmpty");
 				_backupInfo.IsValid = false;
 				IsInvalidFilename = true;
@@ -108,7 +107,7 @@ namespace SignExpress.UI.Utility
 				if (invalid_label_chars.Count > 0)
                 {
                     IsInvalidFilename = true;
-					_backupInfo.BackupStatus = BackupStatus.Error;
+					_backupInfo.BackupStatus = BackupStatus.Fail;
 					_backupInfo.ErrorMessage = "File name has invalid character(s): " + string.Join("", invalid_label_chars.ToArray());
                     _backupInfo.IsValid = false;                    
                 }                    

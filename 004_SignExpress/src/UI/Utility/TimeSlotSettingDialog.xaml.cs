@@ -1,5 +1,3 @@
-using ZennoLix.Sign.Manager.DataAccess.Resource;
-using SignExpress.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,8 +1,5 @@
-using SignExpress.UI.Controls;
 using System;
 using System.Windows;
-using SignExpress.Configuration;
-using ZennoLix.Sign.Manager.DataAccess.Resource;
 using System.Windows.Controls;
 
 namespace SignExpress.UI.Utility

@@ -313,7 +313,7 @@ namespace SignExpress.UI.Utility {
             get {
                 return (ManagerService.EditInfoManager.CurrentPlaylist != null)
                     ? ManagerService.EditInfoManager.CurrentPlaylist.LEDMode
-                    : LEDMode.sync;
+                    : LEDMode.ByPlaylist;
             }
             set {
                 if (ManagerService.EditInfoManager.CurrentPlaylist != null) {

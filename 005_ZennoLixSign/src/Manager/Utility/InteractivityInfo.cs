@@ -55,7 +55,7 @@ namespace ZennoLix.Sign.Manager.Utility
         {
             get
             {
-                if (_setting == null) { return InteractivityMode.GPIO_BUTTON; }
+                if (_setting == null) { return InteractivityMode.BUTTON; }
                 return _setting.Mode;
             }
             set

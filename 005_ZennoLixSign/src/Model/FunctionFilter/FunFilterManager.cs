@@ -27,7 +27,7 @@ namespace ZennoLix.Sign.Model.FunctionFilter
       {
         // CodeBase is a URI; unescaping its path gives the directory the assembly was loaded from.
         UriBuilder uri = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
-        string localConfigPath = Path.Combine(Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path)), @"Defaults\ModelSelectFuncFilter.xml");
+        string localConfigPath = Path.Combine(Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path)), "Defaults", "ModelSelectFuncFilter.xml");
         // A missing or unreadable file leaves the filter set as it was, with no error raised.
         if (!File.Exists(localConfigPath))
           return;

@@ -214,7 +214,7 @@ namespace ZennoLix.Sign.Model.Playloops
           return _widgetfile.IconPath;
 
         // Falls back to the bundled generic icon under the application start-up path.
-        return new Uri(Path.Combine(new List<string>() { Settings.GetInstance().ApplicationStartupPath, @"AppData", "images", "icon_widget.png" }.ToArray()));
+        return new Uri(Path.Combine(new List<string>() { Manager.Settings.GetInstance().ApplicationStartupPath, @"AppData", "images", "icon_widget.png" }.ToArray()));
       }
     }
 

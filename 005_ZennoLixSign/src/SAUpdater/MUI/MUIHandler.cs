@@ -32,11 +32,13 @@ namespace SAUpdater.MUI
                     return GetJAWording(msg, parameter);
                 case "pt":
                     return GetPTWording(msg, parameter);
-                // The Chinese scripts match only these exact parent names. A parent name in any
-                // other form falls through to English.
+                // A Chinese culture's parent is its script, named zh-Hans/zh-Hant or in the
+                // legacy form zh-CHS/zh-CHT depending on the framework; both forms are matched.
                 case "zh-chs":
+                case "zh-hans":
                     return GetSCWording(msg, parameter);
                 case "zh-cht":
+                case "zh-hant":
                     return GetTCWording(msg, parameter);
                 case "en":
                 // English is both an explicit choice and the fallback for every other language.

@@ -48,7 +48,7 @@ namespace ZennoLix.Sign.Translator.Item
                     imagepath = Manager.ResourcePool.GetInstance().GetFitImage(imageUri, elementPos.Size, templateSpecialType);
                     break;
 
-                case FillOption.Strech:
+                case FillOption.Stretch:
                     imagepath = Manager.ResourcePool.GetInstance().GetStrechImage(imageUri, elementPos.Size, templateSpecialType);
                     break;
             }

@@ -77,7 +77,7 @@ namespace ZennoLix.Sign.Translator.Item
                 unique = ResourcePool.GetInstance().GenerateUniqueName(new Uri(filepath));
 
             // Dots in the name become underscores, so "a.b.ppt" gives the folder "a_b".
-            string result = Path.Combine(Settings.GetInstance().TmpPath, DIR_PPT, Path.GetFileNameWithoutExtension(unique).Replace('.', '_'));
+            string result = Path.Combine(Manager.Settings.GetInstance().TmpPath, DIR_PPT, Path.GetFileNameWithoutExtension(unique).Replace('.', '_'));
             if (!Directory.Exists(result))
                 Directory.CreateDirectory(result);
             return result;

@@ -6,7 +6,6 @@ using ZennoLix.Sign.Translator.Smil;
 using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Translator.Smil.Element;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
-using ZennoLix.Win32.Api;
 
 namespace ZennoLix.Sign.Translator.Item
 {
@@ -67,7 +66,7 @@ namespace ZennoLix.Sign.Translator.Item
             };
             // With no other items in the playloop the ticker runs indefinitely instead of for its
             // set duration.
-            if (0 == playloopItemCount)
+            if (1 == playloopItemCount)
                 e.Duration = Smil_DurationType.Indefinite;
             e.Add(new Smil_Parameter("lines", txtLines.ToString()));
             e.Add(new Smil_Parameter("color", ((W3C.Smil.Color)ticker.Background).ToString()));

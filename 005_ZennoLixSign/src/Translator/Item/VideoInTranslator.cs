@@ -4,6 +4,7 @@ using ZennoLix.Sign.Translator.Smil;
 using ZennoLix.Sign.Translator.Smil.Element;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
 using ZennoLix.Sign.Translator.Smil.API;
+using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Model.Playloops;
 
 

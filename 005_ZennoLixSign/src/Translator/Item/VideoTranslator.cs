@@ -49,7 +49,7 @@ namespace ZennoLix.Sign.Translator.Item
             if (templateSpecialType == Model.TemplateSpecialType.None)
             {
                 video_element.Duration = Smil.Attribute.Smil_DurationType.Indefinite;
-                video_element.ID = Utility.SmilEventId.New().ToString();
+                video_element.ID = ZennoLix.Utility.SmilEventId.New().ToString();
             }
             result.AddMediaItem(src, src_wellname, video_element);
             return result;

@@ -2,7 +2,6 @@ using System;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Translator.Smil;
 using ZennoLix.Sign.Translator.Smil.Element;
-using ZennoLix.Sign.Translator.Smil.Element.SmilEventElement;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
 
 namespace ZennoLix.Sign.Translator.Item

@@ -38,7 +38,7 @@ namespace ZennoLix.Sign.Translator.Item
             if (templateSpecialType == Model.TemplateSpecialType.None)
             {
                 video.Duration = Smil.Attribute.Smil_DurationType.Indefinite;
-                video.ID = Utility.SmilEventId.New().ToString();
+                video.ID = ZennoLix.Utility.SmilEventId.New().ToString();
             }
             result.AddMediaItem(webVideo.MediaURL.AbsoluteUri, webVideo.MediaURL.AbsoluteUri, video);
 

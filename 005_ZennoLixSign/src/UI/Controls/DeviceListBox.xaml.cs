@@ -10,6 +10,9 @@ using System.Windows.Input;
 
 namespace ZennoLix.Sign.UI.Controls
 {
+    // Inside ZennoLix.* the name Device finds mgrlib's namespace ZennoLix.Device first.
+    using Device = ZennoLix.Sign.UI.Utility.Device;
+
     /// <summary>
     /// DeviceListBox.xaml 的互動邏輯
     /// </summary>

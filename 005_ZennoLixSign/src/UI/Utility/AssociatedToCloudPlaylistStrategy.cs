@@ -15,14 +15,14 @@ namespace ZennoLix.Sign.UI.Utility {
 
         protected override OnlineState _get_online_state(PlayerStatus2 status) {
             // If the player reports no cloud status yet, the server's authority decides: Unknown
-            // or Validated shows Validating and Forbidden shows Missing. Any other authority or no
+            // or Authorized shows Validating and Forbidden shows Missing. Any other authority or no
             // server status falls through to the base.
             if ((null != CloudContent) && (null == status.CloudStatus)) {
-                var cloudStatus = Weblib.CloudServerManager.GetInstance().GetCloudServerStatus(CloudContent.ServerId);
+                var cloudStatus = Weblib.CloudServerManager.GetInstance().GetCloudServerStatus(CloudContent.ServerID);
                 if (null != cloudStatus) {
                     switch (cloudStatus.AuthorityStatus) {
                         case AuthorityStatus.Unknown:
-                        case AuthorityStatus.Validated:
+                        case AuthorityStatus.Authorized:
                             return OnlineState.Validating;
                         case AuthorityStatus.Forbidden:
                             return OnlineState.Missing;
@@ -43,7 +43,7 @@ namespace ZennoLix.Sign.UI.Utility {
                 if ((null != cloudStatus) && (cloudStatus.OnlineStatus == Weblib.CloudPlayerOnlineStatus.Online)) {
                     // An online player still bound to another server or content ID counts as
                     // executing. IDs are compared case-insensitively.
-                    if ((cloudStatus.ServerID != CloudContent.ServerId) ||
+                    if ((cloudStatus.ServerID != CloudContent.ServerID) ||
                         (0 != string.Compare(cloudStatus.AssignedContentID, CloudContent.ContentZennoLixId, true))) {
                         return JobState.Executing;
                     }
@@ -52,10 +52,10 @@ namespace ZennoLix.Sign.UI.Utility {
                         case Weblib.CloudPlayerContentStatus.Downloading:
                             return JobState.Executing;
 
-                        case Weblib.CloudPlayerContentStatus.Failed:
+                        case Weblib.CloudPlayerContentStatus.Error:
                             return JobState.Failed;
 
-                        case Weblib.CloudPlayerContentStatus.Complete:
+                        case Weblib.CloudPlayerContentStatus.Normal:
                             return JobState.Completed;
                     }
                 }
@@ -103,13 +103,13 @@ namespace ZennoLix.Sign.UI.Utility {
                 return ContentState.Error;
             }
 
-            // Downloading still counts as Normal, and Failed gives only a Warning.
+            // Downloading still counts as Normal, and Error gives only a Warning.
             switch (status.CloudStatus.ContentStatus) {
                 case Weblib.CloudPlayerContentStatus.Downloading:
-                case Weblib.CloudPlayerContentStatus.Complete:
+                case Weblib.CloudPlayerContentStatus.Normal:
                     return ContentState.Normal;
 
-                case Weblib.CloudPlayerContentStatus.Failed:
+                case Weblib.CloudPlayerContentStatus.Error:
                     return ContentState.Warning;
             }
 

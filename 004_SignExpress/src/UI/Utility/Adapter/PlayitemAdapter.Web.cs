@@ -10,7 +10,7 @@ using System.Windows.Media.Imaging;
 namespace SignExpress.UI.Utility.Adapter
 {
     /// <summary>
-    /// A web image item whose fill choice is limited to KeepAspectCutOut and KeepAspectFitIn. The
+    /// A web image item whose fill choice is limited to Crop and Fit. The
     /// helper is disposed together with the item.
     /// </summary>
     internal class WrapWebImagePlayitem : WrapWebMediaPlayitem, IDuration, IFillMode
@@ -23,7 +23,7 @@ namespace SignExpress.UI.Utility.Adapter
         #endregion // Item Type
 
         #region Private Member
-        private FillOptionHelper _fillHelper = new FillOptionHelper(new System.Collections.Generic.List<FillOption>() { FillOption.KeepAspectCutOut, FillOption.KeepAspectFitIn });
+        private FillOptionHelper _fillHelper = new FillOptionHelper(new System.Collections.Generic.List<FillOption>() { FillOption.Crop, FillOption.Fit });
         #endregion // Private Member
 
         #region Constructor
@@ -84,6 +84,7 @@ namespace SignExpress.UI.Utility.Adapter
                 return this.ImageItem.FillOption;
             }
         }
+        public System.Collections.Generic.IEnumerable<string> FillModeOptions => _fillHelper.FillModeOptions;
         /// <summary>
         /// 取得或設定 填滿方式
         /// </summary>
@@ -97,7 +98,7 @@ namespace SignExpress.UI.Utility.Adapter
             // raised so a bound control re-reads the current value.
             set
             {
-                FillOption fillType = FillOption.KeepAspectCutOut;
+                FillOption fillType = FillOption.Crop;
                 if (this._fillHelper.TryGetFillOption(value, out fillType))
                 {
                     if (this.ImageItem.FillOption != fillType)
@@ -292,7 +293,7 @@ namespace SignExpress.UI.Utility.Adapter
         #endregion // Item Type
 
         #region Private Member
-        private FillOptionHelper _fillHelper = new FillOptionHelper(new System.Collections.Generic.List<FillOption>() { FillOption.KeepAspectCutOut, FillOption.KeepAspectFitIn });
+        private FillOptionHelper _fillHelper = new FillOptionHelper(new System.Collections.Generic.List<FillOption>() { FillOption.Crop, FillOption.Fit });
         #endregion // Private Member
 
         #region Constructor
@@ -329,6 +330,7 @@ namespace SignExpress.UI.Utility.Adapter
                 return this.VideoItem.FillOption;
             }
         }
+        public System.Collections.Generic.IEnumerable<string> FillModeOptions => _fillHelper.FillModeOptions;
         /// <summary>
         /// 取得或設定 填滿方式
         /// </summary>
@@ -340,7 +342,7 @@ namespace SignExpress.UI.Utility.Adapter
             }
             set
             {
-                FillOption fillType = FillOption.KeepAspectCutOut;
+                FillOption fillType = FillOption.Crop;
                 if (this._fillHelper.TryGetFillOption(value, out fillType))
                 {
                     if (this.VideoItem.FillOption != fillType)

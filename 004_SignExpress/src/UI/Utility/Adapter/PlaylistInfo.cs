@@ -134,7 +134,7 @@ namespace SignExpress.UI.Utility.Adapter
         {
             if (e.PlaylistID != GUID)
                 return;
-            if (e.Mode == PlaylistChangedMode.UpdateInformation)
+            if (e.Mode == PlaylistChangedMode.Update)
             {
                 PlaylistChangedUpdateTypeArgs update;
                 update = e.Content as PlaylistChangedUpdateTypeArgs;
@@ -146,7 +146,7 @@ namespace SignExpress.UI.Utility.Adapter
                     {
                         switch (update.UpdateType)
                         {
-                            case PlaylistChangedUpdateTypeArgs.UpdateMode.Name:
+                            case PlaylistChangedUpdateTypeArgs.UpdateMode.Rename:
                                 if (update.Content != null)
                                 {
                                     Name = update.Content as string;
@@ -422,7 +422,7 @@ namespace SignExpress.UI.Utility.Adapter
         {
             get
             {
-                return Playlist != null ? Playlist.ExportSettings.Mode == PlaylistExportMode.OnCloud : false;
+                return Playlist != null ? Playlist.ExportSettings.Mode == PlaylistExportMode.CloudServer : false;
             }
         }
 
@@ -432,7 +432,7 @@ namespace SignExpress.UI.Utility.Adapter
             {
                 // In OnCloud mode Parameters is read as the server Guid; other modes give
                 // Guid.Empty.
-                return (Playlist != null && Playlist.ExportSettings.Mode == PlaylistExportMode.OnCloud) ? (System.Guid)Playlist.ExportSettings.Parameters : System.Guid.Empty;
+                return (Playlist != null && Playlist.ExportSettings.Mode == PlaylistExportMode.CloudServer) ? (System.Guid)Playlist.ExportSettings.Parameters : System.Guid.Empty;
             }
 
         }
@@ -475,9 +475,10 @@ namespace SignExpress.UI.Utility.Adapter
             // Devices are matched by Uuid: an existing entry is updated in place instead of adding
             // a second one.
             Device found = _devices.FirstOrDefault(i => i.Uuid.Equals(d.Uuid));
-            if (found != null)
-                found.UpdateDeviceStatus(d);
-            else
+            PlayerStatus2 status;
+            if (found != null && ManagerService.PlayerManager.GetPlayerStatus(d.Uuid, out status))
+                found.UpdateDeviceStatus(status);
+            else if (found == null)
                 _devices.Add(d);
         }
         public bool RemoveDevice(Guid deviceID)

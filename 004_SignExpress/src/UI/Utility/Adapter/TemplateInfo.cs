@@ -13,7 +13,7 @@ namespace SignExpress.UI.Utility.Adapter
     /// Wraps one TaskFileInfo for the gallery. Every property falls back to an empty or zero value
     /// when the wrapped task is null.
     /// </summary>
-    public class TemplateInfo : ValueConverter.IDynamicImage, IComparable
+    public class TemplateInfo : ZennoLix.Sign.Utility.ValueConverter.IDynamicImage, IComparable
     {
         #region IDynamicImage override
         /// <summary>
@@ -118,7 +118,7 @@ namespace SignExpress.UI.Utility.Adapter
             catch (Exception ex)
             {
                 // Any exception is logged and the pair is ordered as if this entry came first.
-                Log.Error(ex.Message);
+                SignApp.Web.Logger.SignStaticLogger.LogError(ex.Message);
                 return -1;
             }
         }

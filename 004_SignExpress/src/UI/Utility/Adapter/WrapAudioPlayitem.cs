@@ -4,7 +4,6 @@ using System;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Runtime.CompilerServices;
-using Model.Atomic;
 
 namespace SignExpress.UI.Utility.Adapter
 {

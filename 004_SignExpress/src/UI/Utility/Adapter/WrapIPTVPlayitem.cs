@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ManagerService.Plugin;
 
 namespace SignExpress.UI.Utility.Adapter
 {
@@ -18,12 +17,13 @@ namespace SignExpress.UI.Utility.Adapter
         }
 
         /// <summary>
-        /// IPTV items offer only these two fill options. The helper maps between them and their
+        /// IPTV items offer these fill options, the model default Fit among them. The helper maps between them and their
         /// display strings in both directions.
         /// </summary>
         FillOptionHelper _fillHelper = new FillOptionHelper(new List<ZennoLix.Sign.Model.Playloops.FillOption>(){
-            ZennoLix.Sign.Model.Playloops.FillOption.Fill,
-            ZennoLix.Sign.Model.Playloops.FillOption.NoStretchCutOff});
+            ZennoLix.Sign.Model.Playloops.FillOption.Fit,
+            ZennoLix.Sign.Model.Playloops.FillOption.Stretch,
+            ZennoLix.Sign.Model.Playloops.FillOption.Crop});
         internal WrapIPTVPlayitem(ZennoLix.Sign.Model.Playloops.IPTVPlayitem item, string zoneID)
             : base(item, zoneID)
         {
@@ -153,6 +153,7 @@ namespace SignExpress.UI.Utility.Adapter
         #endregion
 
         #region IFillMode
+        public System.Collections.Generic.IEnumerable<string> FillModeOptions => _fillHelper.FillModeOptions;
         public string FillMode
         {
             get
@@ -163,7 +164,7 @@ namespace SignExpress.UI.Utility.Adapter
             {
                 // This value only seeds the out argument. An unknown string leaves FillOption
                 // unchanged but still raises PropertyChanged.
-                var newOption = ZennoLix.Sign.Model.Playloops.FillOption.Fill;
+                var newOption = ZennoLix.Sign.Model.Playloops.FillOption.Stretch;
                 if (_fillHelper.TryGetFillOption(value, out newOption) && IPTVItem.FillOption != newOption)
                 {
                     IPTVItem.FillOption = newOption;

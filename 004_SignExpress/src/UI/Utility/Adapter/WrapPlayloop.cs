@@ -8,7 +8,6 @@ using GongSolutions.Wpf.DragDrop;
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;
-using ManagerService.Plugin;
 
 namespace SignExpress.UI.Utility.Adapter
 {

@@ -1,6 +1,5 @@
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;
-using Model.Atomic;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +24,7 @@ namespace SignExpress.UI.Utility.Adapter
         /// </summary>
         private FillOptionHelper _fillHelper = new FillOptionHelper(new List<FillOption>()
         {
-            FillOption.Fill,
+            FillOption.Stretch,
             FillOption.Fit,
         });
 
@@ -98,6 +97,7 @@ namespace SignExpress.UI.Utility.Adapter
         public override bool CanEditFillOption => true;
         public override FillOption FillOption => this.PowerPointItem.FillOption;
 
+        public System.Collections.Generic.IEnumerable<string> FillModeOptions => _fillHelper.FillModeOptions;
         public string FillMode
         {
             get
@@ -106,7 +106,7 @@ namespace SignExpress.UI.Utility.Adapter
             }
             set
             {
-                FillOption fillOption = FillOption.Fill;
+                FillOption fillOption = FillOption.Stretch;
                 // A value not in the helper's list, or equal to the current option, changes
                 // nothing and raises no data change.
                 if (this._fillHelper.TryGetFillOption(value, out fillOption) == true &&

@@ -1,6 +1,5 @@
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;
-using Model.Atomic;
 using System;
 using System.Drawing;
 using System.IO;
@@ -180,7 +179,7 @@ namespace SignExpress.UI.Utility.Adapter
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Crawl");
                     case SignTextEffect.Scroll:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Scroll");
-                    case SignTextEffect.Static:
+                    case SignTextEffect.None:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Static");
                     default:
                         return string.Empty;
@@ -189,27 +188,27 @@ namespace SignExpress.UI.Utility.Adapter
             set
             {
                 bool hasValue = false;
-                SignTextEffect effect = SignTextEffect.Static;
-                // Each effect fixes its own direction: Crawl goes Up, Scroll goes Right, Static
-                // keeps Left.
-                ScrollDirection direction = ScrollDirection.Left;
+                SignTextEffect effect = SignTextEffect.None;
+                // Each effect fixes its own direction, the one TickerPlayitem offers for it: Crawl
+                // goes Left, Scroll goes Up, Static has none.
+                ScrollDirection direction = ScrollDirection.None;
 
                 if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Crawl"))
                 {
                     effect = SignTextEffect.Crawl;
-                    direction = ScrollDirection.Up;
+                    direction = ScrollDirection.Left;
                     hasValue = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Scroll"))
                 {
                     effect = SignTextEffect.Scroll;
-                    direction = ScrollDirection.Right;
+                    direction = ScrollDirection.Up;
                     hasValue = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Static"))
                 {
-                    effect = SignTextEffect.Static;
-                    direction = ScrollDirection.Left;
+                    effect = SignTextEffect.None;
+                    direction = ScrollDirection.None;
                     hasValue = true;
                 }
                 // The direction is written only when the effect changes, so re-selecting the same

@@ -1,7 +1,6 @@
 using ZennoLix.Sign.Model;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;
-using Model.Atomic;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -184,9 +184,9 @@ namespace SignExpress.UI.Utility.ItemEditor
 			// & evaluates every operand. The same four conditions are rebuilt in both handlers
 			// below, using the arguments each event carries.
 			this.AllowLEDControl
-				= ManagerService.Settings.SupportFeature.Lightbar == FeatureSupportFlag.True
+				= ManagerService.Settings.SupportFeature.Lightbar == FeatureSupportFlag.Support
 				& ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable
-				& ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.Edit
+				& ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByContent
 				& _zoneID.Equals(ManagerService.TemplateManager.LEDControlZoneID,StringComparison.OrdinalIgnoreCase);
 		}
 
@@ -213,18 +213,18 @@ namespace SignExpress.UI.Utility.ItemEditor
 		private void CurrentPlaylist_LEDSettingUpdated(object sender
 			,LEDSettingUpdateEventArgs args)
 		{
-			AllowLEDControl = ManagerService.Settings.SupportFeature.Lightbar == FeatureSupportFlag.True
+			AllowLEDControl = ManagerService.Settings.SupportFeature.Lightbar == FeatureSupportFlag.Support
 				& args.IsEnabled
-				& args.CurrentLEDMode == LEDMode.Edit
+				& args.CurrentLEDMode == LEDMode.ByContent
 				& _zoneID.Equals(ManagerService.TemplateManager.LEDControlZoneID,StringComparison.OrdinalIgnoreCase);
 		}
 
 		private void TemplateManager_LightbarControlZoneChanged(object sender
 			,string controlZoneID)
 		{
-			AllowLEDControl = ManagerService.Settings.SupportFeature.Lightbar == FeatureSupportFlag.True
+			AllowLEDControl = ManagerService.Settings.SupportFeature.Lightbar == FeatureSupportFlag.Support
 				& ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable
-				& ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.Edit
+				& ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByContent
 				& _zoneID.Equals(controlZoneID,StringComparison.OrdinalIgnoreCase);
 		}
 

@@ -111,8 +111,8 @@ namespace SignExpress.UI.Utility.ItemEditor
             {
                 switch (m_fill)
                 {
-                    case FillOption.Letterbox: return Stretch.Uniform;
-                    case FillOption.CenterCrop: return Stretch.Fill;
+                    case FillOption.Fit: return Stretch.Uniform;
+                    case FillOption.Crop: return Stretch.Fill;
                     // Any fill value without its own case previews as Uniform.
                     default: return Stretch.Uniform;
                 }
@@ -205,11 +205,11 @@ namespace SignExpress.UI.Utility.ItemEditor
             IsSupportWebMedia = types.Contains(typeof(WebImagePlayitem)) || types.Contains(typeof(WebVideoPlayitem));
 
             // LED control needs four things: the lightbar feature, LED enabled on the playlist,
-            // the Plaitem mode, and this zone being the LED control zone. The zone IDs are
+            // the ByContent mode, and this zone being the LED control zone. The zone IDs are
             // compared without regard to case.
-            AllowLEDControl = (ManagerService.Settings.SupportFeature.Lightbar == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Yes) &&
+            AllowLEDControl = (ManagerService.Settings.SupportFeature.Lightbar == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support) &&
                                ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable &&
-                               ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.Plaitem &&
+                               ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByContent &&
                                _zoneID.Equals(ManagerService.TemplateManager.LEDControlZoneID, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -263,9 +263,9 @@ namespace SignExpress.UI.Utility.ItemEditor
         {
             // This is the same rule as _update_UI_flag_by_zoneID, but it takes the enabled flag
             // and mode from the event arguments, which carry the new state.
-            AllowLEDControl = (ManagerService.Settings.SupportFeature.Lightbar == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Yes) &&
+            AllowLEDControl = (ManagerService.Settings.SupportFeature.Lightbar == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support) &&
                                args.IsEnabled && 
-                               args.CurrentLEDMode == LEDMode.Plaitem &&
+                               args.CurrentLEDMode == LEDMode.ByContent &&
                                this._zoneID.Equals(ManagerService.TemplateManager.LEDControlZoneID, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -273,9 +273,9 @@ namespace SignExpress.UI.Utility.ItemEditor
         {
             // The zone comes from the event argument here rather than from
             // TemplateManager.LEDControlZoneID.
-            AllowLEDControl = (ManagerService.Settings.SupportFeature.Lightbar == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Yes) &&
+            AllowLEDControl = (ManagerService.Settings.SupportFeature.Lightbar == ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.Support) &&
                                ManagerService.EditInfoManager.CurrentPlaylist.IsLEDEnable &&
-                               ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.Plaitem &&
+                               ManagerService.EditInfoManager.CurrentPlaylist.LEDMode == LEDMode.ByContent &&
                                this._zoneID.Equals(controlZoneID, StringComparison.OrdinalIgnoreCase);
         }
 

@@ -89,9 +89,9 @@ namespace SignExpress.UI.Utility.OptionPanel
       System.Type optionDetailIndex = typeof(OptionPanel_Detail_None);
       switch (ManagerService.TemplateManager.GetElementType(strID))
       {
-      case ELEMENT_TYPE.TEXT: optionDetailIndex = typeof(OptionPanel_Detail_Text); break;
-      case ELEMENT_TYPE.PLAYLOOP: optionDetailIndex = typeof(OptionPanel_Detail_Playloop); break;
-      case ELEMENT_TYPE.AUDIO:
+      case ELEMENT_TYPE.Text: optionDetailIndex = typeof(OptionPanel_Detail_Text); break;
+      case ELEMENT_TYPE.Playloop: optionDetailIndex = typeof(OptionPanel_Detail_Playloop); break;
+      case ELEMENT_TYPE.BackgroundMusic:
       default: optionDetailIndex = typeof(OptionPanel_Detail_None); break;
       }
       

@@ -38,7 +38,7 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
 
             if (string.Equals(color, "transparent", StringComparison.InvariantCultureIgnoreCase))
             {
-                return new Smil_Attr_Color(255, 255, 255, 255);
+                return new Smil_Attr_Color(0, 255, 255, 255);
             }
             else
             {

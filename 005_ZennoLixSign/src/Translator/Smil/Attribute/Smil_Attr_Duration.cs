@@ -98,6 +98,19 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
         }
 
 
+        /// <summary>
+        /// The kind alone, for callers that build the value with an initializer.
+        /// </summary>
+        public Smil_DurationType Type
+        {
+            get { return m_Type; }
+            set { m_Type = value; }
+        }
+
+        internal Smil_Attr_Duration()
+        {
+        }
+
         internal Smil_Attr_Duration(Smil_DurationType type, double seconds = 0.0)
         {
             m_Type = type;

@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Net;
+using Xunit;
+using ZennoLix.Net;
+using ZennoLix.Sign.Manager;
+
+namespace SignExpress.Tests
+{
+    /// <summary>
+    /// One data folder for the whole collection: the managers are process-wide singletons that
+    /// keep the folders they were first given, so the tests of the collection share it and run
+    /// one after another. Player discovery is kept on this machine.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public string DataDir { get; private set; }
+
+        public AppFixture()
+        {
+            // Player discovery probes a closed port on loopback instead of the network.
+            UpnpDiscoverManager.DiscoverTargets = new[] { new IPEndPoint(IPAddress.Loopback, 9) };
+
+            DataDir = Path.Combine(Path.GetTempPath(), "signexpress-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataDir);
+            Settings.GetInstance().DataDir = DataDir;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(DataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+    }
+
+    [CollectionDefinition("app", DisableParallelization = true)]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
