@@ -378,7 +378,7 @@ namespace SignExpress
         {
             // Nothing is shown for exportable content, an empty playlist ID or an empty player
             // list.
-            if (null == param || param.Exportability == AuthenticationServiceManager.Exportability.CAN_EXPORT || param.PlaylistID == Guid.Empty || param.PlayerIDs.Count() == 0)
+            if (null == param || param.Exportability == AuthenticationServiceManager.Exportability.Enable || param.PlaylistID == Guid.Empty || param.PlayerIDs.Count() == 0)
             {
                 return;
             }
@@ -388,37 +388,37 @@ namespace SignExpress
                 Boolean loginRequired = false;
                 switch (param.Exportability)
                 {
-                    case AuthenticationServiceManager.Exportability.LANEXPORT_NOT_IN_LAN_IN_IADEACARE:
+                    case AuthenticationServiceManager.Exportability.Unable_LocalContent_not_in_LAN_in_ZennoLixCare:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.LocalContent.NotinLANinZennoLixCare", true);
                         break;
-                    case AuthenticationServiceManager.Exportability.LANEXPORT_NOT_IN_LAN_NOT_IN_IADEACARE:
+                    case AuthenticationServiceManager.Exportability.Unable_LocalContent_not_in_LAN_not_in_ZennoLixCare:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.LocalContent.NotinLANnotinZennoLixCare", true);
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_NETWORK_ERROR:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_in_LAN_ZennoLixCare_account_logout:
                         message = "This playlist is a cloud playlist, and could be removed when you are logged-in.";
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_IN_LAN_IN_IADEACARE_OFFLINE:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_in_LAN_in_ZennoLixCare_offline:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.inLANinZennoLixCareOffline", true);
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_IN_LAN_IN_IADEACARE_NOLICENSE:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_in_LAN_in_ZennoLixCare_no_license:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.NoLicense", true);
                         loginRequired = true;
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_IN_LAN_NOT_IN_IADEACARE:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_in_LAN_not_in_ZennoLixCare:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.inLANNotinZennoLixCare", true);
                         loginRequired = true;
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_IN_LAN_NOT_CURRENT_IADEACARE_ACCOUNT:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_in_LAN_not_current_ZennoLixCare_account:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.inLANNotCurrentZennoLixCareAccount", true);
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_NOT_IN_LAN_IN_IADEACARE_OFFLINE:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_not_in_LAN_in_ZennoLixCare_offline:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.NotinLANinZennoLixCareOffline", true);
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_NOT_IN_LAN_IN_IADEACARE_NOLICENSE:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_not_in_LAN_in_ZennoLixCare_no_license:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.NotinLANinZennoLixCareNoLicense", true);
                         loginRequired = true;
                         break;
-                    case AuthenticationServiceManager.Exportability.CLOUDEXPORT_NOT_IN_LAN_NOT_IN_IADEACARE:
+                    case AuthenticationServiceManager.Exportability.Unable_CloudContent_not_in_LAN_not_in_ZennoLixCare:
                         message = ManagerService.LangManager.Text("Text.Warning.Export.CloudContent.NotinLANNotinZennoLixCare", true);
                         break;
                     default:
@@ -977,7 +977,7 @@ namespace SignExpress
             }
             switch (param.mode)
             {
-                case ExportMode.ToUSB:
+                case ExportMode.USB:
                     {
                         Uri targetroot;
                         string password;
@@ -987,8 +987,8 @@ namespace SignExpress
                         }
                     }
                     break;
-                case ExportMode.ToLAN:
-                case ExportMode.ToCloud:
+                case ExportMode.Player:
+                case ExportMode.CloudServer:
                     // A playlist with no players asks for targets. Backing out of that dialog ends
                     // the export without showing a status dialog.
                     if (0 >= playlist.PlayerID.Count())
@@ -1021,7 +1021,7 @@ namespace SignExpress
                     {
                         switch (param.mode)
                         {
-                            case ExportMode.ToCloud:
+                            case ExportMode.CloudServer:
                                 // For ToCloud, parameters must carry the cloud server ID as a
                                 // Guid. The same cast is made in CanExcute.
                                 SyncronizeCloudCommandParams cloudParam = new SyncronizeCloudCommandParams((Guid)param.parameters, playlist.ID, playlist.PlayerID);
@@ -1324,7 +1324,7 @@ namespace SignExpress
                         return false;
                     }
 
-                    if(ExportMode.ToCloud == param.mode)
+                    if(ExportMode.CloudServer == param.mode)
                     {
                         Guid serverid = (Guid)param.parameters;
                         CloudServerStatus status = ManagerService.CloudServerManager.GetCloudServerStatus(serverid);
@@ -1477,11 +1477,11 @@ namespace SignExpress
                 case CommandType.Export:
                 {
                     ExportCommandParams param = parameter as ExportCommandParams;
-                    if (null == param || ExportMode.None == param.mode)
+                    if (null == param || ExportMode.Unknown == param.mode)
                     {
                         break;
                     }
-                    if (ExportMode.ToCloud == param.mode)
+                    if (ExportMode.CloudServer == param.mode)
                     {
                         //Check export to cloud hint message
                         if (ManagerService.EditInfoManager.CurrentPlaylist.ExportSettings.Mode != PlaylistExportMode.CloudServer)
@@ -1609,7 +1609,7 @@ namespace SignExpress
                         RetryArgument retryArg = (RetryArgument)parameter;
                         switch(retryArg.Mode)
                         {
-                            case PlayerActionMode.Synchronize:
+                            case PlayerActionMode.Export:
                                 {
                                     Guid groupID = ManagerService.PlayerGroupManager.GetGroupID(retryArg.PlayerId);
                                     if (groupID != Guid.Empty &&
@@ -1859,7 +1859,7 @@ namespace SignExpress
                     }
                     else
                     {
-                        if (deviceStatus.Category != PlayerCategory.CloudHardware && deviceStatus.LanStatus != null)
+                        if (deviceStatus.Category != PlayerCategory.Cloud && deviceStatus.LanStatus != null)
                         {
                             ManagerService.PlayerManager.RemoveLanPlayer(deviceStatus.ID); 
                         }

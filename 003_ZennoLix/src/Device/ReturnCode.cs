@@ -1,9 +1,8 @@
 namespace ZennoLix.Device
 {
 	/// <summary>
-	/// Ok is zero, so a default ReturnCode reads as success. Success, InvalidPassword and Fail
-	/// are Ok, Unauthorized and BadRequest under the names the sign library uses; ConnectionFail
-	/// is a request that got no answer.
+	/// Ok is zero, so a default ReturnCode reads as success. ConnectionFail is a request that got
+	/// no answer.
 	/// </summary>
 	public enum ReturnCode
 	{
@@ -15,12 +14,6 @@ namespace ZennoLix.Device
 
 		Lockout,
 
-		ConnectionFail,
-
-		Success = Ok,
-
-		InvalidPassword = Unauthorized,
-
-		Fail = BadRequest
+		ConnectionFail
 	}
 }

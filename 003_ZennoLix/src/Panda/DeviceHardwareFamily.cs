@@ -2,8 +2,7 @@ namespace ZennoLix.Panda
 {
     /// <summary>
     /// Flags enum that starts at bit 0 with Unknown, so a zero value (DeviceHardwareNone) matches no
-    /// family. A new family takes the next free bit, 1 &lt;&lt; 17. SMP86XX is SMP864X under the
-    /// firmware package's name, and SIGNAGE the family whose syncing content is T410_RK3188_NoX264's.
+    /// family. A new family takes the next free bit, 1 &lt;&lt; 17.
     /// </summary>
     [System.Flags]
     public enum DeviceHardwareFamily
@@ -25,8 +24,6 @@ namespace ZennoLix.Panda
         T410_RK2918 = 1 << 14,
         S900_AM8726m1U = 1 << 15,
         OCTOPUS     = 1 << 16,
-        DeviceHardwareNone = 0,
-        SMP86XX     = SMP864X,
-        SIGNAGE     = T410_RK3188_NoX264
+        DeviceHardwareNone = 0
     }
 }

@@ -3,16 +3,13 @@ namespace ZennoLix.Panda
     /// <summary>
     /// Player models as flags, one bit each, so a set of models can be held as one filter value
     /// (the LAN player filter starts at Unknown and ORs in each profile's type). Unknown is bit 0,
-    /// so a filter always admits players whose model is not known. UNKNOWN and DIS (the type given
-    /// when no profile names the model) are the same value as Unknown, and GenericDevice the same
-    /// as Generic.
+    /// so a filter always admits players whose model is not known (Unknown is also the type given
+    /// when no profile names the model).
     /// </summary>
     [System.Flags]
     public enum DeviceType : long
     {
         Unknown     = 1L << 0,
-        UNKNOWN     = Unknown,
-        DIS         = Unknown,
         XMP         = 1L << 1,
         XDS101      = 1L << 2,
         XMP120      = 1L << 3,
@@ -43,7 +40,6 @@ namespace ZennoLix.Panda
         XDSCATA12   = 1L << 28,
         WRPCATA12   = 1L << 29,
         Generic     = 1L << 30,
-        GenericDevice = Generic,
         NMP         = 1L << 31,
         HMP         = 1L << 32,
         AndroidAuto = 1L << 33,

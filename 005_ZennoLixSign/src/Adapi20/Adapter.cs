@@ -58,14 +58,14 @@ namespace ZennoLix.Adapi20.Console
             {
                 case HttpStatusCode.OK:
                     m_Token = _read_string(response, "access_token");
-                    return string.IsNullOrEmpty(m_Token) ? ReturnCode.Fail : ReturnCode.Success;
+                    return string.IsNullOrEmpty(m_Token) ? ReturnCode.BadRequest : ReturnCode.Ok;
                 case HttpStatusCode.Unauthorized:
-                    return ReturnCode.InvalidPassword;
+                    return ReturnCode.Unauthorized;
                 case c_StatusLocked:
                     int.TryParse(_read_string(response, "lockout"), NumberStyles.Integer, CultureInfo.InvariantCulture, out lockoutDuration);
                     return ReturnCode.Lockout;
                 default:
-                    return ReturnCode.Fail;
+                    return ReturnCode.BadRequest;
             }
         }
 

@@ -18,7 +18,7 @@ namespace ZennoLix.Sign.Exporter
         {
             Message = msg;
             IsCancelable = iscancelable;
-            Status = ProcessingStatus.export_processing;
+            Status = ProcessingStatus.Stop_Failed;
         }
 
         public override string Message

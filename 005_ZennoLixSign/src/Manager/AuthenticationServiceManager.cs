@@ -33,20 +33,7 @@ namespace ZennoLix.Sign.Manager
             // 雲端內容, 播放器不在LAN端, 播放器在登入服務, 播放器在登入服務內但是沒有權限
             Unable_CloudContent_not_in_LAN_in_ZennoLixCare_no_license,
             // 播放器不在LAN端, 播放器不在登入服務(LAN也不在登入服務)
-            Unable_CloudContent_not_in_LAN_not_in_ZennoLixCare,
-
-            // The same results under the names the application's warning handler uses.
-            CAN_EXPORT = Enable,
-            LANEXPORT_NOT_IN_LAN_IN_IADEACARE = Unable_LocalContent_not_in_LAN_in_ZennoLixCare,
-            LANEXPORT_NOT_IN_LAN_NOT_IN_IADEACARE = Unable_LocalContent_not_in_LAN_not_in_ZennoLixCare,
-            CLOUDEXPORT_NETWORK_ERROR = Unable_CloudContent_in_LAN_ZennoLixCare_account_logout,
-            CLOUDEXPORT_IN_LAN_IN_IADEACARE_OFFLINE = Unable_CloudContent_in_LAN_in_ZennoLixCare_offline,
-            CLOUDEXPORT_IN_LAN_IN_IADEACARE_NOLICENSE = Unable_CloudContent_in_LAN_in_ZennoLixCare_no_license,
-            CLOUDEXPORT_IN_LAN_NOT_IN_IADEACARE = Unable_CloudContent_in_LAN_not_in_ZennoLixCare,
-            CLOUDEXPORT_IN_LAN_NOT_CURRENT_IADEACARE_ACCOUNT = Unable_CloudContent_in_LAN_not_current_ZennoLixCare_account,
-            CLOUDEXPORT_NOT_IN_LAN_IN_IADEACARE_OFFLINE = Unable_CloudContent_not_in_LAN_in_ZennoLixCare_offline,
-            CLOUDEXPORT_NOT_IN_LAN_IN_IADEACARE_NOLICENSE = Unable_CloudContent_not_in_LAN_in_ZennoLixCare_no_license,
-            CLOUDEXPORT_NOT_IN_LAN_NOT_IN_IADEACARE = Unable_CloudContent_not_in_LAN_not_in_ZennoLixCare
+            Unable_CloudContent_not_in_LAN_not_in_ZennoLixCare
         }
 
         public class ExportabilityWarningParams

@@ -42,7 +42,7 @@ namespace ZennoLix.Sign.Manager
                     return false;
                 }
 
-                Device.DeviceFile smil = new Device.DeviceFile("/", UpgradeSmilName, Device.FileType.Descendant);
+                Device.DeviceFile smil = new Device.DeviceFile("/", UpgradeSmilName, Device.FileType.File);
                 Task[] tasks =
                 {
                     Task.CreateUpload(smilPath, smil, 3, false),

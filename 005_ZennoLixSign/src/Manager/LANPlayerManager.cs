@@ -100,7 +100,7 @@ namespace ZennoLix.Sign.Manager
             }
 
             int lockoutTimeout = 0;
-            if (console.Login(password, out lockoutTimeout) != Device.ReturnCode.Success)
+            if (console.Login(password, out lockoutTimeout) != Device.ReturnCode.Ok)
             {                
                 return null;
             }
@@ -2015,15 +2015,15 @@ namespace ZennoLix.Sign.Manager
                     return null;
                 }
 
-                Device.ReturnCode result = Device.ReturnCode.Fail;
+                Device.ReturnCode result = Device.ReturnCode.BadRequest;
                 result = device.Login(_password, out _lockoutTimeout);
 
                 switch (result)
                 {
-                    case Device.ReturnCode.Success:
+                    case Device.ReturnCode.Ok:
                         _update_player_online_state(OnlineState.Online, 0);
                         return device;
-                    case Device.ReturnCode.InvalidPassword:
+                    case Device.ReturnCode.Unauthorized:
                         _password = "";
                         _update_player_online_state(OnlineState.InvalidPassword, _lockoutTimeout);
                         break;
@@ -2046,7 +2046,7 @@ namespace ZennoLix.Sign.Manager
 
                 switch (_api)
                 {
-                    case Panda.DeviceApi.Xmp:
+                    case Panda.DeviceApi.Adapi10:
                         device = Device.XmpApi.Create(_host, _port);
                         break;
                     case Panda.DeviceApi.Adapi20:
@@ -2540,7 +2540,7 @@ namespace ZennoLix.Sign.Manager
                 {
                     return false;
                 }
-                currentContent = device.FindFile(new Device.DeviceFile(string.Empty, string.Empty, Device.FileType.Descendant), true);
+                currentContent = device.FindFile(new Device.DeviceFile(string.Empty, string.Empty, Device.FileType.File), true);
                 device.Logout();
                 if (m_Abort)
                 {
@@ -2548,7 +2548,7 @@ namespace ZennoLix.Sign.Manager
                 }
                 if (currentContent == null)
                 {
-                    if (this._api == Panda.DeviceApi.Xmp
+                    if (this._api == Panda.DeviceApi.Adapi10
                         || this._api == Panda.DeviceApi.Adapi20)
                     {
                         this._update_player_job_log("File system error, reset player first.");
@@ -2569,12 +2569,12 @@ namespace ZennoLix.Sign.Manager
                         Device.DeviceFile uncompleted = null;
                         foreach (Device.DeviceFile remoteFile in currentContent)
                         {
-                            if (remoteFile.FileType == Device.FileType.Descendant
+                            if (remoteFile.FileType == Device.FileType.File
                                 && !remoteFile.Name.StartsWith("PLAYLIST", StringComparison.OrdinalIgnoreCase)
                                 && remoteFile.Directory.Equals(kvPair.Value.Directory, StringComparison.Ordinal)
                                 && remoteFile.Name.Equals(kvPair.Value.Name, StringComparison.Ordinal))
                             {
-                                if (this._api == Panda.DeviceApi.Nmp
+                                if (this._api == Panda.DeviceApi.LanModeApi
                                     || _compare_mtime(remoteFile.ModifiedTime, fInfo.LastWriteTime))
                                 {
                                     if (remoteFile.Size == fInfo.Length)
@@ -2599,7 +2599,7 @@ namespace ZennoLix.Sign.Manager
                                         continue;
                                     }
                                 }
-                                if (this._api == Panda.DeviceApi.Xmp)
+                                if (this._api == Panda.DeviceApi.Adapi10)
                                 {
                                     reuse_list.Add(remoteFile);
                                     break;
@@ -2643,13 +2643,13 @@ namespace ZennoLix.Sign.Manager
                 {
                     return false;
                 }
-                if (this._api == Panda.DeviceApi.Xmp
+                if (this._api == Panda.DeviceApi.Adapi10
                     || this._api == Panda.DeviceApi.Adapi20)
                 {
                     taskFollowingDelete.Add(Task.CreateStop());
                     if (syncingContent.Count > 0)
                     {
-                        Device.DeviceFile playlist = new Device.DeviceFile("", "index.smil", Device.FileType.Descendant);
+                        Device.DeviceFile playlist = new Device.DeviceFile("", "index.smil", Device.FileType.File);
                         foreach (var item in syncingContent)
                         {
                             if (item.Value.Name.EndsWith(".smil", StringComparison.OrdinalIgnoreCase))
@@ -2716,7 +2716,7 @@ namespace ZennoLix.Sign.Manager
                         return false;
                     }
                     _update_player_job_log("Firmware upload: " + firmware);
-                    Device.DeviceFile uploadedFirmware = new Device.DeviceFile("", "__update.pkg", Device.FileType.Descendant);
+                    Device.DeviceFile uploadedFirmware = new Device.DeviceFile("", "__update.pkg", Device.FileType.File);
                     if (!device.Upload(firmware, ref uploadedFirmware, this._is_abort))
                     {
 
@@ -2947,7 +2947,7 @@ namespace ZennoLix.Sign.Manager
                 switch (this._api)
                 {
                     case ZennoLix.Panda.DeviceApi.Adapi20:
-                    case ZennoLix.Panda.DeviceApi.Xmp:
+                    case ZennoLix.Panda.DeviceApi.Adapi10:
                         {
                             Dictionary<string, string> pairs = new Dictionary<string, string>();
                             string playername = string.Empty;
@@ -3019,7 +3019,7 @@ namespace ZennoLix.Sign.Manager
                 }
                 switch (this._api)
                 {
-                    case Panda.DeviceApi.Xmp:
+                    case Panda.DeviceApi.Adapi10:
                         var xmp = (Device.XmpApi)device;
                         if (xmp == null)
                         {
@@ -3057,7 +3057,7 @@ namespace ZennoLix.Sign.Manager
                 }
                 switch (_api)
                 {
-                    case Panda.DeviceApi.Xmp:
+                    case Panda.DeviceApi.Adapi10:
                         var xmp = (Device.XmpApi)device;
                         if (xmp == null)
                         {
@@ -3106,13 +3106,13 @@ namespace ZennoLix.Sign.Manager
                 }
                 switch (_api)
                 {
-                    case Panda.DeviceApi.Xmp:
+                    case Panda.DeviceApi.Adapi10:
                         var xmp = (Device.XmpApi)device;
                         if (xmp == null)
                         {
                             return false;
                         }
-                        xmp.Play(new Device.DeviceFile("/", "index.smil", Device.FileType.Descendant));
+                        xmp.Play(new Device.DeviceFile("/", "index.smil", Device.FileType.File));
                         break;
                     case Panda.DeviceApi.Adapi20:
                         {
@@ -3121,7 +3121,7 @@ namespace ZennoLix.Sign.Manager
                             {
                                 return false;
                             }
-                            if (!adapi.Play(new Device.DeviceFile("/", "index.smil", Device.FileType.Descendant)))
+                            if (!adapi.Play(new Device.DeviceFile("/", "index.smil", Device.FileType.File)))
                             {
                                 return false;
                             }
@@ -3291,7 +3291,7 @@ namespace ZennoLix.Sign.Manager
                 {
                     return false;
                 }
-                if (this._api == Panda.DeviceApi.Xmp
+                if (this._api == Panda.DeviceApi.Adapi10
                     || this._api == Panda.DeviceApi.Adapi20)
                 {
                     Device.DeviceFile _target = target;

@@ -98,7 +98,7 @@ namespace ZennoLix.Sign.Manager
 
         /// <summary>
         /// Scans prefixes in dictionary order and returns from the first matching prefix that has
-        /// the model or a "default" entry; if neither, later prefixes are tried. Falls back to DIS.
+        /// the model or a "default" entry; if neither, later prefixes are tried. Falls back to Unknown.
         /// </summary>
         internal static DeviceType s_uuid_model_to_type(Guid uuid, string model)
         {
@@ -116,7 +116,7 @@ namespace ZennoLix.Sign.Manager
 			        }
 		        }
 
-	        return DeviceType.DIS;
+	        return DeviceType.Unknown;
         }
 
 		/// <summary>
@@ -215,9 +215,9 @@ namespace ZennoLix.Sign.Manager
 	            // Type.
 	            var type = s_uuid_model_to_type(_uuid, _model);
 	            //如果產品沒有類型，嘗試用Generic device
-	            if (type == DeviceType.DIS && CommonAPIs.IsGenericDevice(_uuid))
+	            if (type == DeviceType.Unknown && CommonAPIs.IsGenericDevice(_uuid))
 	            {
-		            return DeviceType.GenericDevice;
+		            return DeviceType.Generic;
 				}
                 return type;
             }

@@ -36,9 +36,8 @@ namespace ZennoLix.Sign.Manager
     }
 
     /// <summary>
-    /// Reachability of a LAN player. Missing is the state of a player not reached yet; Offline is
-    /// Missing and Accessible is Online under the names the application uses. Updating is a player
-    /// busy with a firmware update.
+    /// Reachability of a LAN player. Missing is the state of a player not reached yet. Updating is
+    /// a player busy with a firmware update.
     /// </summary>
     public enum OnlineState
     {
@@ -48,31 +47,22 @@ namespace ZennoLix.Sign.Manager
         Validating,
         InvalidPassword,
         Lockout,
-        Updating,
-        Offline = Missing,
-        Accessible = Online
+        Updating
     }
 
     /// <summary>
-    /// What a password entry or retry from the player status dialog continues with. Unknown is
-    /// None, APUpgrade is Upgrade, ExportJob and Synchronize are Export under the names the
-    /// application uses.
+    /// What a password entry or retry from the player status dialog continues with.
     /// </summary>
     public enum PlayerActionMode
     {
         None = 0,
         Upgrade,
-        Export,
-        Unknown = None,
-        APUpgrade = Upgrade,
-        ExportJob = Export,
-        Synchronize = Export
+        Export
     }
 
     /// <summary>
-    /// Where a player is managed from. Cloud1, Cloud2, Cloud3 and CloudHardware are Cloud, and
-    /// VirtualDevice is ZennoLixCare, under the names the application uses. The player kinds after
-    /// them are never assigned by the player managers.
+    /// Where a player is managed from. The player kinds after ZennoLixCare are never assigned by
+    /// the player managers.
     /// </summary>
     public enum PlayerCategory
     {
@@ -93,12 +83,7 @@ namespace ZennoLix.Sign.Manager
         BrightSignLan,
         AllDone,
         InProgress,
-        Failed,
-        Cloud1 = Cloud,
-        Cloud2 = Cloud,
-        Cloud3 = Cloud,
-        CloudHardware = Cloud,
-        VirtualDevice = ZennoLixCare
+        Failed
     }
 
     /// <summary>

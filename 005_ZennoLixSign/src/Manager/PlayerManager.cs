@@ -669,12 +669,12 @@ namespace ZennoLix.Sign.Manager
 
             foreach (TransFileInfo file in exportInfo.ContentFiles)
             {
-                transFiles.Add(file.SourceFile, new DeviceFile($"/{exportInfo.ContentDir}", file.TransedValue, Device.FileType.MediaContent));
+                transFiles.Add(file.SourceFile, new DeviceFile($"/{exportInfo.ContentDir}", file.TransedValue, Device.FileType.File));
             }
 
             foreach (TransFileInfo file in exportInfo.ScriptFiles)
             {
-                transFiles.Add(file.SourceFile, new DeviceFile($"/", file.TransedValue, Device.FileType.MediaContent));
+                transFiles.Add(file.SourceFile, new DeviceFile($"/", file.TransedValue, Device.FileType.File));
             }
 
             return transFiles;
@@ -1095,8 +1095,8 @@ namespace ZennoLix.Sign.Manager
             Dictionary<string, DeviceFile> syncFiles = new Dictionary<string, DeviceFile>();
             syncFiles.Add(
                 Path.Combine(Settings.GetInstance().InternalContentDir, "__sync.smil"),
-                new DeviceFile($"", "__sync.smil", Device.FileType.MediaContent));
-            this._lanPlayerManager.AddPlayerSyncingContent(DeviceHardwareFamily.SIGNAGE, syncFiles);
+                new DeviceFile($"", "__sync.smil", Device.FileType.File));
+            this._lanPlayerManager.AddPlayerSyncingContent(DeviceHardwareFamily.T410_RK3188_NoX264, syncFiles);
 
             // PlayerInfo 檔案路徑
             this._lanPlayerManager.SetPlaylistPlayerInfoToFile(Path.Combine(Settings.GetInstance().DataDir, "players"));

@@ -132,7 +132,7 @@ namespace ZennoLix.Sign.Manager {
 	
 				//		Change kind of Type returned by Model. Players with 'Unknown' Type are treated as 
 				//		generic devices. 
-				return (type == DeviceType.Unknown) && ZennoLix.Sign.Utility.CommonAPIs.IsGenericDevice (ID) ? DeviceType.GenericDevice : type;
+				return (type == DeviceType.Unknown) && ZennoLix.Sign.Utility.CommonAPIs.IsGenericDevice (ID) ? DeviceType.Generic : type;
 			} 
 		}
 		public string GetProperty (PropertyType pt) {

@@ -2,8 +2,7 @@ namespace ZennoLix.Sign.Player
 {
     /// <summary>
     /// Each member's number is its stored identity, so keep existing values unchanged and add new
-    /// settings with fresh numbers at the end. The TYPE_* members are the network settings under
-    /// the names the player configuration page uses.
+    /// settings with fresh numbers at the end.
     /// </summary>
     public enum PropertyType
     {
@@ -41,18 +40,6 @@ namespace ZennoLix.Sign.Player
 
         Schedule_Reboot_Days = 25,
         Schedule_Reboot_Time = 26,
-        ZennoLixCareService_Enable = 27,
-
-        TYPE_UNKNOWN = Unknnown,
-        TYPE_DHCP_ENABLED_WIRED = Ethernet_DHCP_Enabled,
-        TYPE_STATIC_IP_WIRED = Ethernet_IP,
-        TYPE_STATIC_NETMASK_WIRED = Ethernet_Netmask,
-        TYPE_STATIC_GATEWAY_WIRED = Ethernet_Gateway,
-        TYPE_STATIC_DNS_WIRED = Ethernet_DnsServers,
-        TYPE_DHCP_ENABLED_WIFI = Wifi_DHCP_Enabled,
-        TYPE_STATIC_IP_WIFI = Wifi_IP,
-        TYPE_STATIC_NETMASK_WIFI = Wifi_Netmask,
-        TYPE_STATIC_GATEWAY_WIFI = Wifi_Gateway,
-        TYPE_STATIC_DNS_WIFI = Wifi_DnsServers
+        ZennoLixCareService_Enable = 27
     }
 }

@@ -21,10 +21,10 @@ namespace mgrlib.Tests.Device
         public void DeviceTypeUtility_MapsModelsToFamilyAndApi()
         {
             Assert.Equal(DeviceHardwareFamily.SK8855, DeviceType.XMP120.FamilyOfType());
-            Assert.Equal(DeviceApi.Xmp, DeviceType.XMP120.ApiOfType());
+            Assert.Equal(DeviceApi.Adapi10, DeviceType.XMP120.ApiOfType());
             Assert.Equal(DeviceApi.Adapi20, DeviceType.XMP8550.ApiOfType());
-            Assert.Equal(DeviceApi.Adapi20, DeviceType.GenericDevice.ApiOfType());
-            Assert.Equal(DeviceApi.Unknown, DeviceType.DIS.ApiOfType());
+            Assert.Equal(DeviceApi.Adapi20, DeviceType.Generic.ApiOfType());
+            Assert.Equal(DeviceApi.Unknown, DeviceType.Unknown.ApiOfType());
             Assert.Equal(DeviceType.XDS1070, DeviceTypeUtility.Parse("xds1070"));
             Assert.Equal(DeviceType.Unknown, DeviceTypeUtility.Parse("NoSuchModel"));
         }

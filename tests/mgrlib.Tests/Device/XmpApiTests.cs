@@ -59,12 +59,12 @@ namespace mgrlib.Tests.Device
             using (var xmp = XmpApi.Create("127.0.0.1", port))
             {
                 IDeviceDriver driver = xmp;
-                DeviceFile[] found = driver.FindFile(new DeviceFile(string.Empty, "a.mp4", FileType.Descendant, 10), true);
+                DeviceFile[] found = driver.FindFile(new DeviceFile(string.Empty, "a.mp4", FileType.File, 10), true);
                 DeviceFile file = Assert.Single(found);
                 Assert.Equal("/media", file.Directory);
                 Assert.Equal(10, file.Size);
 
-                Assert.Equal(2, driver.FindFile(new DeviceFile(string.Empty, "a.mp4", FileType.Descendant), true).Length);
+                Assert.Equal(2, driver.FindFile(new DeviceFile(string.Empty, "a.mp4", FileType.File), true).Length);
 
                 Assert.True(driver.Reboot());
                 Assert.Contains("/adapi/1.0/DeviceControl http://schemas.adfotain.org/adapi-1.0/Reboot", actions);

@@ -73,7 +73,7 @@ namespace signlib.Tests.Players
         {
             ProcessingState state = null;
             SpinWait.SpinUntil(() => ContentSynchronizer.GetInstance().GetContentState(_fx.PlaylistID, out state)
-                && (state.Status == ProcessingStatus.Complete || state.Status == ProcessingStatus.Fail || state.Status == ProcessingStatus.Cancel), 30000);
+                && (state.Status == ProcessingStatus.export_success || state.Status == ProcessingStatus.export_fail || state.Status == ProcessingStatus.cancel), 30000);
             return state.Status;
         }
 
@@ -85,7 +85,7 @@ namespace signlib.Tests.Players
 
             ContentSynchronizer.GetInstance().Synchronize(playlist, new Uri(drive), "secret");
 
-            Assert.Equal(ProcessingStatus.Complete, WaitForEnd());
+            Assert.Equal(ProcessingStatus.export_success, WaitForEnd());
             Assert.True(File.Exists(Path.Combine(drive, "SMIL", "media", "a.jpg")));
             Assert.True(File.Exists(Path.Combine(drive, "config.xml")));
         }
@@ -116,7 +116,7 @@ namespace signlib.Tests.Players
                 sync.CancelPlaylistExport(_fx.PlaylistID);
                 Thread.Sleep(500);
                 answer.Set();
-                Assert.Equal(ProcessingStatus.Cancel, WaitForEnd());
+                Assert.Equal(ProcessingStatus.cancel, WaitForEnd());
                 Assert.False(File.Exists(Path.Combine(drive, "SMIL", "index.smil")));
             }
             finally

@@ -95,8 +95,8 @@ namespace signlib.Tests.Players
                 string index = TempFile("index.smil", "<smil/>");
                 var files = new Dictionary<string, DeviceFile>
                 {
-                    { media, new DeviceFile("/media", "a.jpg", FileType.MediaContent) },
-                    { index, new DeviceFile("/", "index.smil", FileType.MediaContent) },
+                    { media, new DeviceFile("/media", "a.jpg", FileType.File) },
+                    { index, new DeviceFile("/", "index.smil", FileType.File) },
                 };
 
                 Assert.True(Mgr.NewJobExport(player.Id, files));
@@ -147,7 +147,7 @@ namespace signlib.Tests.Players
                 player.FailNext["/api/v2/app/start"] = 1;
                 AddAndLocate(player);
 
-                Assert.True(Mgr.NewJobExport(player.Id, new Dictionary<string, DeviceFile> { { media, new DeviceFile("/media", "clip.mp4", FileType.MediaContent) } }));
+                Assert.True(Mgr.NewJobExport(player.Id, new Dictionary<string, DeviceFile> { { media, new DeviceFile("/media", "clip.mp4", FileType.File) } }));
                 Assert.Equal(JobState.Completed, WaitJobEnd(player.Id));
                 Assert.Equal("0123456789", System.Text.Encoding.UTF8.GetString(player.Files["/media/clip.mp4"].Data));
                 Assert.Equal(5, player.Files["/media/clip.mp4"].LastOffset);

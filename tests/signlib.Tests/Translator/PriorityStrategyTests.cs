@@ -58,7 +58,7 @@ namespace signlib.Tests.Translator
             // An offline player's content cannot be trusted.
             status.CloudStatus = CloudReport(server, "plst-1", CloudPlayerOnlineStatus.Offline, CloudPlayerContentStatus.Normal);
             Assert.Equal(ContentState.Error, row.ContentStatus);
-            Assert.Equal(OnlineState.Offline, row.OnlineStatus);
+            Assert.Equal(OnlineState.Missing, row.OnlineStatus);
         }
 
         [Fact]
@@ -100,7 +100,7 @@ namespace signlib.Tests.Translator
             Assert.Equal(OnlineState.Online, dialog.OnlineStatus);
             Assert.Equal(JobState.Executing, dialog.JobStatus);
             status.Category = PlayerCategory.Cloud;
-            Assert.Equal(OnlineState.Offline, dialog.OnlineStatus);
+            Assert.Equal(OnlineState.Missing, dialog.OnlineStatus);
             Assert.Equal(JobState.None, dialog.JobStatus);
         }
     }

@@ -318,7 +318,7 @@ namespace SignExpress.UI.Page
             {
                 ManagerService.PlaylistManager.RemovePlayer(groupID, device.Uuid);
             }
-            else if (device.Category == PlayerCategory.VirtualDevice)
+            else if (device.Category == PlayerCategory.ZennoLixCare)
             {
                 ManagerService.PlayerManager.Unpair(device.Uuid);
             }

@@ -448,7 +448,7 @@ namespace SignExpress.UI.Page
                         if (null != device && playlist.RemoveDevice(device.Uuid))
                         {
                             device.ShowWorkingStatus = false;
-                            device.IsRemovable = device.Category == PlayerCategory.VirtualDevice;
+                            device.IsRemovable = device.Category == PlayerCategory.ZennoLixCare;
 
                             // Guards against listing the same player twice as unassigned.
                             if (null == NotAssociatedDevices.FirstOrDefault(i => i.Uuid == args.PlayerID))
@@ -513,11 +513,9 @@ namespace SignExpress.UI.Page
                     // status.
                     var status_checker = new NotAssociatedToPlaylistStrategy();
                     status_checker.Status = args.Status;
-                    if (status_checker.OnlineStatus == OnlineState.Offline)
+                    if (status_checker.OnlineStatus == OnlineState.Missing)
                     {
-                        if (args.Status.Category == PlayerCategory.Cloud1 ||
-                            args.Status.Category == PlayerCategory.Cloud2 ||
-                            args.Status.Category == PlayerCategory.Cloud3)
+                        if (args.Status.Category == PlayerCategory.Cloud)
                         {
                             //// Cloud Player不會出現offline狀態, 所以當狀態進入此狀態時要從畫面上移除這台 Cloud Player
                             var player = NotAssociatedDevices.FirstOrDefault(i => i.Uuid.Equals(args.Status.ID));
@@ -536,7 +534,7 @@ namespace SignExpress.UI.Page
                         {
                             player = new Device(args.Status)
                             {
-                                IsRemovable = PlayerCategory.VirtualDevice == args.Status.Category,
+                                IsRemovable = PlayerCategory.ZennoLixCare == args.Status.Category,
                                 IsConfigurable = _is_support_configure_device(args.Status),
                                 IsEditable = _is_support_configure_device(args.Status),
                                 StatusStrategy = new NotAssociatedToPlaylistStrategy()
@@ -550,7 +548,7 @@ namespace SignExpress.UI.Page
                         var player = NotAssociatedDevices.FirstOrDefault(i => i.Uuid.Equals(args.Status.ID));
                         if (null != player)
                         {
-                            player.IsRemovable = PlayerCategory.VirtualDevice == args.Status.Category;
+                            player.IsRemovable = PlayerCategory.ZennoLixCare == args.Status.Category;
                             player.IsConfigurable = _is_support_configure_device(args.Status);
                             player.IsEditable = _is_support_configure_device(args.Status);
                             player.UpdateDeviceStatus(args.Status);
@@ -559,7 +557,7 @@ namespace SignExpress.UI.Page
                         {
                             player = new Device(args.Status)
                             {
-                                IsRemovable = PlayerCategory.VirtualDevice == args.Status.Category,
+                                IsRemovable = PlayerCategory.ZennoLixCare == args.Status.Category,
                                 IsConfigurable = _is_support_configure_device(args.Status),
                                 IsEditable = _is_support_configure_device(args.Status),
                                 StatusStrategy = new NotAssociatedToPlaylistStrategy()
@@ -640,13 +638,11 @@ namespace SignExpress.UI.Page
                     {
                         var status_checker = new NotAssociatedToPlaylistStrategy();
                         status_checker.Status = status;
-                        if (status_checker.OnlineStatus == OnlineState.Offline)
+                        if (status_checker.OnlineStatus == OnlineState.Missing)
                         {
                             // Offline cloud players are never listed, matching the removal in
                             // PlayerManager_PlayerStatusChanged.
-                            if (status.Category == PlayerCategory.Cloud1 ||
-                                status.Category == PlayerCategory.Cloud2 ||
-                                status.Category == PlayerCategory.Cloud3)
+                            if (status.Category == PlayerCategory.Cloud)
                             {
                                 //// 判定為 offline 的 Cloud Player 直接略過，不加入 device list 中。
                                 continue;
@@ -657,7 +653,7 @@ namespace SignExpress.UI.Page
                         {
                             player = new Device(status)
                             {
-                                IsRemovable = PlayerCategory.VirtualDevice == status.Category,
+                                IsRemovable = PlayerCategory.ZennoLixCare == status.Category,
                                 IsConfigurable = _is_support_configure_device(status),
                                 IsEditable = _is_support_configure_device(status),
                                 StatusStrategy = new NotAssociatedToPlaylistStrategy()
@@ -999,7 +995,7 @@ namespace SignExpress.UI.Page
         /// </summary>
         private bool _is_support_configure_device(PlayerStatus2 status)
         {
-            bool isLanPlayer = null != status.LanStatus && OnlineState.Offline != status.LanStatus.OnlineState;
+            bool isLanPlayer = null != status.LanStatus && OnlineState.Missing != status.LanStatus.OnlineState;
             bool isVirtualDevice = null != status.VirtualDeviceStatus && VirtualDeviceOnlineStatus.Online == status.VirtualDeviceStatus.OnlineStatus;
             return isLanPlayer || isVirtualDevice;
         }

@@ -65,8 +65,8 @@ namespace SignExpress.UI.Toolbar
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
             mnuExport.Items.Clear();
-            mnuExport.Items.Add(_create_export_item("USB", new ExportCommandParams() { mode = ExportMode.ToUSB }));
-            mnuExport.Items.Add(_create_export_item("LAN", new ExportCommandParams() { mode = ExportMode.ToLAN }));
+            mnuExport.Items.Add(_create_export_item("USB", new ExportCommandParams() { mode = ExportMode.USB }));
+            mnuExport.Items.Add(_create_export_item("LAN", new ExportCommandParams() { mode = ExportMode.Player }));
 
             if (ManagerService.Settings.SupportFeature.CloudServer != ZennoLix.Sign.Manager.Setting.FeatureSupportFlag.NotAvailable)
             {
@@ -76,7 +76,7 @@ namespace SignExpress.UI.Toolbar
                     mnuExport.Items.Add(new Separator());
                     foreach (ICloudServerProperty server in servers)
                     {
-                        mnuExport.Items.Add(_create_export_item(server.Name, new ExportCommandParams() { mode = ExportMode.ToCloud, parameters = server.Uuid }));
+                        mnuExport.Items.Add(_create_export_item(server.Name, new ExportCommandParams() { mode = ExportMode.CloudServer, parameters = server.Uuid }));
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace SignExpress.UI.Utility
         /// </summary>
         static readonly Dictionary<string, DeviceHardwareFamily> FIRMWARE_DEVICEFAMILY = new Dictionary<string, DeviceHardwareFamily>()
         {
-            { "SMP864X-", DeviceHardwareFamily.SMP86XX },
+            { "SMP864X-", DeviceHardwareFamily.SMP864X },
             { "AML8726M3-", DeviceHardwareFamily.AML8726M3 },
             { "RK3188-", DeviceHardwareFamily.RK3188 },
             { "RK3288-", DeviceHardwareFamily.RK3288 },

@@ -63,7 +63,7 @@ namespace SignExpress.UI.Utility
     /// allowed because they are still inside construction.
     /// </summary>
     private PlayerStatusDialogViewModel() {
-      _mode = PlayerActionMode.Unknown;
+      _mode = PlayerActionMode.None;
       _upgradeFilePath = string.Empty;
       _playlistID = Guid.Empty;
       _addPlayerCallback = null;
@@ -77,7 +77,7 @@ namespace SignExpress.UI.Utility
     }
 
     public PlayerStatusDialogViewModel(Guid[] players, string upgradeFilePath) : this() {
-      _mode = PlayerActionMode.APUpgrade;
+      _mode = PlayerActionMode.Upgrade;
       _upgradeFilePath = upgradeFilePath;
 
       // This must run after _mode is set, because _add_player reads Mode and _playlistID.
@@ -85,7 +85,7 @@ namespace SignExpress.UI.Utility
     }
 
     public PlayerStatusDialogViewModel(Guid[] players, Guid playlistID, AddPlayerCallback callback) : this() {
-      _mode = PlayerActionMode.ExportJob;
+      _mode = PlayerActionMode.Export;
       _playlistID = playlistID;
       _addPlayerCallback = callback;
 
@@ -107,7 +107,7 @@ namespace SignExpress.UI.Utility
           // Only upgrade mode locks closing. It stays locked while any device IsWorking, for
           // example while 1 of 3 is still working. Export mode never changes AllowClose from its
           // initial true.
-          if (this.Mode == PlayerActionMode.APUpgrade)
+          if (this.Mode == PlayerActionMode.Upgrade)
           {
             int working_counter = this.Devices.Where(x => x.IsWorking).Count();
 
@@ -178,7 +178,7 @@ namespace SignExpress.UI.Utility
       try {
         // Playlist info is loaded only for exports with a playlist ID. The finally block disposes
         // it.
-        if (_playlistID != Guid.Empty && Mode == PlayerActionMode.ExportJob) {
+        if (_playlistID != Guid.Empty && Mode == PlayerActionMode.Export) {
           IPlaylist playlist = ManagerService.PlaylistManager.GetPlaylist(_playlistID);
           if (playlist != null) {
             playlistInfo = new PlaylistInfo(playlist);
@@ -238,7 +238,7 @@ namespace SignExpress.UI.Utility
 
     private bool _can_excute_add_player(object obj)
     {
-      return Mode == PlayerActionMode.ExportJob;
+      return Mode == PlayerActionMode.Export;
     }
 
     private void _execute_add_player(object obj)
@@ -280,7 +280,7 @@ namespace SignExpress.UI.Utility
       	if (!item.ShowProgressBar) { return false; }
 
       	switch (Mode) {
-        	case PlayerActionMode.ExportJob:
+        	case PlayerActionMode.Export:
           	IPlaylist playlist = (_playlistID != Guid.Empty) ? ManagerService.PlaylistManager.GetPlaylist(_playlistID) : null;
           	if (playlist != null) {
           		using (PlaylistInfo plst = new PlaylistInfo(playlist)) {
@@ -289,7 +289,7 @@ namespace SignExpress.UI.Utility
           	}
           	break;
 
-        	case PlayerActionMode.APUpgrade:
+        	case PlayerActionMode.Upgrade:
           	return (item.Category == PlayerCategory.Windows);
       	}
     	}

@@ -293,7 +293,7 @@ namespace SignExpress.UI.Utility
                 dss.Status = status;
                 // Offline status, as this category strategy judges it, drops the player from the
                 // initial list.
-                if (dss.OnlineStatus == OnlineState.Offline)
+                if (dss.OnlineStatus == OnlineState.Missing)
                 {
                     continue;
                 }

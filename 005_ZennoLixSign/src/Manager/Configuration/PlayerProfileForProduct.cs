@@ -12,7 +12,7 @@ namespace ZennoLix.Sign.Manager.Configuration
         public string Description;
 
         /// <summary>
-        /// UNKNOWN when no PlayerProfile is set. Otherwise it is the type of the underlying
+        /// Unknown when no PlayerProfile is set. Otherwise it is the type of the underlying
         /// profile.
         /// </summary>
         public DeviceType DeviceType
@@ -20,7 +20,7 @@ namespace ZennoLix.Sign.Manager.Configuration
             get
             {
                 if (null == PlayerProfile)
-                    return DeviceType.UNKNOWN;
+                    return DeviceType.Unknown;
 
                 return PlayerProfile.Profile.InternalType;
             }

@@ -35,9 +35,9 @@ namespace ZennoLix.Sign.Manager.Configuration
 
                 foreach (XmlNode player_node in family_node.SelectNodes("sign:player", xmlns))
                 {
-                    DeviceType deviceType = DeviceType.UNKNOWN;
+                    DeviceType deviceType = DeviceType.Unknown;
                     // An internalType that is missing or not a DeviceType name leaves the player
-                    // as UNKNOWN instead of stopping the load.
+                    // as Unknown instead of stopping the load.
                     try { deviceType = (DeviceType)Enum.Parse(typeof(DeviceType), player_node.Attributes["internalType"].Value); }
                     catch (Exception) { }
 
@@ -61,7 +61,7 @@ namespace ZennoLix.Sign.Manager.Configuration
                     }
 
                     // TryAdd keeps the first profile for each DeviceType and silently drops later
-                    // duplicates, including further UNKNOWN players.
+                    // duplicates, including further Unknown players.
                     ppp._dicProfile.TryAdd(deviceType, new PlayerProfile(profile, layout));
                 }
             }

@@ -77,12 +77,12 @@ namespace ZennoLix.Sign.Manager.Configuration
                 // pool entry add nothing.
                 foreach (XmlNode player_node in model_node.SelectNodes(@"sign:player", xmlns))
                 {
-                    DeviceType deviceType = DeviceType.UNKNOWN;
+                    DeviceType deviceType = DeviceType.Unknown;
                     if (null != player_node.Attributes["internalType"])
                     {
                         deviceType = DeviceTypeUtility.Parse(player_node.Attributes["internalType"].Value);
                     }
-                    if (DeviceType.UNKNOWN != deviceType)
+                    if (DeviceType.Unknown != deviceType)
                     {
                         PlayerProfile ppf = profilePool.GetPlayerProfile(deviceType);
                         if (null != ppf)
@@ -101,7 +101,7 @@ namespace ZennoLix.Sign.Manager.Configuration
                 }
 
                 // A model element is resolved by name through the pool. Names that resolve to no
-                // profile give DeviceType UNKNOWN, so AddPlayer drops them. A model without a
+                // profile give DeviceType Unknown, so AddPlayer drops them. A model without a
                 // modeldescription fails the whole product.
                 foreach (XmlNode model_model_node in model_node.SelectNodes(@"sign:model", xmlns))
                 {
@@ -150,11 +150,11 @@ namespace ZennoLix.Sign.Manager.Configuration
         public PlayerProfileForProduct[] PlayerProfiles { get { return _players.ToArray(); } }
         /// <summary>
         /// Only players with a known DeviceType are kept. Entries without a PlayerProfile are
-        /// UNKNOWN and are skipped.
+        /// Unknown and are skipped.
         /// </summary>
         internal void AddPlayer(PlayerProfileForProduct player)
         {
-            if (DeviceType.UNKNOWN != player.DeviceType)
+            if (DeviceType.Unknown != player.DeviceType)
             {
                 _players.Add(player);
             }

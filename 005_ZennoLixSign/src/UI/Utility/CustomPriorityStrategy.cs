@@ -31,7 +31,7 @@ namespace ZennoLix.Sign.UI.Utility {
         public CloudContentInfo CloudContent { get; set; }
 
         public OnlineState OnlineStatus {
-            get { return (null == Status) ? OnlineState.Offline : _get_online_state(Status); }
+            get { return (null == Status) ? OnlineState.Missing : _get_online_state(Status); }
         }
 
         public JobState JobStatus {
@@ -55,16 +55,16 @@ namespace ZennoLix.Sign.UI.Utility {
         /// <summary>
         /// The state of the first category, of the listed ones and then the player's own, in which
         /// the player can be reached. When none can, the first Idle state found is kept (the
-        /// player stopped answering a moment ago), else Offline, which is also Missing.
+        /// player stopped answering a moment ago), else Missing.
         /// </summary>
         protected virtual OnlineState _get_online_state(PlayerStatus2 status) {
-            OnlineState fallback = OnlineState.Offline;
+            OnlineState fallback = OnlineState.Missing;
             foreach (var category in _priority.Concat(new[] { status.Category })) {
                 var state = _get_category_online_state(status, category);
-                if (state != OnlineState.Offline && state != OnlineState.Missing && state != OnlineState.Idle) {
+                if (state != OnlineState.Missing && state != OnlineState.Idle) {
                     return state;
                 }
-                if (fallback == OnlineState.Offline) {
+                if (fallback == OnlineState.Missing) {
                     fallback = state;
                 }
             }
@@ -83,22 +83,22 @@ namespace ZennoLix.Sign.UI.Utility {
         /// LAN gives the LAN monitor's state; WAN is online while the web service lists the player;
         /// Transition is Updating while the player switches mode; Cloud and ZennoLixCare follow the
         /// cloud and virtual device reports, with an unknown cloud report read as Validating.
-        /// Categories without a channel of their own are Offline.
+        /// Categories without a channel of their own are Missing.
         /// </summary>
         private static OnlineState _get_category_online_state(PlayerStatus2 status, PlayerCategory category) {
             switch (category) {
                 case PlayerCategory.LAN:
-                    return (null == status.LanStatus) ? OnlineState.Offline : status.LanStatus.OnlineState;
+                    return (null == status.LanStatus) ? OnlineState.Missing : status.LanStatus.OnlineState;
 
                 case PlayerCategory.WAN:
-                    return (null == status.WanStatus) ? OnlineState.Offline : OnlineState.Online;
+                    return (null == status.WanStatus) ? OnlineState.Missing : OnlineState.Online;
 
                 case PlayerCategory.Transition:
-                    return (status.Category == PlayerCategory.Transition) ? OnlineState.Updating : OnlineState.Offline;
+                    return (status.Category == PlayerCategory.Transition) ? OnlineState.Updating : OnlineState.Missing;
 
                 case PlayerCategory.Cloud:
                     if (null == status.CloudStatus) {
-                        return OnlineState.Offline;
+                        return OnlineState.Missing;
                     }
                     switch (status.CloudStatus.OnlineStatus) {
                         case CloudPlayerOnlineStatus.Online:
@@ -106,15 +106,15 @@ namespace ZennoLix.Sign.UI.Utility {
                         case CloudPlayerOnlineStatus.Unknown:
                             return OnlineState.Validating;
                         default:
-                            return OnlineState.Offline;
+                            return OnlineState.Missing;
                     }
 
                 case PlayerCategory.ZennoLixCare:
                     return (null != status.VirtualDeviceStatus && status.VirtualDeviceStatus.OnlineStatus == VirtualDeviceOnlineStatus.Online) ?
-                        OnlineState.Online : OnlineState.Offline;
+                        OnlineState.Online : OnlineState.Missing;
 
                 default:
-                    return OnlineState.Offline;
+                    return OnlineState.Missing;
             }
         }
 

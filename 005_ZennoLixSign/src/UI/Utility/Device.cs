@@ -127,7 +127,7 @@ namespace ZennoLix.Sign.UI.Utility {
         }
 
         public OnlineState OnlineStatus {
-            get { return (null == _strategy) ? OnlineState.Offline : _strategy.OnlineStatus; }
+            get { return (null == _strategy) ? OnlineState.Missing : _strategy.OnlineStatus; }
         }
 
         public JobState JobStatus {
@@ -160,7 +160,7 @@ namespace ZennoLix.Sign.UI.Utility {
         }
 
         public bool IsOffline {
-            get { return OnlineStatus == OnlineState.Offline; }
+            get { return OnlineStatus == OnlineState.Missing; }
         }
 
         public bool IsWorking {

@@ -83,7 +83,7 @@ namespace SignExpress.UI.Utility.Adapter
                 // An empty ID hides the status whatever the state holds.
                 if (_state == null || ContentID == System.Guid.Empty)
                     return false;
-                return (_state.Status != ProcessingStatus.None);
+                return (_state.Status != ProcessingStatus.Unknown);
             }
         }
 
@@ -100,11 +100,11 @@ namespace SignExpress.UI.Utility.Adapter
                     // Cancelling, counts as in progress.
                     switch (_state.Status)
                     {
-                        case ProcessingStatus.Idle:
-                        case ProcessingStatus.Complete:
-                        case ProcessingStatus.Fail:
-                        case ProcessingStatus.Cancel:
-                        case ProcessingStatus.None:
+                        case ProcessingStatus.normal:
+                        case ProcessingStatus.export_success:
+                        case ProcessingStatus.export_fail:
+                        case ProcessingStatus.cancel:
+                        case ProcessingStatus.Unknown:
                             return false;
                         default:
                             return true;
@@ -125,14 +125,14 @@ namespace SignExpress.UI.Utility.Adapter
                 {
                     switch (_state.Status)
                     {
-                        case ProcessingStatus.Idle:
-                        case ProcessingStatus.Complete:
-                        case ProcessingStatus.Fail:
-                        case ProcessingStatus.Cancel:
+                        case ProcessingStatus.normal:
+                        case ProcessingStatus.export_success:
+                        case ProcessingStatus.export_fail:
+                        case ProcessingStatus.cancel:
                         // Unlike IsProcessing, Cancelling hides the button, so a cancel already
                         // under way is not offered again.
-                        case ProcessingStatus.Cancelling:
-                        case ProcessingStatus.None:
+                        case ProcessingStatus.canceling:
+                        case ProcessingStatus.Unknown:
                             return false;
                         default:
                             return true;
@@ -152,10 +152,10 @@ namespace SignExpress.UI.Utility.Adapter
                 if (_state != null)
                 {
                     // Needs both a local mode and one of Exporting, Uploading or Fail.
-                    return (_state.Mode == ExportMode.Local || _state.Mode == ExportMode.LocalAndCloud)
-                        && (_state.Status == ProcessingStatus.Exporting
-                            || _state.Status == ProcessingStatus.Uploading
-                            || _state.Status == ProcessingStatus.Fail);
+                    return (_state.Mode == ExportMode.Player || _state.Mode == ExportMode.SERVER)
+                        && (_state.Status == ProcessingStatus.export_processing
+                            || _state.Status == ProcessingStatus.playlist_upload
+                            || _state.Status == ProcessingStatus.export_fail);
                 }
                 return false;
             }
@@ -173,11 +173,11 @@ namespace SignExpress.UI.Utility.Adapter
 
                     // Retry needs a failed or cancelled run, at least one assigned player and a
                     // local mode. Players queries the group manager on every read.
-                    if (_state.Status == ProcessingStatus.Fail || _state.Status == ProcessingStatus.Cancel)
+                    if (_state.Status == ProcessingStatus.export_fail || _state.Status == ProcessingStatus.cancel)
                     {
                         if (Players.Count() > 0)
                         {
-                            if (_state.Mode == ExportMode.Local || _state.Mode == ExportMode.LocalAndCloud)
+                            if (_state.Mode == ExportMode.Player || _state.Mode == ExportMode.SERVER)
                             {
                                 return true;
                             }
@@ -202,23 +202,23 @@ namespace SignExpress.UI.Utility.Adapter
                 // Times are formatted with "G", so their layout follows the current culture.
                 switch (_state.Status)
                 {
-                    case ProcessingStatus.Cancel:
+                    case ProcessingStatus.cancel:
                         return string.Format(ManagerService.LangManager.Text("Text.Playlist.Export.Status.Cancel"), _convert_time_to_string(_state.ProcessTime));
-                    case ProcessingStatus.Cancelling:
+                    case ProcessingStatus.canceling:
                         return ManagerService.LangManager.Text("Header.Player.JobState.Cancelling");
-                    case ProcessingStatus.Flushing:
+                    case ProcessingStatus.pending:
                         return ManagerService.LangManager.Text("Header.Player.JobState.Pending");
-                    case ProcessingStatus.Processing:
+                    case ProcessingStatus.playlist_translate:
                         return ManagerService.LangManager.Text("Text.Playlist.Export.Status.Processing");
-                    case ProcessingStatus.Uploading:
+                    case ProcessingStatus.playlist_upload:
                         return "Uploading to Google drive";
-                    case ProcessingStatus.Exporting:
+                    case ProcessingStatus.export_processing:
                         return ManagerService.LangManager.Text("Text.Playlist.Export.Status.Exporting");
-                    case ProcessingStatus.Complete:
+                    case ProcessingStatus.export_success:
                         return ManagerService.LangManager.Text("Text.Playlist.Export.Status.Export.Success") + "\r\n" + string.Format(ManagerService.LangManager.Text("Text.Playlist.LastExportedTime"), _convert_time_to_string(_state.ProcessTime));
-                    case ProcessingStatus.Fail:
+                    case ProcessingStatus.export_fail:
                         return string.Format(ManagerService.LangManager.Text("Text.Playlist.Export.Status.Export.Fail"), _convert_time_to_string(_state.ProcessTime));
-                    case ProcessingStatus.Idle:
+                    case ProcessingStatus.normal:
                         return string.Format(ManagerService.LangManager.Text("Text.Playlist.LastExportedTime"), _convert_time_to_string(_state.ProcessTime));
                     default:
                         // Statuses not listed, including None, fall through to here.
@@ -260,7 +260,7 @@ namespace SignExpress.UI.Utility.Adapter
         {
             get
             {
-                if (_state == null || _state.Status == ProcessingStatus.Complete)
+                if (_state == null || _state.Status == ProcessingStatus.export_success)
                     return null;
 
                 return _state.Description;
