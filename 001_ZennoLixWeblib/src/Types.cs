@@ -143,15 +143,15 @@ namespace ZennoLix.Weblib
         UpdateChannel = 4,
         HeartBeat = 5,
         /// <summary>
-        /// Export of a playlist to a paired player; not raised by WANPlayerManager.
+        /// Export of a playlist to a paired player.
         /// </summary>
         Export = 6,
         /// <summary>
-        /// Export of a playlist to a cloud server player; not raised by WANPlayerManager.
+        /// Export of a playlist to a cloud server player.
         /// </summary>
         Export2CloudServer = 7,
         /// <summary>
-        /// Lookup of a paired player's channel index; not raised by WANPlayerManager.
+        /// Lookup of a paired player's channel index.
         /// </summary>
         QueryChannelIndex = 8,
     }

@@ -27,20 +27,13 @@ namespace ZennoLix.Weblib
             VirtualDeviceInfo = status.VirtualDeviceInfo;
             PlayerID = status.PlayerID;
             CurrentSettings = status.CurrentSettings;
-            CurrentSettingsRawData = status.CurrentSettingsRawData;
             OnlineStatus = status.OnlineStatus;
-            LastHeartbeat = status.LastHeartbeat;
         }
 
         public VirtualDevice VirtualDeviceInfo { get; internal set; }
         public Guid PlayerID { get; internal set; }
         public DeviceCurrentSettings CurrentSettings { get; internal set; }
-        internal string CurrentSettingsRawData { get; set; }
         public VirtualDeviceOnlineStatus OnlineStatus { get; internal set; }
-        /// <summary>
-        /// When the device's last heartbeat arrived (UTC); null when it never sent one.
-        /// </summary>
-        public DateTime? LastHeartbeat { get; internal set; }
     }
 
     public class VirtualDeviceStatusChangeEvent : EventArgs
@@ -295,7 +288,6 @@ namespace ZennoLix.Weblib
                 if (known)
                 {
                     status.CurrentSettings = old.CurrentSettings;
-                    status.CurrentSettingsRawData = old.CurrentSettingsRawData;
                 }
 
                 if (device.Detail != null && device.Detail.Status != null)
@@ -327,7 +319,6 @@ namespace ZennoLix.Weblib
                             deviceNow = _parse_ms(data.Servertime) ?? now;
                         }
                     }
-                    status.LastHeartbeat = heartbeat;
                     status.OnlineStatus = GetOnlineStatus(heartbeat, deviceNow);
                     if (status.CurrentSettings == null)
                     {
@@ -403,7 +394,6 @@ namespace ZennoLix.Weblib
                 return false;
             }
             status.CurrentSettings = settings;
-            status.CurrentSettingsRawData = raw;
             if (status.PlayerID == Guid.Empty && settings != null && settings.DeviceSettings != null)
             {
                 status.PlayerID = settings.DeviceSettings.PlayerID;

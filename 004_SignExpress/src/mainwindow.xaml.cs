@@ -891,7 +891,7 @@ namespace SignExpress
                     item.Command = Commands.ChangeLang;
                     // The current culture goes above the separator. For example, with en, de and
                     // fr and de current, the menu reads de, separator, en, fr.
-                    if (culture == ManagerService.LangManager.Culture)
+                    if (culture.Equals(ManagerService.LangManager.Culture))
                     {
                         item.IsChecked = true;
                         mnuLang.Items.Insert(0, item);
@@ -1172,7 +1172,7 @@ namespace SignExpress
                                         }
                                         break;
                                     default:
-                                        break;
+                                        throw new NotImplementedException();
                                 }
                                 ManagerService.EditInfoManager.SetAddMode(EnumAddMode.None, null);
                             }
@@ -2224,9 +2224,10 @@ namespace SignExpress
                 return;
             }
             pnlZennoLixCareIcon.DataContext = account;
-            // An Unknown status collapses the panel. Any other status shows it, and a Fail status
-            // keeps its error text for the icon's click.
-            pnlZennoLixCareIcon.Visibility = (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Logout) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            // Signed out with no account ever used collapses the panel; signed out with a known
+            // account and every other status show it. A Login_Fail status keeps its error text for
+            // the icon's click.
+            pnlZennoLixCareIcon.Visibility = (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Logout && string.IsNullOrEmpty(account.Account)) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
             if (account.LoginStatus == ZennoLix.Weblib.LoginStatus.Login_Fail)
             {
                 _cloudLoginErrorMessage = account.LoginErrorMessage;

@@ -4,6 +4,7 @@ using System.Net;
 using Xunit;
 using ZennoLix.Net;
 using ZennoLix.Sign.Manager;
+using ZennoLix.Weblib;
 
 namespace SignExpress.Tests
 {
@@ -24,6 +25,10 @@ namespace SignExpress.Tests
             DataDir = Path.Combine(Path.GetTempPath(), "signexpress-app-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
             Settings.GetInstance().DataDir = DataDir;
+            // The update server and the web drive's state file stay on this machine too.
+            Settings.GetInstance().UpdateServerURL = "http://127.0.0.1:9/update";
+            Settings.GetInstance().WidgetUpdateServerURL = "http://127.0.0.1:9/widget/";
+            SAGoogleServiceManager.SettingsPath = Path.Combine(DataDir, "WebService.json");
         }
 
         public void Dispose()

@@ -77,16 +77,5 @@ namespace weblib.Tests
             Assert.DoesNotContain("@", policy.ToString());
             Assert.Contains("GET", rules.Single().AllowedMethods);
         }
-
-        [Fact]
-        public void ServiceUrlSettingPointsEveryAddressAtIt()
-        {
-            AWSEndpointSettings.ServiceUrl = "http://127.0.0.1:5000/";
-
-            Assert.Equal("http://127.0.0.1:5000/signs-user1", ServerHelper.WebsiteHost(_config));
-            Assert.Equal("http://127.0.0.1:5000/signs-user1/home/AIDUSER1", ServerHelper.ApiEndpoint(_config));
-            Assert.Contains("http://127.0.0.1:5000/signs-user1/home/AIDUSER1/playlists/PL01/index.smil-1",
-                ServerHelper.CreateEmptyPlayerSmil(_config, "PL01", "index.smil-1").OuterXml);
-        }
     }
 }

@@ -33,9 +33,11 @@ namespace ZennoLix.Net
 
 		/// <summary>
 		/// Where the M-SEARCH probes go. Null, the default, sends them to the limited broadcast
-		/// address, the SSDP multicast group and each subnet broadcast, on port 1900.
+		/// address, the SSDP multicast group and each subnet broadcast, on port 1900. The app
+		/// setting "mgrlib.SsdpTargets" ("host:port" entries separated by ';', e.g.
+		/// "127.0.0.1:1900") sets it at start.
 		/// </summary>
-		public static IPEndPoint[] DiscoverTargets { get; set; }
+		public static IPEndPoint[] DiscoverTargets { get; set; } = _read_targets("mgrlib.SsdpTargets");
 
 		/// <summary>
 		/// When true, the default, replies whose location is on 127.0.0.1 or 169.254.x are dropped.
@@ -278,6 +280,33 @@ namespace ZennoLix.Net
 				}
 				catch (InvalidOperationException) { }
 			}
+		}
+
+		private static IPEndPoint[] _read_targets(string key)
+		{
+			string value;
+			try
+			{
+				value = System.Configuration.ConfigurationManager.AppSettings[key];
+			}
+			catch (System.Configuration.ConfigurationErrorsException)
+			{
+				return null;
+			}
+			if (string.IsNullOrEmpty(value))
+			{
+				return null;
+			}
+			List<IPEndPoint> targets = new List<IPEndPoint>();
+			foreach (string entry in value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string target = entry.Trim();
+				int colon = target.LastIndexOf(':');
+				string host = colon < 0 ? target : target.Substring(0, colon);
+				int port = colon < 0 ? UPNP_DISCOVER_PORT : int.Parse(target.Substring(colon + 1));
+				targets.Add(new IPEndPoint(Dns.GetHostAddresses(host)[0], port));
+			}
+			return targets.ToArray();
 		}
 
 		private static IPAddress[] _get_subnet_broadcast_adddress()

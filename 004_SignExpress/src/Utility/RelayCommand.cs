@@ -43,13 +43,5 @@ namespace SignExpress.Utility
         {
             _execute(parameter);
         }
-
-        /// <summary>
-        /// Asks every bound control to query CanExecute again.
-        /// </summary>
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
-        }
     }
 }

@@ -13,7 +13,8 @@ using ZennoLix.Net;
 namespace ZennoLix.Adapi20.Console
 {
     /// <summary>
-    /// Driver for players that speak the JSON interface under /api/v2/ (see adapi20-protocol.md).
+    /// Driver for players that speak the JSON interface under /api/v2/ (see the README section
+    /// "Player protocols").
     /// Login takes an OAuth2 password-grant token; every later call carries it as a bearer token,
     /// or as the access_token query parameter on uploads, so Login must succeed first.
     /// </summary>

@@ -240,13 +240,17 @@ namespace ZennoLix.Sign.Manager
         }
 
         /// <summary>
-        /// Assigns a player to a playlist and saves the playlist.
+        /// Assigns a player to a playlist and saves the playlist. A player belongs to one playlist,
+        /// so it is first removed (and that playlist saved) from the one it was in.
         /// </summary>
         public void AddPlayer(Guid playlistID, Guid playerID)
         {
             var playlist = GetPlaylist(playlistID);
             if (playlist == null || playlist.PlayerID.Contains(playerID))
                 return;
+
+            foreach (var old in _playlists.Values.Where(p => p.ID != playlistID && p.PlayerID.Contains(playerID)).ToList())
+                RemovePlayer(old.ID, playerID);
 
             playlist.AddPlayer(playerID);
             _save_assignment(playlist);
@@ -264,6 +268,20 @@ namespace ZennoLix.Sign.Manager
             _save_assignment(playlist);
             _raise(playlistID, PlaylistChangedMode.Update, new PlaylistChangedUpdateTypeArgs(
                 playlist is CloudPlaylistProxy ? PlaylistChangedUpdateTypeArgs.UpdateMode.CloudPlayerRemove : PlaylistChangedUpdateTypeArgs.UpdateMode.PlayerRemove, playerID));
+        }
+
+        /// <summary>
+        /// Lists a playlist folder put in place outside the manager (a restored backup) and reports
+        /// it as added. False when the folder holds no readable playlist or its id is listed already.
+        /// </summary>
+        public bool AddPlaylistFolder(string folder)
+        {
+            var playlist = _read(folder);
+            if (playlist == null || _playlists.ContainsKey(playlist.ID))
+                return false;
+
+            _add(playlist);
+            return true;
         }
 
         #region private
@@ -326,14 +344,22 @@ namespace ZennoLix.Sign.Manager
         {
             foreach (var folder in Directory.GetDirectories(dir))
             {
-                if (!File.Exists(Path.Combine(folder, Playlist.STR_CONFIG_FILENAME)))
-                    continue;
-
-                var playlist = new Playlist(folder);
-                if (playlist.Load(false).IsFault)
-                    continue;
-                _playlists.TryAdd(playlist.ID, playlist);
+                var playlist = _read(folder);
+                if (playlist != null)
+                    _playlists.TryAdd(playlist.ID, playlist);
             }
+        }
+
+        /// <summary>
+        /// The playlist of a folder with its settings read, or null.
+        /// </summary>
+        private Playlist _read(string folder)
+        {
+            if (!File.Exists(Path.Combine(folder, Playlist.STR_CONFIG_FILENAME)))
+                return null;
+
+            var playlist = new Playlist(folder);
+            return playlist.Load(false).IsFault ? null : playlist;
         }
 
         private void _add(IPlaylist playlist)

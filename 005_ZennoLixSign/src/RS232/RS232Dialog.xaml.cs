@@ -51,6 +51,17 @@ namespace ZennoLix.Sign.RS232
         }
         #endregion
 
+        // ASCII / HEX: the setter clears the commands only when the format really changes.
+        private void radioBtn_ascii_Checked(Object sender, RoutedEventArgs e)
+        {
+            _rs232ViewModel.DataFormat = RS232_DataFormat.ASCII;
+        }
+
+        private void radioBtn_hex_Checked(Object sender, RoutedEventArgs e)
+        {
+            _rs232ViewModel.DataFormat = RS232_DataFormat.Binary;
+        }
+
         // 移除通訊協定
         private void btnDel_Click(Object sender, RoutedEventArgs e)
         {

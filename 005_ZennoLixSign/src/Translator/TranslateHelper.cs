@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Translator.Smil.Attribute;
+using TransitionType = ZennoLix.Panda.Task.TransitionType;
 
 namespace ZennoLix.Sign.Translator
 {

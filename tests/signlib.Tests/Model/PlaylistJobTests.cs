@@ -84,17 +84,33 @@ namespace signlib.Tests.Model
         [Fact]
         public void PlaylistForAPlayerModel_KeepsTheModelsFunctionFilter()
         {
-            var filter = new PlaylistFuncFilter("TouchSignage10");
+            var filter = new PlaylistFuncFilter("Touch_XDS_10");
             Assert.False(filter.IsNoFilter);
             Guid id = _playlists.CreatePlaylist("Lightbar", filter, TemplateSpecialType.None);
 
             Assert.True(_playlists.ReloadPlaylist(id));
             var loaded = _playlists.GetPlaylist(id).FuncFilter;
-            Assert.Equal("TouchSignage10", loaded.FuncFilterType);
+            Assert.Equal("Touch_XDS_10", loaded.FuncFilterType);
             Assert.True(loaded.Support_Lightbar.Enabled);
             Assert.False(loaded.Support_IPTV);
             Assert.Equal("XDS-1088", loaded.SupportModelNames.Single().ModelName);
             Assert.Equal(1280, loaded.Support_Layout.Width);
+        }
+
+        [Fact]
+        public void PlayerDroppedOnAnotherPlaylist_LeavesTheOneItWasIn()
+        {
+            Guid from = _playlists.CreatePlaylist("From", PlaylistFuncFilter.NoFuncFilter, TemplateSpecialType.None);
+            Guid to = _playlists.CreatePlaylist("To", PlaylistFuncFilter.NoFuncFilter, TemplateSpecialType.None);
+            Guid player = Guid.NewGuid();
+            _playlists.AddPlayer(from, player);
+
+            _playlists.AddPlayer(to, player);
+
+            Assert.True(_playlists.ReloadPlaylist(from));
+            Assert.True(_playlists.ReloadPlaylist(to));
+            Assert.DoesNotContain(player, _playlists.GetPlaylist(from).PlayerID);
+            Assert.Contains(player, _playlists.GetPlaylist(to).PlayerID);
         }
 
         [Fact]

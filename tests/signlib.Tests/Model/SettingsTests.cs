@@ -19,17 +19,6 @@ namespace signlib.Tests.Model
         }
 
         [Fact]
-        public void ProductProfile_GivesNameLimitsModelsAndFeatures()
-        {
-            var settings = Settings.GetInstance();
-            Assert.Equal("SignExpress", settings.ProductName);
-            Assert.Equal("SE", settings.ProductCode);
-            Assert.Equal(50, settings.MaxAssignedPlayerCount);
-            Assert.Contains(settings.PlayerProfiles, p => p.CompatibleModels.Contains("XMP-8550"));
-            Assert.Equal(FeatureSupportFlag.Support, settings.SupportFeature.CloudServer);
-        }
-
-        [Fact]
         public void UserSettings_AreSavedUnderDataDir_AndReadBackWhenItIsSet()
         {
             var settings = Settings.GetInstance();

@@ -13,8 +13,9 @@ using Newtonsoft.Json.Linq;
 namespace signlib.Tests.Players
 {
     /// <summary>
-    /// Test double of an Adapi 2.0 player on a loopback HttpListener, serving the protocol in
-    /// adapi20-protocol.md from memory: description, sign-in, files, playback, settings, system.
+    /// Test double of an Adapi 2.0 player on a loopback HttpListener that keeps its files in
+    /// memory and serves the protocol in the README section "Player protocols": description,
+    /// sign-in, files, playback, settings, system.
     /// </summary>
     internal sealed class FakeAdapi20Player : IDisposable
     {

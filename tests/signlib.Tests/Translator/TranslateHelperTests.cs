@@ -16,9 +16,9 @@ namespace signlib.Tests.Translator
             Assert.Equal(Smil_FitType.Meet, TranslateHelper.PlayitemFillToSmilFitType(FillOption.Fit));
             Assert.Equal(Smil_FitType.Slice, TranslateHelper.PlayitemFillToSmilFitType(FillOption.Crop));
 
-            Assert.Null(TranslateHelper.PlayitemTransitionToTransitionID(TransitionType.None));
-            Assert.Equal("fadein_transition", TranslateHelper.PlayitemTransitionToTransitionID(TransitionType.FadeIn));
-            Assert.Equal("barwipe_bottom_to_top_transition", TranslateHelper.PlayitemTransitionToTransitionID(TransitionType.BarWipeBottomToTop));
+            Assert.Null(TranslateHelper.PlayitemTransitionToTransitionID(ZennoLix.Panda.Task.TransitionType.None));
+            Assert.Equal("fadein_transition", TranslateHelper.PlayitemTransitionToTransitionID(ZennoLix.Panda.Task.TransitionType.FadeIn));
+            Assert.Equal("barwipe_bottom_to_top_transition", TranslateHelper.PlayitemTransitionToTransitionID(ZennoLix.Panda.Task.TransitionType.BarWipeBottomToTop));
         }
 
         [Fact]

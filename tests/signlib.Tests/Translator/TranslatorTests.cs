@@ -122,7 +122,7 @@ namespace signlib.Tests.Translator
             try
             {
                 File.WriteAllText(text, "First line\r\n\r\n  Second line  \n");
-                var ticker = new TickerPlayitem() { FilePath = text, Effect = SignTextEffect.Crawl, Direction = ScrollDirection.Left };
+                var ticker = new TickerPlayitem() { FilePath = text, Effect = ZennoLix.Panda.Task.TextEffect.Crawl, Direction = ScrollDirection.Left };
 
                 Smil_Media_Base Translate(int itemCount) => PlayitemTranslatorManager.Translate(ticker, new Rectangle(0, 0, 800, 100), "zone",
                     path => Path.GetFileName(path), itemCount, TemplateSpecialType.None, false).MediaItems.Single().MediaSmil;

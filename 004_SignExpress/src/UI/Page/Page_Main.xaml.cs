@@ -97,21 +97,10 @@ namespace SignExpress.UI.Page
             switch (command)
             {
                 case CommandType.DeletePlaylist:
-                    {
-                        // A playlist still exporting is not deleted.
-                        PlaylistInfo info = _find_playlist(args.parameter);
-                        args.handled = true;
-                        args.result = info != null && (info.SyncStatus == null || !info.SyncStatus.IsProcessing);
-                        break;
-                    }
                 case CommandType.DuplicatePlaylist:
-                    {
-                        // Cloud playlists are duplicated only by the account that owns them.
-                        PlaylistInfo info = _find_playlist(args.parameter);
-                        args.handled = true;
-                        args.result = info != null && !info.IsOnCloud;
-                        break;
-                    }
+                    args.handled = true;
+                    args.result = _find_playlist(args.parameter) != null;
+                    break;
                 default:
                     break;
             }
@@ -158,6 +147,8 @@ namespace SignExpress.UI.Page
                 return;
             }
             var param = new PlaylistCreationParameter(ManagerService.LangManager.Text("Header.EmptyPlaylistName", true), dlg.PlaylistFuncFilter);
+            // A playlist edited before must not steer the selector's filter or the new playlist.
+            ManagerService.EditInfoManager.SetCurrentPlaylistID(Guid.Empty);
             ManagerService.EditInfoManager.SetAddMode(ZennoLix.Sign.Manager.Utility.EnumAddMode.AddPlaylist, param);
             _go_to_page(enumPage.PAGE_TEMPLATE_SELECT);
         }
@@ -237,7 +228,13 @@ namespace SignExpress.UI.Page
 
         private void btnCreateConfigFile_Click(object sender, RoutedEventArgs e)
         {
-            new CreateConfigFileDialog() { Owner = Application.Current.MainWindow }.ShowDialog();
+            // The dialog fills the folder and password; the file is written once it closes with OK.
+            var vm = new CreateConfigFileModel();
+            vm.Property = PlayerPropertyUtility.CreateEntity(Guid.Empty, vm.DeviceType);
+            if (true == new CreateConfigFileDialog() { Owner = Application.Current.MainWindow, DataContext = vm }.ShowDialog())
+            {
+                PlayerPropertyUtility.CreateConfigFile(vm.CreatePath, vm.Password, vm.Property);
+            }
         }
 
         private void DeviceList_RemoveClick(object sender, RoutedEventArgs e)

@@ -298,23 +298,14 @@ namespace SignExpress.UI.Page
         }
 
         /// <summary>
-        /// Sends the edited settings to every selected player. A player name goes only to a
-        /// single selected player, since two players should not share it.
+        /// Sends the edited settings to every selected player.
         /// </summary>
         public void Apply()
         {
             var devices = SelectedDevices;
             foreach (var device in devices)
             {
-                var settings = new Dictionary<PropertyType, string>(_pending);
-                if (devices.Count > 1)
-                {
-                    settings.Remove(PropertyType.PlayerName);
-                }
-                if (settings.Count > 0)
-                {
-                    ManagerService.PlayerManager.ConfigurPlayer(device.Uuid, settings);
-                }
+                ManagerService.PlayerManager.ConfigurPlayer(device.Uuid, new Dictionary<PropertyType, string>(_pending));
             }
             _pending.Clear();
             _raise_settings_changed();

@@ -147,7 +147,7 @@ namespace SignExpress.UI.Utility
 
       if (device != null)
       {
-        apiResult = ManagerService.PlayerManager.SetLanPlayerPassword(device.Uuid, password, _mode, _upgradeFilePath);
+        apiResult = ManagerService.PlayerManager.SetLanPlayerPassword(device.Uuid, password, _mode, _mode == PlayerActionMode.Upgrade ? _upgradeFilePath : null);
 
         // The retry only runs if the device passes CanExecute, that is, it is in error and no
         // longer showing password entry. It is attempted whether or not the password call

@@ -86,12 +86,15 @@ namespace SignExpress.UI.Utility
         }
 
         /// <summary>
-        /// Has the playlist manager list the restored playlists: its start-up scan of the playlist
-        /// folder adds the folders it does not know yet.
+        /// Has the playlist manager list the restored playlists: each folder of the playlist folder
+        /// it does not know yet is added and reported.
         /// </summary>
         public static void Rescan(string playlistDir)
         {
-            ManagerService.PlaylistManager.Startup(playlistDir, null);
+            foreach (string folder in Directory.GetDirectories(playlistDir))
+            {
+                ManagerService.PlaylistManager.AddPlaylistFolder(folder);
+            }
         }
 
         private static bool _fail(PlaylistLoadInfo info, string message)

@@ -77,7 +77,7 @@ namespace SignExpress.UI.Utility
         private void _do_backup()
         {
             // Resets state so a retry starts clean. The Retry button is visible only while
-            // BackupStatus is Error.
+            // BackupStatus is Fail.
             _backupInfo.IsValid = true;
             _backupInfo.BackupStatus = BackupStatus.None;
             _backupInfo.ErrorMessage = null;

@@ -14,6 +14,16 @@ namespace SignExpress.UI.Utility
             InitializeComponent();
         }
 
+        private void rbText_Checked(object sender, RoutedEventArgs e)
+        {
+            TickerMode = TickerMode.Text;
+        }
+
+        private void rbWidget_Checked(object sender, RoutedEventArgs e)
+        {
+            TickerMode = TickerMode.Widget;
+        }
+
         private void OKCancel_OkClick(object sender, RoutedEventArgs e)
         {
             this.DialogResult = true;            

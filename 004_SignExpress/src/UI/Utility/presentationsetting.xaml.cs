@@ -220,6 +220,8 @@ namespace SignExpress.UI.Utility {
 
             OnPropertyChanged("LEDEnable");
             OnPropertyChanged("LEDMode");
+            rb_ledByContent.IsChecked = (LEDMode == LEDMode.ByContent);
+            rb_ledByPlaylist.IsChecked = (LEDMode == LEDMode.ByPlaylist);
             OnPropertyChanged("LEDPlaylistMode");
             OnPropertyChanged("LEDPlaylistRandomInterval");
             OnPropertyChanged("LEDPlaylistColorCategory");
@@ -249,6 +251,14 @@ namespace SignExpress.UI.Utility {
             if (!string.IsNullOrEmpty(selected)) {
                 ManagerService.TemplateManager.SetTheme(selected);
             }
+        }
+
+        private void rb_ledByContent_Checked(object sender, RoutedEventArgs e) {
+            LEDMode = LEDMode.ByContent;
+        }
+
+        private void rb_ledByPlaylist_Checked(object sender, RoutedEventArgs e) {
+            LEDMode = LEDMode.ByPlaylist;
         }
 
         #endregion

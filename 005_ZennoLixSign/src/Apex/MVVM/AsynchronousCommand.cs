@@ -47,11 +47,6 @@ namespace Apex.MVVM
             if (IsExecuting)
                 return;
 
-            var args = new CancelCommandEventArgs() { Parameter = param, Cancel = false };
-            InvokeExecuting(args);
-            if (args.Cancel)
-                return;
-
             IsExecuting = true;
             ThreadPool.QueueUserWorkItem(state =>
             {
@@ -61,11 +56,7 @@ namespace Apex.MVVM
                 }
                 finally
                 {
-                    ReportProgress(() =>
-                    {
-                        IsExecuting = false;
-                        InvokeExecuted(new CommandEventArgs() { Parameter = param });
-                    });
+                    ReportProgress(() => IsExecuting = false);
                 }
             });
         }

@@ -3,13 +3,8 @@ using System.Windows.Input;
 
 namespace Apex.MVVM
 {
-    public delegate void CommandEventHandler(object sender, CommandEventArgs args);
-
-    public delegate void CancelCommandEventHandler(object sender, CancelCommandEventArgs args);
-
     /// <summary>
-    /// An ICommand over an action, with or without the command parameter. Executing is raised
-    /// first and may cancel the run; Executed follows the action.
+    /// An ICommand over an action, with or without the command parameter.
     /// </summary>
     public class Command : ICommand
     {
@@ -30,10 +25,6 @@ namespace Apex.MVVM
         }
 
         public event EventHandler CanExecuteChanged;
-
-        public event CancelCommandEventHandler Executing;
-
-        public event CommandEventHandler Executed;
 
         /// <summary>
         /// Whether the command can run; a change raises CanExecuteChanged.
@@ -63,13 +54,7 @@ namespace Apex.MVVM
 
         public virtual void DoExecute(object param)
         {
-            var args = new CancelCommandEventArgs() { Parameter = param, Cancel = false };
-            InvokeExecuting(args);
-            if (args.Cancel)
-                return;
-
             InvokeAction(param);
-            InvokeExecuted(new CommandEventArgs() { Parameter = param });
         }
 
         protected void InvokeAction(object param)
@@ -78,16 +63,6 @@ namespace Apex.MVVM
                 _action();
             else if (_parameterizedAction != null)
                 _parameterizedAction(param);
-        }
-
-        protected void InvokeExecuting(CancelCommandEventArgs args)
-        {
-            Executing?.Invoke(this, args);
-        }
-
-        protected void InvokeExecuted(CommandEventArgs args)
-        {
-            Executed?.Invoke(this, args);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
+using TransitionType = ZennoLix.Panda.Task.TransitionType;
 
 namespace ZennoLix.Sign.Model.Playloops
 {
@@ -146,7 +147,7 @@ namespace ZennoLix.Sign.Model.Playloops
         /// <summary>
         /// 預設的 轉換動畫
         /// </summary>
-        public static TransitionType DefaultTransitionType { get { return Playloops.TransitionType.None; } }
+        public static TransitionType DefaultTransitionType { get { return TransitionType.None; } }
 
         /// <summary>
         /// 預設的 畫面填滿模式

@@ -25,19 +25,6 @@ namespace ZennoLix.Sign.Model.Playloops
    }
 
    /// <summary>
-   /// Transition shown when an image item starts.
-   /// </summary>
-   public enum TransitionType
-   {
-      None,
-      FadeIn,
-      BarWipeLeftToRight,
-      BarWipeTopToButtom,
-      BarWipeRightToLeft,
-      BarWipeBottomToTop
-   }
-
-   /// <summary>
    /// Items that play for a set number of seconds.
    /// </summary>
    public interface IDuration
@@ -51,13 +38,6 @@ namespace ZennoLix.Sign.Model.Playloops
    public interface IFillOption
    {
       FillOption FillOption { get; set; }
-   }
-
-   public enum SignTextEffect
-   {
-      None,
-      Crawl,
-      Scroll
    }
 
    public enum ScrollDirection

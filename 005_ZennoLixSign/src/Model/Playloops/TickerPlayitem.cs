@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Xml.Serialization;
+using TextEffect = ZennoLix.Panda.Task.TextEffect;
 
 namespace ZennoLix.Sign.Model.Playloops
 {
@@ -17,7 +18,7 @@ namespace ZennoLix.Sign.Model.Playloops
     private int _textlineDuration = 7; // 單行
     private Color _foreground = c_DefaultForeground;
     private Color _background = c_DefaultBackground;
-    private SignTextEffect _effect;
+    private TextEffect _effect;
     private TextFontSize _fontsize = TextFontSize.Normal;
     private ScrollDirection _direction;
     private TextWritingDirection _writingDirection = TextWritingDirection.RightToLeft;
@@ -149,8 +150,8 @@ namespace ZennoLix.Sign.Model.Playloops
       }
     }
 
-    [XmlElement("effect", typeof(SignTextEffect))]
-    public SignTextEffect Effect
+    [XmlElement("effect", typeof(TextEffect))]
+    public TextEffect Effect
     {
       get { return _effect; }
       set
@@ -181,16 +182,16 @@ namespace ZennoLix.Sign.Model.Playloops
         // before Direction; a mismatched value leaves the old direction unchanged.
         switch (Effect)
         {
-          case SignTextEffect.Crawl:
+          case TextEffect.Crawl:
             if (value == ScrollDirection.Left || value == ScrollDirection.Right)
               _direction = value;
             break;
-          case SignTextEffect.Scroll:
+          case TextEffect.Scroll:
             if (value == ScrollDirection.Up || value == ScrollDirection.Down)
               _direction = value;
             break;
           default:
-          case SignTextEffect.None:
+          case TextEffect.None:
             if (_direction != ScrollDirection.None)
               _direction = ScrollDirection.None;
             break;
@@ -231,10 +232,10 @@ namespace ZennoLix.Sign.Model.Playloops
         var options = new List<ScrollDirection>();
         switch (Effect)
         {
-          case SignTextEffect.Crawl:
+          case TextEffect.Crawl:
             options.Add(ScrollDirection.Left);
             break;
-          case SignTextEffect.Scroll:
+          case TextEffect.Scroll:
             options.Add(ScrollDirection.Up);
             break;
         }

@@ -6,6 +6,7 @@ using ZennoLix.Sign.Translator.Smil;
 using ZennoLix.Sign.Translator.Smil.Attribute;
 using ZennoLix.Sign.Translator.Smil.Element;
 using ZennoLix.Sign.Translator.Smil.Element.MediaElement;
+using TextEffect = ZennoLix.Panda.Task.TextEffect;
 
 namespace ZennoLix.Sign.Translator.Item
 {
@@ -49,7 +50,7 @@ namespace ZennoLix.Sign.Translator.Item
             // The text is preprocessed with crawl mode only for the Crawl effect; lines are then
             // joined with "\n" and no trailing newline.
             string[] lines = TranslateHelper.TextPreProcess(ticker_file_uri.LocalPath,
-                SignTextEffect.Crawl == ticker.Effect);
+                TextEffect.Crawl == ticker.Effect);
             StringBuilder txtLines = new StringBuilder();
             foreach (var l in lines)
             {
@@ -77,13 +78,13 @@ namespace ZennoLix.Sign.Translator.Item
             // per-line interval.
             switch (ticker.Effect)
             {
-                case SignTextEffect.None:
+                case TextEffect.None:
                     e.Add(new Smil_Parameter("interval", ticker.TextlineDuration.ToString()));
                     break;
-                case SignTextEffect.Crawl:
+                case TextEffect.Crawl:
                     e.Add(new Smil_Parameter("setCrawlDuration", "false"));
                     break;
-                case SignTextEffect.Scroll:
+                case TextEffect.Scroll:
                     e.Add(new Smil_Parameter("interval", ticker.TextlineDuration.ToString()));
                     break;
             }

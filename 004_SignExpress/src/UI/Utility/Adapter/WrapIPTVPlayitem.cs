@@ -17,11 +17,10 @@ namespace SignExpress.UI.Utility.Adapter
         }
 
         /// <summary>
-        /// IPTV items offer these fill options, the model default Fit among them. The helper maps between them and their
+        /// IPTV items offer only these two fill options. The helper maps between them and their
         /// display strings in both directions.
         /// </summary>
         FillOptionHelper _fillHelper = new FillOptionHelper(new List<ZennoLix.Sign.Model.Playloops.FillOption>(){
-            ZennoLix.Sign.Model.Playloops.FillOption.Fit,
             ZennoLix.Sign.Model.Playloops.FillOption.Stretch,
             ZennoLix.Sign.Model.Playloops.FillOption.Crop});
         internal WrapIPTVPlayitem(ZennoLix.Sign.Model.Playloops.IPTVPlayitem item, string zoneID)

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using TextEffect = ZennoLix.Panda.Task.TextEffect;
 
 namespace SignExpress.UI.Utility.Adapter
 {
@@ -175,11 +176,11 @@ namespace SignExpress.UI.Utility.Adapter
             {
                 switch(this.TickerItem.Effect)
                 {
-                    case SignTextEffect.Crawl:
+                    case TextEffect.Crawl:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Crawl");
-                    case SignTextEffect.Scroll:
+                    case TextEffect.Scroll:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Scroll");
-                    case SignTextEffect.None:
+                    case TextEffect.None:
                         return ManagerService.LangManager.Text("Header.Ticker.Effect.Static");
                     default:
                         return string.Empty;
@@ -188,26 +189,26 @@ namespace SignExpress.UI.Utility.Adapter
             set
             {
                 bool hasValue = false;
-                SignTextEffect effect = SignTextEffect.None;
+                TextEffect effect = TextEffect.None;
                 // Each effect fixes its own direction, the one TickerPlayitem offers for it: Crawl
                 // goes Left, Scroll goes Up, Static has none.
                 ScrollDirection direction = ScrollDirection.None;
 
                 if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Crawl"))
                 {
-                    effect = SignTextEffect.Crawl;
+                    effect = TextEffect.Crawl;
                     direction = ScrollDirection.Left;
                     hasValue = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Scroll"))
                 {
-                    effect = SignTextEffect.Scroll;
+                    effect = TextEffect.Scroll;
                     direction = ScrollDirection.Up;
                     hasValue = true;
                 }
                 else if (value == ManagerService.LangManager.Text("Header.Ticker.Effect.Static"))
                 {
-                    effect = SignTextEffect.None;
+                    effect = TextEffect.None;
                     direction = ScrollDirection.None;
                     hasValue = true;
                 }
@@ -236,7 +237,7 @@ namespace SignExpress.UI.Utility.Adapter
                     return false;
                 }
 
-                if(TickerItem.Effect != SignTextEffect.Crawl)
+                if(TickerItem.Effect != TextEffect.Crawl)
                 {
                     return false;
                 }
