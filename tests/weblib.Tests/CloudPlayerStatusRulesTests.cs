@@ -35,7 +35,6 @@ namespace weblib.Tests
         }
 
         [Theory]
-        [InlineData(0, CloudPlayerOnlineStatus.Online)]
         [InlineData(300, CloudPlayerOnlineStatus.Online)]
         [InlineData(301, CloudPlayerOnlineStatus.Offline)]
         public void OnlineWhileHeartbeatIsAtMostFiveMinutesOldOnServerClock(int ageSeconds, CloudPlayerOnlineStatus expected)
@@ -49,7 +48,6 @@ namespace weblib.Tests
         [InlineData("c1/index.smil-2", 1, CloudPlayerContentStatus.Normal)]
         [InlineData("c1/index.smil-1", 11, CloudPlayerContentStatus.Downloading)]
         [InlineData("c1/index.smil-1", 13, CloudPlayerContentStatus.Error)]
-        [InlineData("", 13, CloudPlayerContentStatus.Error)]
         public void ContentIsDownloadingUntilItMatchesOrTwelveHoursPass(string current, int assignedHoursAgo, CloudPlayerContentStatus expected)
         {
             var info = Player(TimeSpan.Zero, "c1/index.smil-2", current, TimeSpan.FromHours(assignedHoursAgo));

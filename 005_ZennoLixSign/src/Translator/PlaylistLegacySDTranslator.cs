@@ -166,9 +166,9 @@ namespace ZennoLix.Sign.Translator
 
                                             timeline_prio_low.Add(Smil.API.Smil_API_ScreenPowerControl.CreateRS232ScreenCommand(cmdScreenPower.ID_On));
 
-                                            // timeline_prio is the slide's outer par, so the
-                                            // power-on sequence plays beside the slide content
-                                            // when the slide begins.
+                                            // timeline_prio is the priority class built for this
+                                            // slide, so the power-on sequence runs as a peer of
+                                            // the slide content inside the same excl.
                                             timeline_prio.Add(timeline_prio_low);
                                         }
                                     }
@@ -199,8 +199,8 @@ namespace ZennoLix.Sign.Translator
 
         /// <summary>
         /// Builds seq(duration) &gt; excl(repeat indefinite, begin 0) &gt; priorityClass(higher
-        /// stop, lower never, peer stop) &gt; par(begin 0) &gt; par; returns the seq and hands out
-        /// the outer par (for the screen-on sequence) and the inner par (for the presentation).
+        /// stop, lower never, peer stop) &gt; par(begin 0); returns the seq and hands out the
+        /// priority class and par for later additions.
         /// </summary>
         private Smil.Element.TimeContainerElement.Smil_TimeContainer_Base _create_smil_element_by_slide(
             ZennoLix.Sign.Model.SlideSetting slide,
@@ -223,8 +223,8 @@ namespace ZennoLix.Sign.Translator
             ele_exl.Begin.Add(0);
             ele_root.Add(ele_exl);
 
-            // Peer stop means a newly started peer stops the one playing rather than waiting
-            // behind it.
+            // Peer stop means a newly started peer, such as the screen-on sequence, stops the
+            // default content rather than waiting behind it.
             var ele_priotity = new Smil.Element.Smil_TimeContainer_PriorityClass(
                 Smil.Attribute.Smil_PriorityHigherType.Stop,
                 Smil.Attribute.Smil_PriorityLowerType.Never,
@@ -234,8 +234,8 @@ namespace ZennoLix.Sign.Translator
             ele_default_root = new Smil.Element.TimeContainerElement.Smil_TimeContainer_Par();
             ele_default_root.Begin.Add(0);
             ele_priotity.Add(ele_default_root);
-            ele_default_content = new Smil.Element.TimeContainerElement.Smil_TimeContainer_Par();
-            ele_default_root.Add(ele_default_content);
+            // Both out parameters refer to the same par element.
+            ele_default_content = ele_default_root;
 
             return ele_root;
         }

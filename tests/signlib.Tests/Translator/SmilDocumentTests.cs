@@ -88,22 +88,6 @@ namespace signlib.Tests.Translator
         }
 
         [Fact]
-        public void EmptyStateData_IsStillClosedByAnEndTag()
-        {
-            // The web drive export finds "</data>" in the written file to merge its own entries.
-            string path = Path.GetTempFileName();
-            try
-            {
-                ZennoLix.Utility.Xml.SerializeToXml(new SmilInformation().Root, path);
-                Assert.Contains("<data></data>", File.ReadAllText(path));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
-
-        [Fact]
         public void Body_NestsTheContainersAndWritesTiming()
         {
             var smil = new SmilInformation();

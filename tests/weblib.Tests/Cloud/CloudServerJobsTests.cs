@@ -16,7 +16,7 @@ namespace weblib.Tests.Cloud
 {
     /// <summary>
     /// The cloud server jobs through CloudServerManager against a local moto_server (S3 + STS):
-    /// server configuration (22), export (14) and playlog download (25).
+    /// server configuration, export and playlog download.
     /// </summary>
     public class CloudServerJobsTests : IClassFixture<MotoServer>, IDisposable
     {

@@ -10,10 +10,6 @@ namespace ZennoLix.Weblib.ZennoLixCare.License
     {
         public static readonly string LicenseCategory_iCare = LicenseV1Constants.LicenseCategory_iCare;
         public static readonly string LicenseCategory_cloudUpdate = LicenseV1Constants.LicenseCategory_cloudUpdate;
-        public static readonly string LicenseName_Free = LicenseV1Constants.LicenseName_Free;
-        public static readonly string LicenseName_Warranty = LicenseV1Constants.LicenseName_Warranty;
-        public static readonly string LicenseName_Standard = LicenseV1Constants.LicenseName_Standard;
-        public static readonly string LicenseName_VIP = LicenseV1Constants.LicenseName_VIP;
         public static readonly string LicenseName_CloudUpdate = LicenseV1Constants.LicenseName_CloudUpdate;
         internal static readonly string DeviceFunction_UpdateCloudContent = LicenseV1Constants.DeviceFunction_UpdateCloudContent;
         internal static readonly string DeviceFunction_ChangeConfiguration = LicenseV1Constants.DeviceFunction_ChangeConfiguration;
