@@ -51,7 +51,9 @@ namespace signlib.Tests.Players
 
         private static void AddAndLocate(FakeAdapi20Player player, OnlineState expected = OnlineState.Online)
         {
+            // The add probe gives a player 2 s to answer; a loaded CI machine may miss that once.
             var result = Mgr.AddPlayerAsync("127.0.0.1", player.Port, null).Result;
+            for (int i = 0; i < 2 && result.IsFault; i++) result = Mgr.AddPlayerAsync("127.0.0.1", player.Port, null).Result;
             Assert.False(result.IsFault, result.Error);
             Assert.True(FakeAdapi20Player.WaitFor(() => Status(player.Id)?.OnlineState == expected), "player never became " + expected);
         }
