@@ -10,7 +10,7 @@ namespace SignExpress.Tests
     /// Job 1: the program's start and shut down as App.OnStartup and OnExit run them.
     /// </summary>
     [Collection("app")]
-    public class ManagerServiceTests
+    public partial class ManagerServiceTests
     {
         private readonly AppFixture _fx;
 
