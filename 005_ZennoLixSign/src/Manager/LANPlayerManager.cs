@@ -2473,6 +2473,7 @@ namespace ZennoLix.Sign.Manager
                 {
                     return false;
                 }
+                delete_list.RemoveAll(f => upload_list.Values.Any(u => u.Directory == f.Directory && u.Name == f.Name));
                 List<Task> taskFollowingDelete = new List<Task>();
                 foreach (var item in upload_list)
                 {

@@ -99,6 +99,7 @@ namespace signlib.Tests.Players
                 {
                     { media, new DeviceFile("/media", "a.jpg", FileType.File) },
                     { index, new DeviceFile("/", "index.smil", FileType.File) },
+                    { TempFile("c.jpg", "c"), new DeviceFile("/media", "c.jpg", FileType.File) },
                 };
 
                 Assert.True(Mgr.NewJobExport(player.Id, files));
@@ -109,6 +110,16 @@ namespace signlib.Tests.Players
                 Assert.True(player.Files.ContainsKey("/index.smil"));
                 Assert.False(player.Files.ContainsKey("/media/old.jpg"));
                 Assert.Equal("http://localhost/index.smil", player.StartUri);
+
+                // Exported again after an edit: the changed files are uploaded and kept, the dropped one deleted.
+                File.WriteAllText(media, "new picture");
+                File.WriteAllText(index, "<smil></smil>");
+                files.Remove(files.Keys.Single(k => k != media && k != index));
+                Assert.True(FakeAdapi20Player.WaitFor(() => Mgr.NewJobExport(player.Id, files)));
+                Assert.Equal(JobState.Completed, WaitJobEnd(player.Id));
+                Assert.Equal("new picture", System.Text.Encoding.UTF8.GetString(player.Files["/media/a.jpg"].Data));
+                Assert.Equal("<smil></smil>", System.Text.Encoding.UTF8.GetString(player.Files["/index.smil"].Data));
+                Assert.False(player.Files.ContainsKey("/media/c.jpg"));
             }
         }
 
