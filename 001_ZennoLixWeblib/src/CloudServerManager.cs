@@ -345,16 +345,17 @@ namespace ZennoLix.Weblib
         /// <summary>
         /// Starts uploading the content to the server and returns at once: false when the server
         /// is unknown, not authorized or busy. The job goes pending, uploading, then
-        /// uploadSuccess or uploadFail, each raising CloudServerStatusChanged.
+        /// uploadSuccess or uploadFail, each raising CloudServerStatusChanged. contentInfo names the
+        /// playlist (id, name, players) in the content's record.
         /// </summary>
-        public bool Upload(Guid serverID, string contentId, SAWebUploadFileEntity uploadContents)
+        public bool Upload(Guid serverID, string contentId, SAWebUploadFileEntity uploadContents, CloudContentInfo contentInfo)
         {
             var info = GetCloudServerInfo(serverID);
             if (info == null || info.Status.AuthorityStatus != AuthorityStatus.Authorized)
             {
                 return false;
             }
-            var parameters = CloudServerFactory.CreateUploadParams(info.Server, contentId, uploadContents);
+            var parameters = CloudServerFactory.CreateUploadParams(info.Server, contentId, uploadContents, contentInfo);
             if (parameters == null)
             {
                 return false;

@@ -183,7 +183,8 @@ namespace ZennoLix.Sign.Exporter
                 // The subscription is made before Upload starts, so a status change that arrives
                 // right away is not missed. It is removed in finally on every path.
                 ZennoLix.Weblib.CloudServerManager.GetInstance().CloudServerStatusChanged += this.ExportToCloudJob_CloudServerStatusChanged;
-                if (ZennoLix.Weblib.CloudServerManager.GetInstance().Upload(ServerID, contentId, uploadData))
+                if (ZennoLix.Weblib.CloudServerManager.GetInstance().Upload(ServerID, contentId, uploadData,
+                    new CloudContentInfo(ServerID, contentId) { ContentID = Source.ID, Name = Source.Name, PlayerID = Source.PlayerID }))
                 {
                     while (!this.UploadNewContentComplete)
                     {

@@ -84,6 +84,7 @@ namespace weblib.Tests.Cloud
             var upload = new SAWebUploadFileEntity(contentId, contentId + "/media");
             upload.AddScriptFile(index, new SAWebUploadFileInfo(script));
             upload.AddMediaFile(clip, new SAWebUploadFileInfo("clip.mp4"));
+            var playlist = new CloudContentInfo(server.Uuid, contentId) { ContentID = Guid.NewGuid(), Name = "Lobby" };
 
             var finished = new ManualResetEventSlim();
             var result = JobStatus.unkown;
@@ -99,7 +100,7 @@ namespace weblib.Tests.Cloud
             _manager.CloudServerStatusChanged += onStatus;
             try
             {
-                Assert.True(_manager.Upload(server.Uuid, contentId, upload));
+                Assert.True(_manager.Upload(server.Uuid, contentId, upload, playlist));
                 Assert.True(finished.Wait(TimeSpan.FromSeconds(60)), "The upload did not finish.");
             }
             finally
@@ -114,10 +115,15 @@ namespace weblib.Tests.Cloud
                 var keys = _keys(s3, server.BucketName);
                 Assert.Contains(content + script, keys);
                 Assert.Contains(content + "media/clip.mp4", keys);
-                Assert.Equal(script, (string)JObject.Parse(_text(s3, server.BucketName, content + "content.json"))["script"]);
+                var record = JObject.Parse(_text(s3, server.BucketName, content + "content.json"));
+                Assert.Equal(script, (string)record["script"]);
+                Assert.Equal(playlist.ContentID, (Guid)record["id"]);
+                Assert.Equal("Lobby", (string)record["name"]);
                 // Players are assigned only afterwards, by PlayerManager under its licence check.
                 Assert.DoesNotContain(keys, k => k.StartsWith("redirection/") || k.Contains("/players/") || k.Contains("/tagging/"));
             }
+            // Reading the bucket back gives that playlist, and no playlist without an id.
+            Assert.Equal(new[] { playlist.ContentID }, _manager.GetCloudServerInfo(server.Uuid).Server.GetContents().Select(c => c.ContentID));
             // The export's 4 GiB check reads media sizes through the server's media path.
             Dictionary<string, string> metadata;
             Assert.True(_manager.GetFileMetaData(new Uri(_manager.GetCloudServerMediaFilesPath(server.Uuid) + contentId + "/media/clip.mp4"), out metadata));
