@@ -21,7 +21,7 @@ namespace weblib.Tests.Cloud
             Url = Environment.GetEnvironmentVariable("MOTO_URL");
             if (string.IsNullOrEmpty(Url))
             {
-                var port = LoopbackServer.FreePort();
+                var port = StandIns.LoopbackHttpHost.FreePort();
                 Url = "http://127.0.0.1:" + port;
                 try
                 {

@@ -29,7 +29,20 @@ namespace ZennoLix.Weblib.CloudServer.AWS
 
         public string BucketName { get; set; }
         public string BucketRegionSystemName { get; set; }
-        public string CredentialFilepath { get; set; }
+        /// <summary>
+        /// A credentials file given here sets CredentialUserID to its user's ID (empty when it
+        /// cannot be read or checked).
+        /// </summary>
+        public string CredentialFilepath
+        {
+            get { return _credentialFilepath; }
+            set
+            {
+                _credentialFilepath = value;
+                CredentialUserID = AWSCredentialsFactory.GetCredentialUserID(AWSCredentialsFactory.GenerateCredential(value));
+            }
+        }
+        private string _credentialFilepath;
         /// <summary>
         /// The IAM user ID behind the credential; it names the user's folder in the bucket.
         /// </summary>
