@@ -39,6 +39,12 @@ namespace signlib.Tests.Players
             Assert.True(WaitFor(() => ZennoLixCareAuthenticationService.Instance.AccountLoginStatus.LoginStatus == LoginStatus.Login), "not signed in");
         }
 
+        public bool SignOut()
+        {
+            ZennoLixCareAuthenticationService.Instance.Logout();
+            return WaitFor(() => ZennoLixCareAuthenticationService.Instance.AccountLoginStatus.LoginStatus == LoginStatus.Logout);
+        }
+
         public void Dispose()
         {
             ZennoLixCareAuthenticationService.Instance.Close();
@@ -89,8 +95,7 @@ namespace signlib.Tests.Players
                 Assert.Equal(new[] { player }, denied.NoPermissionPlayerIDs);
                 Assert.Equal(DeviceFunction.None, AuthenticationServiceManager.Instance.GetDeviceFunction(player));
 
-                auth.Logout();
-                Assert.True(DeviceCareFixture.WaitFor(() => auth.AccountLoginStatus.LoginStatus == LoginStatus.Logout), "not signed out");
+                Assert.True(_fx.SignOut(), "not signed out");
             }
             finally
             {
@@ -132,7 +137,7 @@ namespace signlib.Tests.Players
             {
                 devices.VirtualDeviceStatusChanged -= onChange;
                 devices.Close();
-                ZennoLixCareAuthenticationService.Instance.Logout();
+                _fx.SignOut();
             }
         }
     }
