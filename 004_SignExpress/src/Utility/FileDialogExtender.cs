@@ -14,11 +14,7 @@ namespace SignExpress.Utility
     {
         public enum DialogViewTypes
         {
-            Icons = 0x7029,
-            List = 0x702b,
             Details = 0x702c,
-            Thumbnails = 0x702d,
-            Tiles = 0x702e,
             Large_Icons = 0x704f,
         }
 

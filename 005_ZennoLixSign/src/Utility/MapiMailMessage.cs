@@ -18,9 +18,7 @@ namespace ZennoLix.Sign.Utility
         /// </summary>
         public enum RecipientType : int
         {
-            To = 1,
-            CC = 2,
-            BCC = 3
+            To = 1
         }
 
         public MapiMailMessage()

@@ -10,23 +10,10 @@ using System.Windows.Threading;
 namespace Microsoft.Shell
 {
     /// <summary>
-    /// Window messages named by NativeMethods.MessageHandler.
+    /// The window-message number NativeMethods.MessageHandler takes; no message is named in the code.
     /// </summary>
     public enum WM
     {
-        NULL = 0x0000,
-        CREATE = 0x0001,
-        DESTROY = 0x0002,
-        ACTIVATE = 0x0006,
-        SETFOCUS = 0x0007,
-        CLOSE = 0x0010,
-        QUIT = 0x0012,
-        SHOWWINDOW = 0x0018,
-        ACTIVATEAPP = 0x001C,
-        COPYDATA = 0x004A,
-        SYSCOMMAND = 0x0112,
-        USER = 0x0400,
-        APP = 0x8000,
     }
 
     /// <summary>

@@ -1,9 +1,6 @@
 using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ZennoLix.Sign.UI.Utility;
 
 namespace SignExpress.UI.Utility
 {
@@ -35,11 +32,6 @@ namespace SignExpress.UI.Utility
         {
             add { AddHandler(SelectionChangedEvent, value); }
             remove { RemoveHandler(SelectionChangedEvent, value); }
-        }
-
-        public IEnumerable<Device> SelectedPlayers
-        {
-            get { return _lbPlayers.SelectedItems.OfType<Device>().ToList(); }
         }
 
         private void _lbPlayers_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;
@@ -9,7 +8,7 @@ namespace SignExpress.UI.Utility.Adapter
     /// <summary>
     /// Adapter over an ImagePlayitem: duration and fill mode (crop, fit or stretch) are editable.
     /// </summary>
-    internal class WrapImagePlayitem : WrapPlayitem, IDuration, IFillMode
+    internal class WrapImagePlayitem : WrapFillModePlayitem, IDuration
     {
         /// <summary>
         /// Width of the decoded thumbnail.
@@ -21,24 +20,12 @@ namespace SignExpress.UI.Utility.Adapter
             return ManagerService.LangManager.Text("Header.Image", true).ToLower();
         }
 
-        private FillOptionHelper _fillHelper = new FillOptionHelper(new List<FillOption>()
-        {
-            FillOption.Crop,
-            FillOption.Fit,
-            FillOption.Stretch,
-        });
-
-        internal WrapImagePlayitem(ImagePlayitem item, string zoneID) : base(item, zoneID)
+        internal WrapImagePlayitem(ImagePlayitem item, string zoneID)
+            : base(item, zoneID, FillOption.Crop, FillOption.Fit, FillOption.Stretch)
         {
         }
 
         private ImagePlayitem ImageItem => Item as ImagePlayitem;
-
-        protected override void Dispose(bool disposing)
-        {
-            _fillHelper.Dispose();
-            base.Dispose(disposing);
-        }
 
         public override BitmapImage Thumbnail
         {
@@ -66,39 +53,6 @@ namespace SignExpress.UI.Utility.Adapter
             }
         }
 
-        public override bool CanEditFillOption => true;
-        public override FillOption FillOption => this.ImageItem.FillOption;
-
-        public IEnumerable<string> FillModeOptions => _fillHelper.FillModeOptions;
-
-        public string FillMode
-        {
-            get { return _fillHelper.GetFillOptionString(this.FillOption); }
-            set
-            {
-                FillOption fillOption;
-                if (_fillHelper.TryGetFillOption(value, out fillOption) && this.ImageItem.FillOption != fillOption)
-                {
-                    this.ImageItem.FillOption = fillOption;
-                    if (fillOption == FillOption.Crop && !string.IsNullOrEmpty(_zoneID))
-                    {
-                        // A newly cropped image starts out covering the whole zone.
-                        var image = this.ImageItem;
-                        ManagerService.TemplateManager.GetImageScaleSetting(_zoneID, FitOption.Stretch, ref image);
-                    }
-                    this.OnItemDataChanged(nameof(FillMode), true);
-                }
-                // Raised even when nothing changed, so a selector showing an unknown text snaps back.
-                this.OnPropertyChanged(nameof(FillMode));
-            }
-        }
-
-        public override void CultureChange()
-        {
-            this.OnPropertyChanged(nameof(FillMode));
-            base.CultureChange();
-        }
-
         public override WrapPlayitem Clone()
         {
             return new WrapImagePlayitem(this.ImageItem.Clone() as ImagePlayitem, this._zoneID);
@@ -109,14 +63,9 @@ namespace SignExpress.UI.Utility.Adapter
             base.UpdateSetting(itemNewSetting);
 
             var newItem = itemNewSetting as WrapImagePlayitem;
-            if (newItem == null)
+            if (newItem != null)
             {
-                return;
-            }
-            this.Duration = newItem.Duration;
-            if (this.FillMode != newItem.FillMode)
-            {
-                this.FillMode = newItem.FillMode;
+                this.Duration = newItem.Duration;
             }
         }
     }

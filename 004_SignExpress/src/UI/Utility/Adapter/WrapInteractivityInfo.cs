@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Sign.Manager.Utility;
@@ -55,10 +57,8 @@ namespace SignExpress.UI.Utility.Adapter
             get { return _content.Name; }
             set
             {
-                if (_content.Name != value)
+                if (_set(_content.Name, value, v => _content.Name = v))
                 {
-                    _content.Name = value;
-                    OnPropertyChanged("Name");
                     OnPropertyChanged("DisplayName");
                 }
             }
@@ -80,14 +80,7 @@ namespace SignExpress.UI.Utility.Adapter
         public InteractivityMode Mode
         {
             get { return _content.Mode; }
-            set
-            {
-                if (_content.Mode != value)
-                {
-                    _content.Mode = value;
-                    OnPropertyChanged("Mode");
-                }
-            }
+            set { _set(_content.Mode, value, v => _content.Mode = v); }
         }
 
         /// <summary>
@@ -96,79 +89,37 @@ namespace SignExpress.UI.Utility.Adapter
         public int InteractivityIndex
         {
             get { return _content.InteractivityIndex; }
-            set
-            {
-                if (_content.InteractivityIndex != value)
-                {
-                    _content.InteractivityIndex = value;
-                    OnPropertyChanged("InteractivityIndex");
-                }
-            }
+            set { _set(_content.InteractivityIndex, value, v => _content.InteractivityIndex = v); }
         }
 
         public bool Interruptable
         {
             get { return _content.Interruptable; }
-            set
-            {
-                if (_content.Interruptable != value)
-                {
-                    _content.Interruptable = value;
-                    OnPropertyChanged("Interruptable");
-                }
-            }
+            set { _set(_content.Interruptable, value, v => _content.Interruptable = v); }
         }
 
         public PlaybackBehavior Behavior
         {
             get { return _content.Behavior; }
-            set
-            {
-                if (_content.Behavior != value)
-                {
-                    _content.Behavior = value;
-                    OnPropertyChanged("Behavior");
-                }
-            }
+            set { _set(_content.Behavior, value, v => _content.Behavior = v); }
         }
 
         public ButtonEffect ButtonEffect
         {
             get { return _content.ButtonEffect; }
-            set
-            {
-                if (_content.ButtonEffect != value)
-                {
-                    _content.ButtonEffect = value;
-                    OnPropertyChanged("ButtonEffect");
-                }
-            }
+            set { _set(_content.ButtonEffect, value, v => _content.ButtonEffect = v); }
         }
 
         public double ButtonEffectBlinkInterval
         {
             get { return _content.ButtonEffectBlinkInterval; }
-            set
-            {
-                if (_content.ButtonEffectBlinkInterval != value)
-                {
-                    _content.ButtonEffectBlinkInterval = value;
-                    OnPropertyChanged("ButtonEffectBlinkInterval");
-                }
-            }
+            set { _set(_content.ButtonEffectBlinkInterval, value, v => _content.ButtonEffectBlinkInterval = v); }
         }
 
         public bool ButtonEffectApplyToAll
         {
             get { return _content.ButtonEffectApplyToAll; }
-            set
-            {
-                if (_content.ButtonEffectApplyToAll != value)
-                {
-                    _content.ButtonEffectApplyToAll = value;
-                    OnPropertyChanged("ButtonEffectApplyToAll");
-                }
-            }
+            set { _set(_content.ButtonEffectApplyToAll, value, v => _content.ButtonEffectApplyToAll = v); }
         }
 
         public Image Thumbnail
@@ -225,6 +176,20 @@ namespace SignExpress.UI.Utility.Adapter
         public void Dispose()
         {
             PropertyChanged = null;
+        }
+
+        /// <summary>
+        /// Stores a changed value in the trigger and tells the bindings; false when it was the same.
+        /// </summary>
+        private bool _set<T>(T current, T value, Action<T> store, [CallerMemberName] string name = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(current, value))
+            {
+                return false;
+            }
+            store(value);
+            OnPropertyChanged(name);
+            return true;
         }
         #endregion
 

@@ -62,11 +62,6 @@ namespace SignExpress.UI.Utility.Adapter
             get { return _item; }
         }
 
-        public string ZoneID
-        {
-            get { return _zoneID; }
-        }
-
         public bool IsSelected
         {
             get { return _isSelected; }
@@ -366,15 +361,22 @@ namespace SignExpress.UI.Utility.Adapter
                 {
                     item.FileModifyTime = File.GetLastWriteTime(uri.LocalPath);
                 }
-                var image = item as ImagePlayitem;
-                if (image != null && image.FillOption == FillOption.Crop && !string.IsNullOrEmpty(zoneID))
-                {
-                    // A cropped image starts out covering the whole zone.
-                    ManagerService.TemplateManager.GetImageScaleSetting(zoneID, FitOption.Stretch, ref image);
-                }
+                ScaleCroppedImage(item, zoneID);
                 return item;
             }
             return null;
+        }
+
+        /// <summary>
+        /// A cropped image starts out covering the whole zone.
+        /// </summary>
+        protected static void ScaleCroppedImage(Playitem item, string zoneID)
+        {
+            var image = item as ImagePlayitem;
+            if (image != null && image.FillOption == FillOption.Crop && !string.IsNullOrEmpty(zoneID))
+            {
+                ManagerService.TemplateManager.GetImageScaleSetting(zoneID, FitOption.Stretch, ref image);
+            }
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using ZennoLix.Sign.Model.Playloops;
 using ZennoLix.Sign.Utility;
@@ -10,31 +9,18 @@ namespace SignExpress.UI.Utility.Adapter
     /// Adapter over a VideoPlayitem, or a VideoinPlayitem (the HDMI input played like a video).
     /// Only the fill mode is editable; a video file's duration is its own.
     /// </summary>
-    internal class WrapVideoPlayitem : WrapPlayitem, IFillMode
+    internal class WrapVideoPlayitem : WrapFillModePlayitem
     {
         public static string GetTypeName()
         {
             return ManagerService.LangManager.Text("Header.Video", true).ToLower();
         }
 
-        private FillOptionHelper _fillHelper = new FillOptionHelper(new List<FillOption>()
-        {
-            FillOption.Fit,
-            FillOption.Stretch,
-        });
-
-        internal WrapVideoPlayitem(Playitem item, string zoneID) : base(item, zoneID)
+        internal WrapVideoPlayitem(Playitem item, string zoneID) : base(item, zoneID, FillOption.Fit, FillOption.Stretch)
         {
         }
 
         private VideoPlayitem VideoItem => Item as VideoPlayitem;
-        private IFillOption FillItem => Item as IFillOption;
-
-        protected override void Dispose(bool disposing)
-        {
-            _fillHelper.Dispose();
-            base.Dispose(disposing);
-        }
 
         public override string Name
         {
@@ -90,50 +76,9 @@ namespace SignExpress.UI.Utility.Adapter
             get { return this.VideoItem == null || base.IsSettingValid; }
         }
 
-        public override bool CanEditFillOption => true;
-        public override FillOption FillOption => this.FillItem.FillOption;
-
-        public IEnumerable<string> FillModeOptions => _fillHelper.FillModeOptions;
-
-        public string FillMode
-        {
-            get { return _fillHelper.GetFillOptionString(this.FillOption); }
-            set
-            {
-                FillOption fillOption;
-                if (_fillHelper.TryGetFillOption(value, out fillOption) && this.FillItem.FillOption != fillOption)
-                {
-                    this.FillItem.FillOption = fillOption;
-                    this.OnItemDataChanged(nameof(FillMode), true);
-                }
-                this.OnPropertyChanged(nameof(FillMode));
-            }
-        }
-
-        public override void CultureChange()
-        {
-            this.OnPropertyChanged(nameof(FillMode));
-            base.CultureChange();
-        }
-
         public override WrapPlayitem Clone()
         {
             return new WrapVideoPlayitem(this.Item.Clone(), this._zoneID);
-        }
-
-        public override void UpdateSetting(WrapPlayitem itemNewSetting)
-        {
-            base.UpdateSetting(itemNewSetting);
-
-            var newItem = itemNewSetting as WrapVideoPlayitem;
-            if (newItem == null)
-            {
-                return;
-            }
-            if (this.FillMode != newItem.FillMode)
-            {
-                this.FillMode = newItem.FillMode;
-            }
         }
     }
 }
