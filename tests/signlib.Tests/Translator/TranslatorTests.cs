@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Xunit;
 using ZennoLix.Sign.Model;
@@ -121,7 +122,8 @@ namespace signlib.Tests.Translator
             string text = Path.GetTempFileName();
             try
             {
-                File.WriteAllText(text, "First line\r\n\r\n  Second line  \n");
+                // Written as Notepad's "Unicode" (UTF-16 with its byte order mark).
+                File.WriteAllText(text, "First line\r\n\r\n  Second line  \n", Encoding.Unicode);
                 var ticker = new TickerPlayitem() { FilePath = text, Effect = ZennoLix.Panda.Task.TextEffect.Crawl, Direction = ScrollDirection.Left };
 
                 Smil_Media_Base Translate(int itemCount) => PlayitemTranslatorManager.Translate(ticker, new Rectangle(0, 0, 800, 100), "zone",
