@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Threading;
+using StandIns;
 using Xunit;
 using ZennoLix.Weblib;
 using ZennoLix.Weblib.ZennoLixCare;
@@ -9,9 +10,17 @@ namespace weblib.Tests
 {
     public class AdapterEnvelopeTests
     {
-        private static LoopbackServer Serve(int status, string body, TimeSpan delay = default(TimeSpan))
+        private string _lastPathAndQuery;
+
+        /// <summary>Answers every request with the status and body after the delay, and keeps its path and query.</summary>
+        private LoopbackHttpHost Serve(int status, string body, int delayMs = 0)
         {
-            var server = new LoopbackServer(r => Tuple.Create(status, body), delay);
+            var server = new LoopbackHttpHost(ctx =>
+            {
+                _lastPathAndQuery = ctx.Request.Url.PathAndQuery;
+                Thread.Sleep(delayMs);
+                LoopbackHttpHost.Send(ctx, status, body);
+            });
             SAWebConstants.SignageAddress = "127.0.0.1";
             SAWebConstants.SignagePort = (ushort)server.Port;
             return server;
@@ -26,7 +35,7 @@ namespace weblib.Tests
                 var response = SAWebListPlayerAdapter.GetAllPlayers("net1");
 
                 Assert.False(response.IsFault);
-                Assert.Equal(SAWebConstants.SignageNetUri + "/net1/players", server.LastPathAndQuery);
+                Assert.Equal(SAWebConstants.SignageNetUri + "/net1/players", _lastPathAndQuery);
                 Assert.Equal(id, response.ResponseData.Data[0].PlayerID);
                 Assert.Equal("Lobby", response.ResponseData.Data[0].PlayerName);
             }
@@ -64,7 +73,7 @@ namespace weblib.Tests
         [Fact]
         public void NoReplyInTimeIsAFault_CancelIsNot()
         {
-            using (var server = Serve(200, "{\"response\":\"API_OK\"}", TimeSpan.FromSeconds(2)))
+            using (var server = Serve(200, "{\"response\":\"API_OK\"}", 2000))
             {
                 var request = new SAWebServiceAdapter<DBNull, SAWebDeletePlayerAdapter.SAWebDeletePlayerResponse>.SAWSRequest()
                 {
@@ -89,16 +98,16 @@ namespace weblib.Tests
         [Fact]
         public void DeviceCareErrorCodeIsReadButIsNoTransportFault()
         {
-            using (var server = new LoopbackServer(r => Tuple.Create(200, "{\"error\":4001,\"errorMessage\":\"bad secret\",\"data\":null}")))
+            using (var server = Serve(200, "{\"error\":4001,\"errorMessage\":\"bad secret\",\"data\":null}"))
             {
-                ZennoLixCareConstants.UpdateServerBaseUrl("http://127.0.0.1:" + server.Port + "/");
+                ZennoLixCareConstants.UpdateServerBaseUrl(server.BaseUri);
 
                 var response = CreateApplicationTokenAdapter.GetApplicationToken();
 
                 Assert.False(response.IsFault);
                 Assert.Equal(4001, response.ResponseData.Error);
                 Assert.Equal("bad secret", response.ResponseData.ErrorMessage);
-                Assert.Equal(ZennoLixCareConstants.APPLICATION_BASE_PATH + "token", server.LastPathAndQuery);
+                Assert.Equal(ZennoLixCareConstants.APPLICATION_BASE_PATH + "token", _lastPathAndQuery);
             }
         }
     }

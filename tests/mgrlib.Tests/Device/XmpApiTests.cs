@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Text;
-using System.Threading;
+using StandIns;
 using Xunit;
 using ZennoLix.Device;
-using mgrlib.Tests.Net;
 
 namespace mgrlib.Tests.Device
 {
@@ -25,38 +21,22 @@ namespace mgrlib.Tests.Device
             "<a:RebootResponse xmlns:a=\"http://schemas.adfotain.org/adapi-1.0\" /></soap:Body></soap:Envelope>";
 
         /// <summary>A player's SOAP service on loopback: answers FindObject and Reboot, records the actions.</summary>
-        private static HttpListener ServePlayer(int port, List<string> actions)
+        private static LoopbackHttpHost ServePlayer(List<string> actions)
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            new Thread(() =>
+            return new LoopbackHttpHost(ctx =>
             {
-                while (listener.IsListening)
-                {
-                    try
-                    {
-                        var ctx = listener.GetContext();
-                        string action = (ctx.Request.Headers["SOAPAction"] ?? string.Empty).Trim('"');
-                        lock (actions) actions.Add(ctx.Request.Url.AbsolutePath + " " + action);
-                        byte[] data = Encoding.UTF8.GetBytes(action.EndsWith("/FindObject") ? Report : Empty);
-                        ctx.Response.ContentType = "text/xml; charset=utf-8";
-                        ctx.Response.OutputStream.Write(data, 0, data.Length);
-                        ctx.Response.Close();
-                    }
-                    catch (Exception) { return; }
-                }
-            }) { IsBackground = true }.Start();
-            return listener;
+                string action = (ctx.Request.Headers["SOAPAction"] ?? string.Empty).Trim('"');
+                lock (actions) actions.Add(ctx.Request.Url.AbsolutePath + " " + action);
+                LoopbackHttpHost.Send(ctx, 200, action.EndsWith("/FindObject") ? Report : Empty, "text/xml; charset=utf-8");
+            });
         }
 
         [Fact]
         public void FindFile_KeepsOnlyContentFilesOfTheTargetSize_AndRebootIsSent()
         {
-            int port = UpnpDeviceParserTests.FreePort();
             var actions = new List<string>();
-            using (var listener = ServePlayer(port, actions))
-            using (var xmp = XmpApi.Create("127.0.0.1", port))
+            using (var player = ServePlayer(actions))
+            using (var xmp = XmpApi.Create("127.0.0.1", player.Port))
             {
                 IDeviceDriver driver = xmp;
                 DeviceFile[] found = driver.FindFile(new DeviceFile(string.Empty, "a.mp4", FileType.File, 10), true);
@@ -68,7 +48,6 @@ namespace mgrlib.Tests.Device
 
                 Assert.True(driver.Reboot());
                 Assert.Contains("/adapi/1.0/DeviceControl http://schemas.adfotain.org/adapi-1.0/Reboot", actions);
-                listener.Stop();
             }
         }
     }

@@ -18,9 +18,8 @@ namespace mgrlib.Tests.Net
         [Fact]
         public void Detect_ReportsPlayerAnsweringTheSearchOnLoopback()
         {
-            int httpPort = UpnpDeviceParserTests.FreePort();
             using (var player = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            using (var http = UpnpDeviceParserTests.Serve(httpPort, "/xmpdesc.xml", Description))
+            using (var http = UpnpDeviceParserTests.Serve("/xmpdesc.xml", Description))
             {
                 // The player answers one M-SEARCH with its description location.
                 new Thread(() =>
@@ -30,7 +29,7 @@ namespace mgrlib.Tests.Net
                         var from = new IPEndPoint(IPAddress.Any, 0);
                         string request = Encoding.ASCII.GetString(player.Receive(ref from));
                         if (!request.StartsWith("M-SEARCH * HTTP/1.1", StringComparison.Ordinal)) return;
-                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nST: upnp:rootdevice\r\nLOCATION: http://127.0.0.1:" + httpPort + "/xmpdesc.xml\r\n\r\n");
+                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nST: upnp:rootdevice\r\nLOCATION: " + http.BaseUri + "xmpdesc.xml\r\n\r\n");
                         player.Send(reply, reply.Length, from);
                     }
                     catch (Exception) { }
@@ -49,14 +48,13 @@ namespace mgrlib.Tests.Net
                     Assert.True(found.Wait(TimeSpan.FromSeconds(10)));
                     Assert.Equal("XDS-1070", desc.Device.ModelName);
                     Assert.Equal("urn:schemas-upnp-org:device:MediaRenderer:1", desc.Device.DeviceType);
-                    Assert.Equal(httpPort, desc.Port);
+                    Assert.Equal(http.Port, desc.Port);
                 }
                 finally
                 {
                     manager.Stop();
                     UpnpDiscoverManager.DiscoverTargets = null;
                     UpnpDiscoverManager.DropLocalLocations = true;
-                    http.Stop();
                 }
             }
         }

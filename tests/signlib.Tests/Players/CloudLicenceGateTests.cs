@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using StandIns;
 using Xunit;
 using ZennoLix.Sign.Manager;
 using ZennoLix.Weblib;
@@ -20,10 +19,7 @@ namespace signlib.Tests.Players
         {
             // The care service sits on a closed loopback port and nobody signs in, as at a start
             // without an account.
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string closed = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            string closed = "http://127.0.0.1:" + LoopbackHttpHost.FreePort() + "/";
             ZennoLixCareConstants.UpdateServerBaseUrl(closed);
             ZennoLix.Weblib.ZennoLixCare.v1.ZennoLixCareConstantsV1.UpdateServerBaseUrl(closed);
             string dataDir = Path.Combine(Path.GetTempPath(), "signlib-licence-" + Guid.NewGuid().ToString("N"));

@@ -4,6 +4,7 @@ using System.Net;
 using System.Threading;
 using Amazon.Runtime;
 using Amazon.S3;
+using StandIns;
 
 namespace weblib.Tests.Cloud
 {
@@ -21,7 +22,7 @@ namespace weblib.Tests.Cloud
             Url = Environment.GetEnvironmentVariable("MOTO_URL");
             if (string.IsNullOrEmpty(Url))
             {
-                var port = LoopbackServer.FreePort();
+                var port = LoopbackHttpHost.FreePort();
                 Url = "http://127.0.0.1:" + port;
                 try
                 {
