@@ -1,5 +1,3 @@
-using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,19 +13,8 @@ namespace SignExpress.UI.Toolbar
     /// between editor and schedule, discard the edits, and export the playlist to a USB folder,
     /// to its LAN players or to one of the configured cloud servers.
     /// </summary>
-    public partial class Toolbar_Editor : UserControl, IToolbar, INotifyPropertyChanged
+    public partial class Toolbar_Editor : ToolbarBase, IToolbar
     {
-        private string _information = string.Empty;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string name)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(name));
-            }
-        }
-
         public Toolbar_Editor()
         {
             InitializeComponent();
@@ -38,16 +25,6 @@ namespace SignExpress.UI.Toolbar
         public string ScheduleText { get { return ManagerService.LangManager.Text("Header.Schedule.Title", true); } }
         public string DiscardText { get { return ManagerService.LangManager.Text("Button.Discard", true); } }
         public string ExportText { get { return ManagerService.LangManager.Text("Button.Export", true); } }
-
-        public String Information
-        {
-            get { return _information; }
-            set
-            {
-                _information = value ?? string.Empty;
-                OnPropertyChanged("Information");
-            }
-        }
 
         public void CultureChanged()
         {
