@@ -243,7 +243,7 @@ namespace ZennoLix.Sign.Manager
 
         private void _wanPlayerManager_WanPlayerStatusChanged(object sender, WanPlayerStatusChangeEvent args)
         {
-            if (args.Mode == PlayerChangeMode.Add)
+            if (args.Mode == PlayerChangeMode.Add || args.Mode == PlayerChangeMode.Update)
             {
                 this._map.AddOrUpdate(
                     args.Status.PlayerID,
