@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using StandIns;
 using Xunit;
 using ZennoLix.Net;
 using ZennoLix.Sign.Manager;
@@ -16,6 +17,9 @@ namespace SignExpress.Tests
     public sealed class AppFixture : IDisposable
     {
         public string DataDir { get; private set; }
+        public SignageWebService WebService { get; private set; }
+        /// <summary>A player the signage web service knows: it joins the network the program registers.</summary>
+        public Guid WanPlayer { get; } = Guid.NewGuid();
 
         public AppFixture()
         {
@@ -29,10 +33,16 @@ namespace SignExpress.Tests
             Settings.GetInstance().UpdateServerURL = "http://127.0.0.1:9/update";
             Settings.GetInstance().WidgetUpdateServerURL = "http://127.0.0.1:9/widget/";
             SAGoogleServiceManager.SettingsPath = Path.Combine(DataDir, "WebService.json");
+            // One stand-in serves the signage web service and its web drive.
+            WebService = new SignageWebService();
+            WebService.AddPlayer(WanPlayer, "Hall");
+            SAWebConstants.SignageAddress = SAWebConstants.GoogleApiAddress = "127.0.0.1";
+            SAWebConstants.SignagePort = SAWebConstants.GoogleApiPort = (ushort)WebService.Port;
         }
 
         public void Dispose()
         {
+            WebService.Dispose();
             try { Directory.Delete(DataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }
