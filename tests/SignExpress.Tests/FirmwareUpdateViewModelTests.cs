@@ -4,7 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using Xunit;
-using signlib.Tests.Players;
+using StandIns;
 using SignExpress.UI.Utility;
 
 namespace SignExpress.Tests
@@ -46,10 +46,9 @@ namespace SignExpress.Tests
         {
             ManagerService.Configure();
             ManagerService.StartUp();
-            using (var c44 = new FakeAdapi20Player())
-            using (var c71 = new FakeAdapi20Player() { FirmwareVersion = "2.1.0" })
+            using (var c44 = new SignagePlayer(name: "Hall"))
+            using (var c71 = new SignagePlayer() { FirmwareVersion = "2.1.0" })
             {
-                c44.Settings["info.playerName"] = "Hall";
                 foreach (var player in new[] { c44, c71 })
                 {
                     // The add probe gives a player 2 s to answer; a cold or loaded machine may miss that once.
@@ -57,7 +56,7 @@ namespace SignExpress.Tests
                     for (int i = 0; i < 2 && added.IsFault; i++) added = ManagerService.PlayerManager.AddLanPlayerAsync("127.0.0.1", player.Port, null).Result;
                     Assert.False(added.IsFault, added.Error);
                 }
-                Assert.True(FakeAdapi20Player.WaitFor(() => ManagerService.PlayerManager.Players.Count(p => p.PCB == "PCB-8550") == 2));
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => ManagerService.PlayerManager.Players.Count(p => p.PCB == "PCB-8550") == 2, 30000));
 
                 // No firmware level: a C44 package, which skips the player on a 2.x firmware.
                 Assert.Equal(new[] { "Hall" }, _offered_players(_package("a.pkg", "version=3\nPCB=[\"XMP-6400-B\",\"PCB-8550-B\"]\n")));

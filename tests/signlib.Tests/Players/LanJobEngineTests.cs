@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using StandIns;
 using Xunit;
 using ZennoLix.Device;
 using ZennoLix.Net;
@@ -15,27 +17,36 @@ using ZennoLix.Sign.Synchronizer;
 namespace signlib.Tests.Players
 {
     /// <summary>
-    /// Starts the process-wide LAN player manager once, with discovery probes kept on loopback and
-    /// the fake player's model registered as an Adapi 2.0 type.
+    /// Starts the process-wide LAN player manager once, as PlayerManager.Configuration and Startup
+    /// do for LAN players (the stand-in's models registered as Adapi 2.0 types), with two stand-in
+    /// players already answering discovery on loopback.
     /// </summary>
     public sealed class LanEngineFixture : IDisposable
     {
+        public readonly SignagePlayer[] Found = { new SignagePlayer(name: "Hall"), new SignagePlayer(model: "XMP-7300", name: "Foyer") };
+
         public LanEngineFixture()
         {
             // The engine and the add-by-address probes block pool threads on HTTP calls with
             // short timeouts; Mono's pool grows slowly when other tests keep it busy.
             System.Threading.ThreadPool.SetMinThreads(64, 64);
-            UpnpDiscoverManager.DiscoverTargets = new[] { new IPEndPoint(IPAddress.Loopback, 9) };
+            UpnpDiscoverManager.DiscoverTargets = Found.Select(p => new IPEndPoint(IPAddress.Loopback, p.SsdpPort)).ToArray();
+            UpnpDiscoverManager.DropLocalLocations = false;
+            // The player list the program shows follows the LAN manager from its creation.
+            PlayerManager.GetInstance();
             var mgr = LANPlayerManager.GetInstance();
-            mgr.AddPlayerProfile(DeviceType.XMP8550, FakeAdapi20Player.Prefix, 4, new List<string> { FakeAdapi20Player.Model },
-                DeviceVersion.Parse("0.0"), DeviceVersion.Parse("0.0"));
-            mgr.SetModelFilter(DeviceType.Unknown | DeviceType.XMP8550);
+            mgr.AddPlayerProfile(DeviceType.XMP8550, SignagePlayer.Family, 4, new List<string> { "XMP-8550" }, DeviceVersion.Parse("0.0"), DeviceVersion.Parse("0.0"));
+            mgr.AddPlayerProfile(DeviceType.XMP7300, SignagePlayer.Family, 4, new List<string> { "XMP-7300" }, DeviceVersion.Parse("0.0"), DeviceVersion.Parse("0.0"));
+            mgr.SetModelFilter(DeviceType.Unknown | DeviceType.XMP8550 | DeviceType.XMP7300);
             mgr.Startup();
         }
 
         public void Dispose()
         {
             LANPlayerManager.GetInstance().Close();
+            foreach (var player in Found) player.Dispose();
+            UpnpDiscoverManager.DiscoverTargets = null;
+            UpnpDiscoverManager.DropLocalLocations = true;
         }
     }
 
@@ -45,17 +56,34 @@ namespace signlib.Tests.Players
     [Collection("LAN player manager")]
     public class LanJobEngineTests
     {
+        private readonly LanEngineFixture _fx;
+
+        public LanJobEngineTests(LanEngineFixture fx)
+        {
+            _fx = fx;
+        }
+
         private static LANPlayerManager Mgr => LANPlayerManager.GetInstance();
 
         private static LANPlayerStatus Status(Guid id) => Mgr.PlayerStatus.FirstOrDefault(s => s.Uuid == id);
 
-        private static void AddAndLocate(FakeAdapi20Player player, OnlineState expected = OnlineState.Online)
+        private static void AddAndLocate(SignagePlayer player, OnlineState expected = OnlineState.Online)
         {
             // The add probe gives a player 2 s to answer; a loaded CI machine may miss that once.
             var result = Mgr.AddPlayerAsync("127.0.0.1", player.Port, null).Result;
             for (int i = 0; i < 2 && result.IsFault; i++) result = Mgr.AddPlayerAsync("127.0.0.1", player.Port, null).Result;
             Assert.False(result.IsFault, result.Error);
-            Assert.True(FakeAdapi20Player.WaitFor(() => Status(player.Id)?.OnlineState == expected), "player never became " + expected);
+            Assert.True(WaitFor(() => Status(player.Id)?.OnlineState == expected), "player never became " + expected);
+        }
+
+        /// <summary>Polls until the condition holds or the time runs out.</summary>
+        private static bool WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; System.Threading.Thread.Sleep(100))
+            {
+                if (condition()) return true;
+            }
+            return condition();
         }
 
         private static string TempFile(string name, string text)
@@ -69,18 +97,34 @@ namespace signlib.Tests.Players
 
         private static JobState WaitJobEnd(Guid id)
         {
-            FakeAdapi20Player.WaitFor(() => Status(id).JobState == JobState.Completed
+            WaitFor(() => Status(id).JobState == JobState.Completed
                 || Status(id).JobState == JobState.Failed || Status(id).JobState == JobState.Canceled, 60);
             return Status(id).JobState;
         }
 
         [Fact]
+        public void Startup_FindsThePlayersThroughSsdp_AndTheMonitorNoticesOneThatStopsAnswering()
+        {
+            var players = PlayerManager.GetInstance();
+            PlayerStatus2 hall = null, foyer = null;
+            // A description fetch that times out on a loaded machine waits for the next search, 2 minutes on.
+            Assert.True(WaitFor(() => players.GetPlayerStatus(_fx.Found[0].Id, out hall) && players.GetPlayerStatus(_fx.Found[1].Id, out foyer)
+                && new[] { hall, foyer }.All(p => p.LanStatus.OnlineState == OnlineState.Online && p.FirmwareVersion == "1.0.0"), 150), "the players were not found");
+            Assert.Equal(new[] { "Hall", "XMP-8550", "Foyer", "XMP-7300" }, new[] { hall.Name, hall.Model, foyer.Name, foyer.Model });
+
+            // The online monitor locates each online player again once a minute.
+            _fx.Found[1].Dispose();
+            Assert.True(WaitFor(() => foyer.LanStatus.OnlineState != OnlineState.Online, 120), "the monitor never noticed the player had gone");
+            Assert.Equal(OnlineState.Online, hall.LanStatus.OnlineState);
+        }
+
+        [Fact]
         public void AddByAddress_LocatesThePlayer_AndReadsItsSettingsAndSystemInfo()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 AddAndLocate(player);
-                Assert.True(FakeAdapi20Player.WaitFor(() => Status(player.Id).FirmwareVersion == "1.0.0" && Status(player.Id).PCB == "PCB-8550"));
+                Assert.True(WaitFor(() => Status(player.Id).FirmwareVersion == "1.0.0" && Status(player.Id).PCB == "PCB-8550"));
                 Assert.Equal("Lobby", Status(player.Id).Name);
                 Assert.Equal(DeviceApi.Adapi20, Status(player.Id).Api);
             }
@@ -89,9 +133,9 @@ namespace signlib.Tests.Players
         [Fact]
         public void Export_UploadsTheContent_PlaysIndex_AndRemovesOtherFiles()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
-                player.Files["/media/old.jpg"] = new FakeAdapi20Player.StoredFile() { Data = new byte[] { 1 }, Size = 1 };
+                player.Files["/media/old.jpg"] = new SignagePlayer.StoredFile() { Data = new byte[] { 1 }, Size = 1 };
                 AddAndLocate(player);
                 string media = TempFile("a.jpg", "picture");
                 string index = TempFile("index.smil", "<smil/>");
@@ -115,7 +159,7 @@ namespace signlib.Tests.Players
         [Fact]
         public void LanExportJob_FollowsThePlayersJobThroughThePlayerManager_ToSuccess()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 AddAndLocate(player);
                 var result = new TranslateResult();
@@ -137,10 +181,10 @@ namespace signlib.Tests.Players
         [Fact]
         public void Export_ResumesAnUnfinishedUpload_AndRetriesTheJobAfterAFailedTask()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 string media = TempFile("clip.mp4", "0123456789");
-                player.Files["/media/clip.mp4"] = new FakeAdapi20Player.StoredFile()
+                player.Files["/media/clip.mp4"] = new SignagePlayer.StoredFile()
                 {
                     Data = System.Text.Encoding.UTF8.GetBytes("01234"),
                     Size = 10,
@@ -160,15 +204,15 @@ namespace signlib.Tests.Players
         [Fact]
         public void Configure_ChangesTheSettingOnThePlayer_AndKeepsTheFirmwareVersion()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 AddAndLocate(player);
-                FakeAdapi20Player.WaitFor(() => Status(player.Id).FirmwareVersion == "1.0.0");
+                WaitFor(() => Status(player.Id).FirmwareVersion == "1.0.0");
 
                 Assert.True(Mgr.NewJobConfigure(player.Id, new Dictionary<string, string> { { "info.playerName", "Hall" } }));
                 Assert.Equal(JobState.Completed, WaitJobEnd(player.Id));
                 Assert.Equal("Hall", player.Settings["info.playerName"]);
-                Assert.True(FakeAdapi20Player.WaitFor(() => Status(player.Id).Name == "Hall"));
+                Assert.True(WaitFor(() => Status(player.Id).Name == "Hall"));
                 // The settings read after the change must not put the model number in place of
                 // the firmware version.
                 Assert.Equal("1.0.0", Status(player.Id).FirmwareVersion);
@@ -178,15 +222,15 @@ namespace signlib.Tests.Players
         [Fact]
         public void WrongPassword_BlocksJobs_UntilTheRightPasswordIsSet()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 player.Settings["security.users.admin.password"] = "secret";
                 AddAndLocate(player, OnlineState.InvalidPassword);
                 Assert.False(Mgr.NewJobConfigure(player.Id, new Dictionary<string, string> { { "info.playerName", "Hall" } }));
 
                 // Accepted once the failed locate job has finished its retries.
-                Assert.True(FakeAdapi20Player.WaitFor(() => Mgr.SetPlayerPassword(player.Id, "secret", PlayerActionMode.None)));
-                Assert.True(FakeAdapi20Player.WaitFor(() => Status(player.Id).OnlineState == OnlineState.Online));
+                Assert.True(WaitFor(() => Mgr.SetPlayerPassword(player.Id, "secret", PlayerActionMode.None)));
+                Assert.True(WaitFor(() => Status(player.Id).OnlineState == OnlineState.Online));
                 Assert.Equal("secret", Status(player.Id).Password);
             }
         }
@@ -194,12 +238,12 @@ namespace signlib.Tests.Players
         [Fact]
         public void CancelJob_StopsARunningJob()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 AddAndLocate(player);
                 player.Delay["/api/v2/settings"] = 2000;
                 Assert.True(Mgr.NewJobConfigure(player.Id, new Dictionary<string, string> { { "info.playerName", "Hall" } }));
-                Assert.True(FakeAdapi20Player.WaitFor(() => Status(player.Id).JobState == JobState.Executing));
+                Assert.True(WaitFor(() => Status(player.Id).JobState == JobState.Executing));
 
                 Mgr.CancelJob(player.Id);
                 Assert.Equal(JobState.Canceled, WaitJobEnd(player.Id));
@@ -209,10 +253,15 @@ namespace signlib.Tests.Players
         [Fact]
         public void Upgrade_UploadsThePackage_WaitsForTheRestart_AndRemovesThePackage()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 AddAndLocate(player);
-                string package = TempFile("fw.pkg", "firmware");
+                string package = TempFile("fw.pkg", "");
+                using (var zip = ZipFile.Open(package, ZipArchiveMode.Update))
+                using (var writer = new StreamWriter(zip.CreateEntry("meta/compatibility_list").Open()))
+                {
+                    writer.Write("PCB=[\"PCB-8550-B\"]\nfirmwareVersion=2.0.0\n");
+                }
 
                 Assert.True(Mgr.NewJobUpgrade(player.Id, package));
                 Assert.Equal(JobState.Completed, WaitJobEnd(player.Id));
@@ -225,12 +274,12 @@ namespace signlib.Tests.Players
         [Fact]
         public void Screenshot_IsSavedInTheScreenshotFolder()
         {
-            using (var player = new FakeAdapi20Player())
+            using (var player = new SignagePlayer())
             {
                 AddAndLocate(player);
                 Assert.True(Mgr.NewJobTakeDeviceScreenshot(player.Id));
                 Assert.Equal(JobState.Completed, WaitJobEnd(player.Id));
-                Assert.True(FakeAdapi20Player.WaitFor(() => File.Exists(Status(player.Id).ScreenshotFilepath)));
+                Assert.True(WaitFor(() => File.Exists(Status(player.Id).ScreenshotFilepath)));
             }
         }
     }
