@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using StandIns;
 using Xunit;
@@ -21,10 +22,14 @@ namespace SignExpress.Tests
         /// <summary>A player the signage web service knows: it joins the network the program registers.</summary>
         public Guid WanPlayer { get; } = Guid.NewGuid();
 
+        /// <summary>Two players on this machine that answer the program's discovery.</summary>
+        public SignagePlayer[] Discoverable { get; } = { new SignagePlayer(model: "XMP-7300", name: "Foyer"), new SignagePlayer(model: "XMP-7300", name: "Stage") };
+
         public AppFixture()
         {
-            // Player discovery probes a closed port on loopback instead of the network.
-            UpnpDiscoverManager.DiscoverTargets = new[] { new IPEndPoint(IPAddress.Loopback, 9) };
+            // Player discovery searches the two stand-in players on loopback instead of the network.
+            UpnpDiscoverManager.DiscoverTargets = Discoverable.Select(p => new IPEndPoint(IPAddress.Loopback, p.SsdpPort)).ToArray();
+            UpnpDiscoverManager.DropLocalLocations = false;
 
             DataDir = Path.Combine(Path.GetTempPath(), "signexpress-app-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
@@ -43,6 +48,7 @@ namespace SignExpress.Tests
         public void Dispose()
         {
             WebService.Dispose();
+            foreach (var player in Discoverable) player.Dispose();
             try { Directory.Delete(DataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
     }

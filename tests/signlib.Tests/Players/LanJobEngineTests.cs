@@ -17,36 +17,27 @@ using ZennoLix.Sign.Synchronizer;
 namespace signlib.Tests.Players
 {
     /// <summary>
-    /// Starts the process-wide LAN player manager once, as PlayerManager.Configuration and Startup
-    /// do for LAN players (the stand-in's models registered as Adapi 2.0 types), with two stand-in
-    /// players already answering discovery on loopback.
+    /// Starts the process-wide LAN player manager once, with discovery probes kept on loopback and
+    /// the stand-in player's model registered as an Adapi 2.0 type.
     /// </summary>
     public sealed class LanEngineFixture : IDisposable
     {
-        public readonly SignagePlayer[] Found = { new SignagePlayer(name: "Hall"), new SignagePlayer(model: "XMP-7300", name: "Foyer") };
-
         public LanEngineFixture()
         {
             // The engine and the add-by-address probes block pool threads on HTTP calls with
             // short timeouts; Mono's pool grows slowly when other tests keep it busy.
             System.Threading.ThreadPool.SetMinThreads(64, 64);
-            UpnpDiscoverManager.DiscoverTargets = Found.Select(p => new IPEndPoint(IPAddress.Loopback, p.SsdpPort)).ToArray();
-            UpnpDiscoverManager.DropLocalLocations = false;
-            // The player list the program shows follows the LAN manager from its creation.
-            PlayerManager.GetInstance();
+            UpnpDiscoverManager.DiscoverTargets = new[] { new IPEndPoint(IPAddress.Loopback, 9) };
             var mgr = LANPlayerManager.GetInstance();
-            mgr.AddPlayerProfile(DeviceType.XMP8550, SignagePlayer.Family, 4, new List<string> { "XMP-8550" }, DeviceVersion.Parse("0.0"), DeviceVersion.Parse("0.0"));
-            mgr.AddPlayerProfile(DeviceType.XMP7300, SignagePlayer.Family, 4, new List<string> { "XMP-7300" }, DeviceVersion.Parse("0.0"), DeviceVersion.Parse("0.0"));
-            mgr.SetModelFilter(DeviceType.Unknown | DeviceType.XMP8550 | DeviceType.XMP7300);
+            mgr.AddPlayerProfile(DeviceType.XMP8550, SignagePlayer.Family, 4, new List<string> { "XMP-8550" },
+                DeviceVersion.Parse("0.0"), DeviceVersion.Parse("0.0"));
+            mgr.SetModelFilter(DeviceType.Unknown | DeviceType.XMP8550);
             mgr.Startup();
         }
 
         public void Dispose()
         {
             LANPlayerManager.GetInstance().Close();
-            foreach (var player in Found) player.Dispose();
-            UpnpDiscoverManager.DiscoverTargets = null;
-            UpnpDiscoverManager.DropLocalLocations = true;
         }
     }
 
@@ -56,13 +47,6 @@ namespace signlib.Tests.Players
     [Collection("LAN player manager")]
     public class LanJobEngineTests
     {
-        private readonly LanEngineFixture _fx;
-
-        public LanJobEngineTests(LanEngineFixture fx)
-        {
-            _fx = fx;
-        }
-
         private static LANPlayerManager Mgr => LANPlayerManager.GetInstance();
 
         private static LANPlayerStatus Status(Guid id) => Mgr.PlayerStatus.FirstOrDefault(s => s.Uuid == id);
@@ -100,22 +84,6 @@ namespace signlib.Tests.Players
             WaitFor(() => Status(id).JobState == JobState.Completed
                 || Status(id).JobState == JobState.Failed || Status(id).JobState == JobState.Canceled, 60);
             return Status(id).JobState;
-        }
-
-        [Fact]
-        public void Startup_FindsThePlayersThroughSsdp_AndTheMonitorNoticesOneThatStopsAnswering()
-        {
-            var players = PlayerManager.GetInstance();
-            PlayerStatus2 hall = null, foyer = null;
-            // A description fetch that times out on a loaded machine waits for the next search, 2 minutes on.
-            Assert.True(WaitFor(() => players.GetPlayerStatus(_fx.Found[0].Id, out hall) && players.GetPlayerStatus(_fx.Found[1].Id, out foyer)
-                && new[] { hall, foyer }.All(p => p.LanStatus.OnlineState == OnlineState.Online && p.FirmwareVersion == "1.0.0"), 150), "the players were not found");
-            Assert.Equal(new[] { "Hall", "XMP-8550", "Foyer", "XMP-7300" }, new[] { hall.Name, hall.Model, foyer.Name, foyer.Model });
-
-            // The online monitor locates each online player again once a minute.
-            _fx.Found[1].Dispose();
-            Assert.True(WaitFor(() => foyer.LanStatus.OnlineState != OnlineState.Online, 120), "the monitor never noticed the player had gone");
-            Assert.Equal(OnlineState.Online, hall.LanStatus.OnlineState);
         }
 
         [Fact]
