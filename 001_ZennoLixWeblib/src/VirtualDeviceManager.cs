@@ -420,6 +420,8 @@ namespace ZennoLix.Weblib
 
         private void _raise(PlayerChangeMode mode, VirtualDeviceStatus status)
         {
+            // A device with no player yet stays in the device list only; it is reported once it has one.
+            if (status.PlayerID == Guid.Empty) { return; }
             VirtualDeviceStatusChanged?.Invoke(this, new VirtualDeviceStatusChangeEvent(mode, status));
         }
 

@@ -100,6 +100,23 @@ namespace StandIns
             }
         }
 
+        /// <summary>A device made on the service's own pages, with no player paired to it yet.</summary>
+        public string AddDevice(string name)
+        {
+            lock (_lock)
+            {
+                var device = new Device() { ID = Guid.NewGuid().ToString("N"), Name = name };
+                _devices[device.ID] = device;
+                return device.ID;
+            }
+        }
+
+        /// <summary>The player enters a code of the device on the service's pages, and is paired to it.</summary>
+        public void Pair(string virtualDeviceID, Guid player)
+        {
+            lock (_lock) { _pair(_devices[virtualDeviceID], player.ToString(), null, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()); }
+        }
+
         public void Dispose()
         {
             _host.Dispose();
@@ -288,11 +305,16 @@ namespace StandIns
                 return;
             }
             _codes.Remove(code);
-            device.PairedID = Guid.NewGuid().ToString("N");
-            device.Settings["info.playerId"] = pairing.UniqueID;
-            device.Settings["info.playerName"] = pairing.DeviceName ?? device.Name;
-            device.Heartbeat = now;
+            _pair(device, pairing.UniqueID, pairing.DeviceName, now);
             _reply(ctx, new JObject { ["virtualDeviceID"] = device.ID, ["virtualDevicePairedID"] = device.PairedID, ["isPairFinished"] = true });
+        }
+
+        private static void _pair(Device device, string player, string playerName, long now)
+        {
+            device.PairedID = Guid.NewGuid().ToString("N");
+            device.Settings["info.playerId"] = player;
+            device.Settings["info.playerName"] = playerName ?? device.Name;
+            device.Heartbeat = now;
         }
 
         /// <summary>

@@ -1,7 +1,8 @@
 // Stand-in for the signage web service (networks, their web drives and WAN players) and the web drive's file
 // API (Drive-v2 shape), on 127.0.0.1. One port serves both: point weblib.SignageAddress/SignagePort and
 // weblib.GoogleApiAddress/GoogleApiPort at it; the paths are the settings' defaults. It keeps what it is sent
-// (networks, drives, folders and files with ids and etags, players with names and channels) and answers from it.
+// (networks, drives, folders and files with ids and etags, players with names, channels and prepared channels)
+// and answers from it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,7 +23,6 @@ namespace StandIns
             public Guid Id;
             public string Name = string.Empty;
             public string Channel = string.Empty;
-            public string PrepareChannel;
             public string Network;
             public string PairingCode;
             public long Heartbeat = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
@@ -46,12 +46,15 @@ namespace StandIns
         private const string ExtendNetUri = "/api/v2/networks/";
         private const string FileUri = "/drive/v2/files/";
         private const string UploadUri = "/upload/drive/v2/files";
+        private const string SwapUri = "/swap/refresh-webview.html";
 
         private readonly object _lock = new object();
         private readonly Dictionary<string, string> _networks = new Dictionary<string, string>();
         private readonly Dictionary<string, Drive> _drives = new Dictionary<string, Drive>();
         private readonly Dictionary<string, Item> _items = new Dictionary<string, Item>();
         private readonly Dictionary<Guid, WebPlayer> _players = new Dictionary<Guid, WebPlayer>();
+        /// <summary>The channel each player is to take next; kept while the player is unpaired and paired again.</summary>
+        private readonly Dictionary<Guid, string> _prepared = new Dictionary<Guid, string>();
         private readonly LoopbackHttpHost _host;
 
         public SignageWebService(int port = 0)
@@ -111,8 +114,8 @@ namespace StandIns
                     var p = _player(path.Substring(ExtendNetUri.Length).Split('/'));
                     if (p == null) { _fail(ctx, 404, "player not found"); return; }
                     var form = _form(ctx);
-                    p.PrepareChannel = form["prepare_index"];
-                    _ok(ctx, new { uuid = p.Id, prepare_index = p.PrepareChannel, keep_path = form["keep_path"] != null });
+                    _prepared[p.Id] = form["prepare_index"];
+                    _ok(ctx, new { uuid = p.Id, prepare_index = _prepared[p.Id], keep_path = form["keep_path"] != null });
                 }
                 else if (path.StartsWith(DriveUri))
                 {
@@ -228,6 +231,13 @@ namespace StandIns
             p.Network = net;
             if (!string.IsNullOrEmpty(form["name"])) { p.Name = form["name"]; }
             if (!string.IsNullOrEmpty(form["channel_index"])) { p.Channel = form["channel_index"]; }
+            // The device plays its channel: a SMIL that shows the swap page moves it to its prepared channel (here at once).
+            var smil = _channel_file(p.Channel);
+            if (smil != null && _prepared.TryGetValue(p.Id, out string next) && Encoding.UTF8.GetString(smil.Data).Contains(SwapUri))
+            {
+                p.Channel = next;
+                _prepared.Remove(p.Id);
+            }
             _ok(ctx, _player_data(p));
         }
 

@@ -25,6 +25,11 @@ namespace SignExpress.Tests
         /// <summary>Two players on this machine that answer the program's discovery.</summary>
         public SignagePlayer[] Discoverable { get; } = { new SignagePlayer(model: "XMP-7300", name: "Foyer"), new SignagePlayer(model: "XMP-7300", name: "Stage") };
 
+        public const string CareAccount = "owner@example.test", CarePassword = "secret";
+        /// <summary>The device-care service with one account.</summary>
+        public DeviceCareService DeviceCare { get; } = new DeviceCareService(0, CareAccount, CarePassword,
+            "User name,Password,Access key ID,Secret access key,Console login link\nbob,,AKIAEXAMPLE,key,\n");
+
         public AppFixture()
         {
             // Player discovery searches the two stand-in players on loopback instead of the network.
@@ -43,11 +48,14 @@ namespace SignExpress.Tests
             WebService.AddPlayer(WanPlayer, "Hall");
             SAWebConstants.SignageAddress = SAWebConstants.GoogleApiAddress = "127.0.0.1";
             SAWebConstants.SignagePort = SAWebConstants.GoogleApiPort = (ushort)WebService.Port;
+            ZennoLix.Weblib.ZennoLixCare.ZennoLixCareConstants.UpdateServerBaseUrl(DeviceCare.BaseUri);
+            ZennoLix.Weblib.ZennoLixCare.v1.ZennoLixCareConstantsV1.UpdateServerBaseUrl(DeviceCare.BaseUri);
         }
 
         public void Dispose()
         {
             WebService.Dispose();
+            DeviceCare.Dispose();
             foreach (var player in Discoverable) player.Dispose();
             try { Directory.Delete(DataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }

@@ -133,15 +133,30 @@ namespace SignExpress.Tests
             int uploads = web.Requests.Count(r => r.StartsWith("POST /upload/"));
 
             // Again: the unchanged files are copied into a sibling folder that takes the old one's
-            // place, and the WAN player's channel becomes its merged SMIL in that folder.
+            // place; the WAN player is paired to its merged SMIL there, whose swap page moves it to
+            // its prepared channel, the new index.smil.
             Assert.Equal(ExportJobStatus.Success, _export_to_wan(playlist, player, data));
             Assert.Equal(uploads + 1, web.Requests.Count(r => r.StartsWith("POST /upload/")));
             Assert.Equal(2, web.Requests.Count(r => r.EndsWith("/copy")));
             Assert.Contains(web.Requests, r => r.EndsWith(root + "?op=DELETE"));
             Assert.Contains(web.Requests, r => r.Contains(root) && r.EndsWith("?op=RENAME"));
             Assert.Equal(smil, web.ReadFile(root + "/index.smil"));
-            Assert.EndsWith(root + "/index_" + player + ".smil", web.Player(player).Channel);
             Assert.Contains("__prefetchComplete", web.ReadFile(root + "/index_" + player + ".smil"));
+            Assert.EndsWith(root + "/index.smil", web.Player(player).Channel);
+
+            // A third time after another change: the swap replaces the folder of the merged SMIL,
+            // and the player's channel still names a file, which carries the new media.
+            Assert.True(_wait(() => ManagerService.PlayerManager.GetChannelIndex(player) == web.Player(player).Channel));
+            File.WriteAllText(Path.Combine(dir, "index.smil"), smil.Replace("a.jpg", "b.jpg"));
+            File.WriteAllText(Path.Combine(dir, "b.jpg"), "new picture");
+            result = new TranslateResult();
+            result.AddScriptFile(Path.Combine(dir, "index.smil"), "index.smil");
+            result.AddMediaFile(Path.Combine(dir, "b.jpg"), "b.jpg");
+            data.Update(playlist, result, ExportMode.SERVER);
+            Assert.Equal(ExportJobStatus.Success, _export_to_wan(playlist, player, data));
+            string channel = web.Player(player).Channel;
+            Assert.Contains("media/b.jpg", web.ReadFile(channel.Substring(channel.IndexOf("/root/") + "/root/".Length)));
+            Assert.Equal("new picture", web.ReadFile(root + "/media/b.jpg"));
             // The merged SMIL is written to the temporary folder first.
             File.Delete(Path.Combine(Path.GetTempPath(), "index_" + player + ".smil"));
         }

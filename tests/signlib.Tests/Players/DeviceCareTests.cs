@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -101,43 +100,6 @@ namespace signlib.Tests.Players
             {
                 manager.PlayerHasNoCloudUpdatePermissionEvent -= onDenied;
                 auth.LoginStatusChanged -= onStatus;
-            }
-        }
-
-        /// <summary>
-        /// Job 24: the account's virtual devices, while signed in.
-        /// </summary>
-        [Fact]
-        public void PairedPlayerIsListedOnline_ConfiguredAndRebooted_ButGetsNoScreenshotWithoutLicence()
-        {
-            _fx.SignIn();
-            var devices = VirtualDeviceManager.GetInstance();
-            var player = Guid.NewGuid();
-            VirtualDeviceStatus status = null;
-            VirtualDeviceManager.VirtualDeviceStatusChangedEventHandler onChange = (s, e) => { if (e.Status.PlayerID == player) status = e.Status; };
-            devices.VirtualDeviceStatusChanged += onChange;
-            devices.Start();
-            try
-            {
-                Assert.True(devices.PairVirtualDeviceAsync(player, "Lobby").Result);
-                Assert.True(DeviceCareFixture.WaitFor(() => status != null && status.OnlineStatus == VirtualDeviceOnlineStatus.Online), "paired player not listed online");
-                string id = status.VirtualDeviceInfo.ID;
-                Assert.Contains(id, devices.AllVirtualDeviceID);
-                Assert.Equal("Lobby", status.CurrentSettings.DeviceSettings.PlayerName);
-
-                Assert.True(devices.ModifyConfigBasicSetting(id, new Dictionary<ConfigBasicSetting, string> { { ConfigBasicSetting.PlayerName, "Hall" } }));
-                Assert.True(devices.RefreshCurrentSettings(id));
-                Assert.True(DeviceCareFixture.WaitFor(() => status.CurrentSettings.DeviceSettings.PlayerName == "Hall"), "new name not in the current settings");
-
-                Assert.True(devices.RebootDevice(id));
-                Assert.Null(devices.GetDeviceScreenshot(id, true));
-                Assert.Equal(new[] { "config.basic", "config.currentSettings.refresh", "reboot" }, _fx.Service.Tasks(id));
-            }
-            finally
-            {
-                devices.VirtualDeviceStatusChanged -= onChange;
-                devices.Close();
-                _fx.SignOut();
             }
         }
     }
