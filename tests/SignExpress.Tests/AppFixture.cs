@@ -32,6 +32,9 @@ namespace SignExpress.Tests
 
         public AppFixture()
         {
+            // The started program's managers block pool threads on HTTP calls; Mono's pool grows
+            // slowly, and the player probes give a player 2 s to answer.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             // Player discovery searches the two stand-in players on loopback instead of the network.
             UpnpDiscoverManager.DiscoverTargets = Discoverable.Select(p => new IPEndPoint(IPAddress.Loopback, p.SsdpPort)).ToArray();
             UpnpDiscoverManager.DropLocalLocations = false;
