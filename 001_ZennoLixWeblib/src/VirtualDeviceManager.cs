@@ -50,7 +50,7 @@ namespace ZennoLix.Weblib
 
     /// <summary>
     /// Follows the virtual devices of the signed-in account: lists them while tokens are held,
-    /// raises Add, Update and Remove as devices come, change and go, and sends tasks (settings,
+    /// raises Add, Update and Remove as devices with a player come, change and go, and sends tasks (settings,
     /// reboot, content address, screenshot) to them. A device is Online while its last heartbeat
     /// is at most five minutes old on the service's clock, Offline after that, and Disconnected
     /// while no player is paired to it.
