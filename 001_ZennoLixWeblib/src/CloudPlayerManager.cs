@@ -92,7 +92,7 @@ namespace ZennoLix.Weblib
                 // first, the update branch runs on its entry instead.
                 if (!_mapPlayerStatus.TryGetValue(playerId, out setStatus))
                 {
-                    setStatus = new CloudPlayerStatus() { ID = playerId, ServerID = serverId, AssignedContentID = contentId, OnlineStatus = CloudPlayerOnlineStatus.Unknown };
+                    setStatus = new CloudPlayerStatus() { ID = playerId, ServerID = serverId, AssignedContentID = contentId, OnlineStatus = CloudPlayerOnlineStatus.Unknown, LastMonitorTime = DateTime.UtcNow };
                 }
                 var newStatus = _mapPlayerStatus
                     .AddOrUpdate(playerId, setStatus, (existKey, existStatus)=>
@@ -313,9 +313,8 @@ namespace ZennoLix.Weblib
                 ModelDescription = info.ModelDescription,
             };
             // The copy is swapped in with TryUpdate against the original, so a write from another
-            // thread since the read wins and no event is raised. When nothing changed, only the
-            // new copy's time is set and the copy is thrown away, so the stored LastMonitorTime
-            // stays at the last change.
+            // thread since the read wins and no event is raised. When nothing changed, the stored
+            // entry's LastMonitorTime is refreshed and the copy is thrown away.
             if (!status.Equals(originalStatus))
             {
                 status.LastMonitorTime = infoTime;
@@ -326,7 +325,7 @@ namespace ZennoLix.Weblib
             }
             else
             {
-                status.LastMonitorTime = infoTime;
+                originalStatus.LastMonitorTime = infoTime;
             }
             return false;
         }
