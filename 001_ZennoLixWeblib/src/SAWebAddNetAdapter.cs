@@ -59,7 +59,7 @@ namespace ZennoLix.Weblib
                 Port = SAWebConstants.SignagePort,
                 Method = HttpMethod.Post,
                 RequestUri = SAWebConstants.SignageNetUri,
-                QueryString = "pass=" + password,
+                QueryString = "pass=" + System.Uri.EscapeDataString(password ?? string.Empty),
             },
             parameters);
         }
