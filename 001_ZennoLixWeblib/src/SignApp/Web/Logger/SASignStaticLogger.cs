@@ -510,8 +510,8 @@ namespace SignApp.Web.Logger
                         return SignLogReturnCode.IOError;
                     }
                 }
-                else if ((LogType == SignLogType.LogDailyRolling && _lastLogDate.Date != DateTime.Now.Date)
-                    || (LogType == SignLogType.LogFileSizeRolling && fileSize >= (long)_fileMaxSize))
+                else if (((LogType == SignLogType.LogDailyRolling || LogType == SignLogType.LogDailyRollingFileSize) && _lastLogDate.Date != DateTime.Now.Date)
+                    || ((LogType == SignLogType.LogFileSizeRolling || LogType == SignLogType.LogDailyRollingFileSize) && fileSize >= (long)_fileMaxSize))
                 {
                     // 
                     // Create new log file and delete oldest one if log file exceeds max count limitation. 
