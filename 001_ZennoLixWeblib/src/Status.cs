@@ -75,13 +75,13 @@ namespace ZennoLix.Weblib
         {
             return ID.GetHashCode() ^
                 ServerID.GetHashCode() ^
-                AssignedContentID.GetHashCode() ^
+                (AssignedContentID == null ? 0 : AssignedContentID.GetHashCode()) ^
                 OnlineStatus.GetHashCode() ^
                 ContentStatus.GetHashCode() ^
                 BaseInfoUpdateTime.GetHashCode() ^
-                Name.GetHashCode() ^
-                ModelName.GetHashCode() ^
-                ModelDescription.GetHashCode();
+                (Name == null ? 0 : Name.GetHashCode()) ^
+                (ModelName == null ? 0 : ModelName.GetHashCode()) ^
+                (ModelDescription == null ? 0 : ModelDescription.GetHashCode());
         }
     }
 }
