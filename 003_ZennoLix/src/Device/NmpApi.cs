@@ -68,9 +68,9 @@ namespace ZennoLix.Device
                 var token_begin_offset = response_body.IndexOf(match_name, StringComparison.Ordinal);
                 if (token_begin_offset > 0)
                 {
-                    // Slices past session_id plus one separator character, up to the next double
-                    // quote. For session_id="abc", 10 + 1 characters are skipped and 3 are taken,
-                    // leaving abc (the leading quote is the skipped character).
+                    // Slices past session_id plus the equals sign, up to the next double quote.
+                    // For session_id=abc", 10 + 1 characters are skipped and 3 are taken, leaving
+                    // abc.
                     var token = response_body.Substring(token_begin_offset);
                     var token_end_index = token.IndexOf('\"');
                     m_SessionId = token.Substring(
@@ -423,7 +423,7 @@ namespace ZennoLix.Device
                             if (match.Groups[1].Value.Equals("D", StringComparison.Ordinal))
                             {
                                 if (recursive)
-                                    queue.Add(Path.Combine(dir2, file_name));
+                                    queue.Add(dir2.Length == 0 || dir2.EndsWith("/", StringComparison.Ordinal) ? dir2 + file_name : dir2 + "/" + file_name);
                                 list.Add(new DeviceFile(dir2, file_name, FileType.Directory));
                             }
                             else if (match.Groups[1].Value.Equals("F", StringComparison.Ordinal))
