@@ -196,6 +196,7 @@ namespace ZennoLix.Device
 			// A version with no sub-revision ranks above one that has a sub-revision, when all
 			// earlier parts are equal.
 			if (v1.m_SubRevision == 0 && v1.m_SubRevision < v2.m_SubRevision) return true;
+			if (v2.m_SubRevision == 0 && v2.m_SubRevision < v1.m_SubRevision) return false;
 			if (v1.m_SubRevision > v2.m_SubRevision) return true;
 			if (v1.m_SubRevision < v2.m_SubRevision) return false;
 			if (v1.m_SubRevisionQuality > v2.m_SubRevisionQuality) return true;
