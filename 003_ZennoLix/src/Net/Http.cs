@@ -323,6 +323,7 @@ namespace ZennoLix.Net
 						{
 							propertyHead += "Content-Disposition: form-data; name=\"" + contentDisposition[i] + "\"\r\n\r\n" + contentDisposition[i + 1] + "\r\n--" + boundary + "\r\n";
 						}
+						propertyHead = propertyHead.Replace("{", "{{").Replace("}", "}}");
 						propertyHead += "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n";
 						string postHead = string.Format(propertyHead, "data", multipartFileName);
 						m_PostHead = Encoding.UTF8.GetBytes(boundaryHead + postHead);
@@ -488,15 +489,15 @@ namespace ZennoLix.Net
 							requestStream.Write(m_PostHead, 0, m_PostHead.Length);
 						}
 						if (m_SpeedLimit != 0)
-						{//KB/Sec
-							// With the limit in KB/s, this gives about the milliseconds needed per
-							// 8 KB buffer. For example, a limit of 100 gives 81920 / 100 + 1 = 82
-							// ms.
+						{//Bytes/Sec
+							// With the limit in bytes/s, this gives about the milliseconds needed
+							// per 8 KB buffer. For example, a limit of 716800 gives 8192000 / 716800
+							// + 1 = 12 ms.
 							const int bufferInByte = 8192 * 1000;
 							sleepTime = bufferInByte / m_SpeedLimit + 1;
-							// This is the target time for 16 buffers of 8 KB. At 100 KB/s it is 8
-							// / 100 * 16 * 1024 ≈ 1.31 s; a faster batch makes the sleep grow by 1
-							// ms.
+							// This is the target time in seconds for 16 buffers of 8 KB. At 716800
+							// bytes/s it is 8 / 716800 * 16 * 1024 ≈ 0.18 s; a faster batch makes
+							// the sleep grow by 1 ms.
 							ticksCap = (double)8 / (double)m_SpeedLimit * (double)samples * (double)1024;
 						}
 						int len;
