@@ -37,7 +37,8 @@ namespace ZennoLix.Net
 		{
 			if (m_socket != null && m_socketCompleteEventArgs != null)
 			{
-				m_socket.SendToAsync(m_socketCompleteEventArgs);
+				if (!m_socket.SendToAsync(m_socketCompleteEventArgs))
+					OnSendCompleted(m_socket, m_socketCompleteEventArgs);
 			}
 		}
 
@@ -65,7 +66,8 @@ namespace ZennoLix.Net
 					e.Completed += OnRecvCompleted;
 					// ReceiveFromAsync needs RemoteEndPoint set, and it still holds the send
 					// target here.
-					_receiveSocket.ReceiveFromAsync(e);
+					if (!_receiveSocket.ReceiveFromAsync(e))
+						OnRecvCompleted(_receiveSocket, e);
 				}
 			}
 			else
@@ -84,12 +86,12 @@ namespace ZennoLix.Net
 				{
 					Socket _receiveSocket = sender as Socket;
 					// A zero-byte completion posts no new receive, which ends the listening loop.
-					if (e.BytesTransferred > 0)
+					while (e.BytesTransferred > 0)
 					{
 						string response = Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred);
 						if (Received != null) Received(response);
 						// again
-						_receiveSocket.ReceiveFromAsync(e);
+						if (m_close || _receiveSocket.ReceiveFromAsync(e)) break;
 					}
 				}
 			}
@@ -141,7 +143,7 @@ namespace ZennoLix.Net
 
 		void IDisposable.Dispose()
 		{
-			Dispose(true);
+			Close();
 		}
 
 		#endregion
