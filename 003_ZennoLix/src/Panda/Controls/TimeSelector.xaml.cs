@@ -69,12 +69,12 @@ namespace ZennoLix.Panda.Controls
                 int mm = 0;
                 int ss = 0;
 
-                // Unparsable or empty text leaves zero, so "" reads as 00. An hour of 24 or more,
-                // or a minute of 60 or more, makes the DateTime constructor throw.
+                // Unparsable or empty text leaves zero, so "" reads as 00. An hour above 24 reads
+                // as 24, and hours or minutes past the day carry into day 2, as the setter expects.
                 int.TryParse(this.hhtext.Text, out hh);
                 int.TryParse(this.mmtext.Text, out mm);
 
-                return new DateTime(1, 1, 1, hh, mm, ss, 0);
+                return g_Time0.AddHours(Math.Min(hh, 24)).AddMinutes(mm).AddSeconds(ss);
             }
             set
             {
