@@ -150,6 +150,7 @@ namespace ZennoLix.Panda.Task
                         ((TextPlayitem)new_playitem).Background = ((TextPlayitem)playitem).Background;
                         ((TextPlayitem)new_playitem).Speed = ((TextPlayitem)playitem).Speed;
                         ((TextPlayitem)new_playitem).Text = ((TextPlayitem)playitem).Text;
+                        ((TextPlayitem)new_playitem).Duration = ((TextPlayitem)playitem).Duration;
                         break;
                     case PlayitemType.Internal:
                         ((InternalPlayitem)new_playitem).InternalPlayitemType = ((InternalPlayitem)playitem).InternalPlayitemType;
