@@ -842,6 +842,7 @@ namespace ZennoLix.Panda.Task
                     else if (xml_node2.Name == @"internal")             // " <internal type=\"clock\" timezoneOffset=\"420\" timezoneDst=\"1\" format=\"H:mm:ss\" dur=\"6\"/>" + "\r\n" +
                     {
                         InternalPlayitem internalPlayitem = playlist.AddPlayitem(PlayitemType.Internal) as InternalPlayitem;
+                        internalPlayitem.Duration = Xml.GetXmlNodeAttributeDuration(xml_node2, c_XmlStr_Duration, Playitem.NullDuration);
                         // A missing or unrecognised internal type falls back to VideOff.
                         internalPlayitem.InternalPlayitemType = (InternalPlayitemType)Xml.GetXmlNodeAttributeEnumeration(xml_node2, "type", typeof(InternalPlayitemType), InternalPlayitemType.VideOff);
                         internalPlayitem.TypeId = Xml.GetXmlNodeAttributeGuid(xml_node2, "typeId");
