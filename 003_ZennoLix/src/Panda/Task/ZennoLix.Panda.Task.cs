@@ -558,13 +558,13 @@ namespace ZennoLix.Panda.Task
             // Resolves through the playlist and its owners to the schedule's content library on
             // every read. The playitem must have an owner chain, or this throws.
             get { return Owner.Owner.Owner.ContentInfo.GetContent(m_ContentUUID.ToString()); }
-            // Assigning a value also tries to remove the previous content from the library. That
+            // Assigning a different value also tries to remove the previous content from the library. That
             // removal fails quietly while any playitem still uses the content's path.
             set
             {
                 Content ctnt = Content;
                 m_ContentUUID = Guid.Empty;
-                if (ctnt != null)
+                if (ctnt != null && (value == null || ctnt.UUID != value.UUID))
                 {
                     Owner.Owner.Owner.ContentInfo.RemoveContent(ctnt);
                 }
