@@ -23,7 +23,7 @@ namespace ZennoLix.Panda.Translator
         public bool PlayerRestartRegular = false;
     }
 
-    public class TranslatorManager
+    public class TranslatorManager : IDisposable
     {
         private DirectoryInfo m_OutputDirectory;
         private List<ITranslator> m_Translators = new List<ITranslator>();
@@ -34,14 +34,21 @@ namespace ZennoLix.Panda.Translator
         }
 
         /// <summary>
-        /// The finalizer deletes the whole output directory, recursively, including anything placed
+        /// Dispose deletes the whole output directory, recursively, including anything placed
         /// there that this manager did not create.
         /// </summary>
-        ~TranslatorManager()
+        public void Dispose()
         {
-            if (m_OutputDirectory.Exists)
+            try
             {
-                m_OutputDirectory.Delete(true);
+                m_OutputDirectory.Refresh();
+                if (m_OutputDirectory.Exists)
+                {
+                    m_OutputDirectory.Delete(true);
+                }
+            }
+            catch (IOException)
+            {
             }
         }
 
