@@ -242,7 +242,7 @@ namespace ZennoLix.Settings
 				if (m_Items[index].Name == name)
 				{
 					++ count;
-					if (count > (desc.MaxItems - vacant) || m_Items[index].Value == value) {
+					if ((desc.MaxItems > 0 && count > (desc.MaxItems - vacant)) || m_Items[index].Value == value) {
 						m_Items.RemoveAt(index);
 						// The removed item is not counted, and index is not moved because the list
 						// shifted left.
