@@ -74,7 +74,7 @@ namespace ZennoLix.Time
 		public override bool Equals(object obj)
 		{
 			WeekTime o = obj as WeekTime;
-			if (o == null)
+			if ((object)o == null)
 				return false;
 			return m_Time.Equals(o.m_Time);
 		}
