@@ -329,7 +329,7 @@ namespace ZennoLix.Utility
                     {
                         break;  // not enough bytes to analyse. consider it to be a successful analyse.
                     }
-                    if (0 == (c & 0x0F) || 
+                    if ((0xE0 == c && buf[pos+1] < 0xA0) || 
                         0x80 != (buf[pos+1] & 0xC0) || 
                         0x80 != (buf[pos+2] & 0xC0))
                     {
@@ -338,9 +338,27 @@ namespace ZennoLix.Utility
                     }
                     pos += 3;
                 }
-                else
+                else if (c < 0xF5)
                 {
                     // 11110xxx
+                    ascii_cookie = false;
+                    if (pos >= len - 3)
+                    {
+                        break;  // not enough bytes to analyse. consider it to be a successful analyse.
+                    }
+                    if ((0xF0 == c && buf[pos+1] < 0x90) ||
+                        (0xF4 == c && buf[pos+1] >= 0x90) ||
+                        0x80 != (buf[pos+1] & 0xC0) ||
+                        0x80 != (buf[pos+2] & 0xC0) ||
+                        0x80 != (buf[pos+3] & 0xC0))
+                    {
+                        utf8_cookie = false;
+                        break;
+                    }
+                    pos += 4;
+                }
+                else
+                {
                     ascii_cookie = false;
                     utf8_cookie = false;
                     break;
@@ -418,10 +436,10 @@ namespace ZennoLix.Utility
             try
             {
                 FileInfo info = new FileInfo(
-                    Path.Combine(dir.FullName, "tmp")
+                    Path.Combine(dir.FullName, Path.GetRandomFileName())
                 );
 
-                info.Create().Close();
+                info.Open(FileMode.CreateNew).Close();
                 info.Delete();
 
                 return true;
@@ -895,7 +913,7 @@ namespace ZennoLix.Utility
 
             double value = defaultDouble;
 
-            if (double.TryParse(strValue, out value))
+            if (double.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 if (percentage)
                 {

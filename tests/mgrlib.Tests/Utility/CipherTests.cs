@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 using ZennoLix.Utility;
 
@@ -13,6 +15,17 @@ namespace mgrlib.Tests.Utility
             Assert.Equal("admin pässword", Cipher.DESDecryptFromBase64(secret));
             Assert.Equal(string.Empty, Cipher.DESEncryptToBase64(null));
             Assert.Equal(string.Empty, Cipher.DESDecryptFromBase64(null));
+        }
+
+        [Fact]
+        public void IsWritableDir_LeavesAUserFileNamedTmpAlone()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+            string userFile = Path.Combine(dir.FullName, "tmp");
+            System.IO.File.WriteAllText(userFile, "user data");
+            Assert.True(ZennoLix.Utility.File.IsWritableDir(dir));
+            Assert.Equal("user data", System.IO.File.ReadAllText(userFile));
+            dir.Delete(true);
         }
     }
 }
