@@ -580,12 +580,12 @@ namespace W3C.Smil
 		/// <param name="e">The type of event to react to.</param>
 		public Event(SmilElement elem, SmilTimingEventType e)
 		{
-			// A target without an id is given its hash code in hex as its id. This writes to the
-			// element itself, so its own id attribute and this reference agree as long as the
-			// element is serialized afterwards. A null elem throws here.
+			// A target without an id is given a generated unique id that starts with a letter.
+			// This writes to the element itself, so its own id attribute and this reference agree
+			// as long as the element is serialized afterwards. A null elem throws here.
 			if (elem.Id == null)
 			{
-				elem.Id = elem.GetHashCode().ToString("X");
+				elem.Id = "id" + Guid.NewGuid().ToString("N");
 			}
 			// The id is copied now, so changing elem.Id later does not change this reference.
 			m_TargetId = elem.Id;
