@@ -845,10 +845,14 @@ namespace SignExpress.UI.Page
             var oldPlaylist = Playlists.SingleOrDefault(i => i.GUID.Equals(playlist.ID));
             if (null != oldPlaylist)
             {
+                var oldIndex = Playlists.IndexOf(oldPlaylist);
                 _remove_ui_playlistinfo(oldPlaylist.GUID);
-                // Assumes the old entry sat before index. For example, with the old entry at 1 and
+                // Adjusts only when the old entry sat before index. For example, with the old entry at 1 and
                 // index 4, removal shifts later items down by one, so 3 is the same slot.
-                index -= 1;
+                if (oldIndex < index)
+                {
+                    index -= 1;
+                }
             }
             
             var playlistInfo = new PlaylistInfo(playlist);
@@ -898,7 +902,7 @@ namespace SignExpress.UI.Page
             {
                 var player = new Device(p)
                 {
-                    IsRemovable = true,
+                    IsRemovable = !(p.Category == PlayerCategory.AdeaBox),
                     IsSupportRetry = true,
                     IsConfigurable = _is_support_configure_device(p),
                     IsEditable = _is_support_configure_device(p),
