@@ -297,6 +297,11 @@ namespace SignExpress.UI.Page
         /// </summary>
         void _update_template_list()
         {
+            App.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.Items.Clear();
+            }), DispatcherPriority.Background);
+
             foreach (TaskFileInfo tskfileinfo in ManagerService.TemplateProvider.Templates)
             {
                 if (this._isUnload)
