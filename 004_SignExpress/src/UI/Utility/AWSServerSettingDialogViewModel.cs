@@ -296,7 +296,10 @@ namespace SignExpress.UI.Utility
                             // An empty Uuid from the cloud keeps the local one.
                             if (propertyOnCloud.Uuid != Guid.Empty)
                                 _newConfig.Uuid = propertyOnCloud.Uuid;
-                            this.BucketRegion = _dicBucketRegionDisplayNameToSystemName.First(kvp => kvp.Value == propertyOnCloud.BucketRegionSystemName).Key;
+                            // A region from the cloud that is not in the known list keeps the local one.
+                            var regionKvp = _dicBucketRegionDisplayNameToSystemName.FirstOrDefault(kvp => kvp.Value == propertyOnCloud.BucketRegionSystemName);
+                            if (regionKvp.Key != null)
+                                this.BucketRegion = regionKvp.Key;
                             this.ServerNickname = propertyOnCloud.Name;
                             // An interval of zero or less from the cloud keeps the local value,
                             // which the OK check also requires to be positive.
