@@ -529,7 +529,7 @@ namespace SignExpress.UI.Utility.Adapter
             {
                 case ResolutionType.SD:
                     this.IsSD = true;
-                    _showOptionSD = true;
+                    this.ShowOptionSD = true;
                     break;
                 case ResolutionType.LegacySD:
                     this.IsLegacySD = true;
