@@ -669,18 +669,25 @@ namespace SignExpress.UI.Utility.Adapter
             {
                 return;
             }
+            int managerIndex = 0;
+            WrapPlayitem previewItem = null;
             foreach (var itemItem in playloop.Items)
             {
                 WrapPlayitem wItem = WrapPlayitem.GenerateWrapPlayitem(itemItem, _zoneID);
                 if (wItem != null)
                 {
                     _add_playitem(wItem);
+                    if (managerIndex == currentIndex)
+                    {
+                        previewItem = wItem;
+                    }
                 }
+                managerIndex++;
             }
 
-            if (currentIndex >= 0)
+            if (currentIndex >= 0 && previewItem != null)
             {
-                _items[currentIndex].IsSelected = true;
+                previewItem.IsSelected = true;
             }
         }
 
