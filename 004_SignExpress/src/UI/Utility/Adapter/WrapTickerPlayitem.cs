@@ -37,7 +37,7 @@ namespace SignExpress.UI.Utility.Adapter
         {
             get
             {
-                if(this.TickerItem != null)
+                if(this.TickerItem != null && !string.IsNullOrEmpty(this.TickerItem.FilePath))
                 {
                     // FilePath must be an absolute URI or the Uri constructor throws.
                     Uri filePathUri = new Uri(this.TickerItem.FilePath);
@@ -52,7 +52,7 @@ namespace SignExpress.UI.Utility.Adapter
         {
             get
             {
-                if (this.TickerItem != null)
+                if (this.TickerItem != null && !string.IsNullOrEmpty(this.TickerItem.FilePath))
                 {
                     Uri filePathUri = new Uri(this.TickerItem.FilePath);
 
