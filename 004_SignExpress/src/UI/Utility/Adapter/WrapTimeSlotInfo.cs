@@ -378,10 +378,20 @@ namespace SignExpress.UI.Utility.Adapter
                             {
                                 return now;
                             }
-                            // 已結束 , 下週
+                            // 已結束 , 下一個設定日
                             else
                             {
-                                dt = dt.AddDays(7);
+                                DayOfWeek nextDayOfWeek = sortDayOfWeeks[0];
+                                foreach (var d in sortDayOfWeeks)
+                                {
+                                    if (d > now.DayOfWeek)
+                                    {
+                                        nextDayOfWeek = d;
+                                        break;
+                                    }
+                                }
+                                int nextDays = ((int)nextDayOfWeek - (int)dt.DayOfWeek + 6) % 7 + 1;
+                                dt = dt.AddDays(nextDays);
                             }
                         }
                         else
