@@ -67,6 +67,9 @@ namespace SignExpress.UI.Utility
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
+            var disposable = _viewmodel as System.IDisposable;
+            if (disposable != null)
+                disposable.Dispose();
             _viewmodel = null;
         }
 	}
