@@ -148,9 +148,15 @@ namespace SignExpress.UI.Utility
                 .ContinueWith((prevTask) =>
                 {
                     // The continuation runs however the task ends, including on cancel or fault.
-                    // Explorer opens only if the zip exists. "/select," highlights the file, and
-                    // the quotes keep paths with spaces intact.
-                    if (new FileInfo(fileName).Exists)
+                    // A failed download shows its error instead, reported through the same
+                    // progress so that it lands after any count still queued. Otherwise Explorer
+                    // opens only if the zip exists. "/select," highlights the file, and the quotes
+                    // keep paths with spaces intact.
+                    if (prevTask.IsFaulted)
+                    {
+                        ((IProgress<string>)progress).Report(prevTask.Exception.GetBaseException().Message);
+                    }
+                    else if (new FileInfo(fileName).Exists)
                     {
                         string arg = @"/select, " + @"""" + fileName + @"""";
                         Process.Start(@"explorer.exe", arg);
