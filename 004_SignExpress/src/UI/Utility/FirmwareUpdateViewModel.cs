@@ -434,7 +434,7 @@ namespace SignExpress.UI.Utility
                                 else if (ps2.Model.Equals("XMP-6250", StringComparison.OrdinalIgnoreCase))
                                 {
                                     string[] rev = ps2.FirmwareVersion.Split('.');
-                                    if (rev.Length != 4 || string.Compare(rev[3], "631") < 0)
+                                    if (rev.Length != 4 || !int.TryParse(rev[3], out int build) || build < 631)
                                         continue;
                                 }
                             }
