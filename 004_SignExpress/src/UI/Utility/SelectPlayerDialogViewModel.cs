@@ -302,7 +302,8 @@ namespace SignExpress.UI.Utility
 
                 var groupId = ManagerService.PlayerGroupManager.GetGroupID(status.ID);
 
-                if (groupId == ManagerService.EditInfoManager.CurrentPlaylist.ID)
+                var currentPlaylist = ManagerService.EditInfoManager.CurrentPlaylist;
+                if (null != currentPlaylist && groupId == currentPlaylist.ID)
                 {
                     continue;
                 }
