@@ -101,7 +101,7 @@ namespace SignExpress.UI.Utility
 
         /// <summary>
         /// Weekly needs at least one ticked day. Monthly needs at least one parsed day, each from 1
-        /// to 31, so "0,5" or "32" disables OK. Specific day always passes.
+        /// to 31, so "0,5" or "32" disables OK. Specific day needs both dates picked.
         /// </summary>
         public Boolean OKIsEnable
         {
@@ -126,6 +126,10 @@ namespace SignExpress.UI.Utility
 
                     foreach (var i in list)
                         result &= i > 0 && i <= 31;
+                }
+                else if (radioBtnSpecificDay.IsChecked == true)
+                {
+                    result &= pickerDateBegin.SelectedDate != null && pickerDateEnd.SelectedDate != null;
                 }
 
                 return result;
@@ -325,11 +329,13 @@ namespace SignExpress.UI.Utility
         private void pickerDateBegin_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             _adjustDate();
+            OnPropertyChanged("OKIsEnable");
         }
 
         private void pickerDateEnd_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             _adjustDate();
+            OnPropertyChanged("OKIsEnable");
         }
 
         /// <summary>
