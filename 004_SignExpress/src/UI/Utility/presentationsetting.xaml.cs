@@ -180,7 +180,7 @@ namespace SignExpress.UI.Utility {
             _controlBlocks.Clear();
 
             var blockIDs = ManagerService.TemplateManager.GetAllPlayloopID();
-            if (blockIDs.Count > 0) {
+            if (blockIDs != null && blockIDs.Count > 0) {
                 // Every ControlBlock receives the rectangles of all zones, so the map must be
                 // complete before the first block is built. A playloop ID repeated in the list
                 // makes Add throw ArgumentException.
@@ -199,13 +199,14 @@ namespace SignExpress.UI.Utility {
                 // With no saved LED zone, the first block is selected and written back as the
                 // zone. A saved ID that matches no block leaves every block unselected and the
                 // stored ID untouched.
-                if (string.IsNullOrEmpty(ManagerService.EditInfoManager.CurrentPresentation.LEDControlZoneID)) {
+                var art = ManagerService.EditInfoManager.CurrentPresentation;
+                if (art != null && string.IsNullOrEmpty(art.LEDControlZoneID)) {
                     _controlBlocks[0].IsSelected = true;
                     ManagerService.TemplateManager.LEDControlZoneID = _controlBlocks[0].BlockID;
                 }
-                else {
+                else if (art != null) {
                     var selected = _controlBlocks.FirstOrDefault(
-                        (x) => x.BlockID == ManagerService.EditInfoManager.CurrentPresentation.LEDControlZoneID);
+                        (x) => x.BlockID == art.LEDControlZoneID);
                     if (selected != null) {
                         selected.IsSelected = true;
                     }
