@@ -953,6 +953,12 @@ namespace SignExpress
             // The progress dialog is closed first on every path, including each failure below.
             _show_hide_ProgressBarDialog(false, 0);
 
+            if (null != e.Error)
+            {
+                MessageBox.Show(ManagerService.LangManager.Text("Text.Warning.Export.Fail", true));
+                return;
+            }
+
             if (e.Result is IEnumerable<string>)
             {
                 IEnumerable<string> lstFilesMissed = e.Result as IEnumerable<string>;
