@@ -330,7 +330,7 @@ namespace ZennoLix.Sign.Exporter
         /// <summary>
         /// Translates the playlist and copies the output into a new timestamped subfolder of the
         /// playlist's cache folder. It records the result, then deletes every other subfolder.
-        /// Returns false only if translation fails or an exception is thrown.
+        /// Returns false if translation or a file copy fails, or an exception is thrown.
         /// </summary>
         private bool _translate()
         {
@@ -352,7 +352,7 @@ namespace ZennoLix.Sign.Exporter
                     List<TransFileInfo> pContentFiles = null;
 
                     // When either copy fails, nothing is recorded and the old cache folders are
-                    // kept. The method still returns true in that case.
+                    // kept. The method returns false in that case.
                     if (_copy_file(trResult.ScriptFiles, exportDataPath, out pScriptFiles)
                         && _copy_file(trResult.ContentFiles, exportDataPath, out pContentFiles))
                     {
@@ -376,6 +376,10 @@ namespace ZennoLix.Sign.Exporter
                                 DirectoryIO.Delete(dir);
                             }
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
                 catch(Exception ex)

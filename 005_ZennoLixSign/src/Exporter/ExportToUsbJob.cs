@@ -68,7 +68,9 @@ namespace ZennoLix.Sign.Exporter
             TranslatedData translatedData = this.CheckAndGetTranslateData(out hint);
             if(translatedData == null)
             {
-                JobStatus = ExportJobStatus.Fail;
+                // A cancel made while the translated files were copied stays a cancel.
+                if (JobStatus != ExportJobStatus.Cancel)
+                    JobStatus = ExportJobStatus.Fail;
                 return;
             }
             // Checked after translation, which can take time, so a cancel made in the meantime is
