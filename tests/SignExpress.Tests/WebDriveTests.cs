@@ -157,6 +157,12 @@ namespace SignExpress.Tests
             string channel = web.Player(player).Channel;
             Assert.Contains("media/b.jpg", web.ReadFile(channel.Substring(channel.IndexOf("/root/") + "/root/".Length)));
             Assert.Equal("new picture", web.ReadFile(root + "/media/b.jpg"));
+
+            // A player the program no longer knows is skipped, and the job still ends.
+            var job = new ExportToWanJob(playlist, new[] { Guid.NewGuid(), player }, data);
+            job.Do();
+            job.Dispose();
+            Assert.Equal(ExportJobStatus.Success, job.JobStatus);
             // The merged SMIL is written to the temporary folder first.
             File.Delete(Path.Combine(Path.GetTempPath(), "index_" + player + ".smil"));
         }

@@ -120,9 +120,9 @@ namespace ZennoLix.Sign.Exporter
                             PlayerCategory category;
                             if(!mgr.GetPlayerCategory(playerID, out category))
                             {
-                                // A player with no known category ends the whole loop, and the
-                                // remaining players are not configured.
-                                return;
+                                // A player with no known category is skipped, and the
+                                // remaining players are still configured.
+                                continue;
                             }
                             if (category == PlayerCategory.WAN)
                             {
@@ -172,10 +172,14 @@ namespace ZennoLix.Sign.Exporter
                 }
                 catch (AggregateException)
                 {
-                    // Exceptions without a cancel leave JobStatus at Exporting.
+                    // Exceptions without a cancel set JobStatus to Fail.
                     if (_cancelTokenSource.IsCancellationRequested)
                     {
                         JobStatus = ExportJobStatus.Cancel;
+                    }
+                    else
+                    {
+                        JobStatus = ExportJobStatus.Fail;
                     }
                 }
                 catch (Exception)
@@ -183,6 +187,10 @@ namespace ZennoLix.Sign.Exporter
                     if (_cancelTokenSource.IsCancellationRequested)
                     {
                         JobStatus = ExportJobStatus.Cancel;
+                    }
+                    else
+                    {
+                        JobStatus = ExportJobStatus.Fail;
                     }
                 }
                 finally
