@@ -286,8 +286,7 @@ namespace ZennoLix.Sign.Manager
 			GC.SuppressFinalize(this);
 
 			PresentationParser dum = null;
-			while (!s_object.TryRemove(_parserid, out dum))
-			{ }
+			s_object.TryRemove(_parserid, out dum);
 		}
 
 		/// <summary>
@@ -573,7 +572,7 @@ namespace ZennoLix.Sign.Manager
 		/// <param name="e"></param>
 		private static void bgw_generateScreenShotTopBg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			LoadInfo info = e.Result as LoadInfo;
+			LoadInfo info = e.Error == null ? e.Result as LoadInfo : null;
 			if (info != null)
 			{
 				info.IsLoadeComplete = true;
