@@ -53,10 +53,10 @@ namespace ZennoLix.Sign.Manager.Render.JSTask
                             // A transparent background puts the img directly in the zone. Any
                             // other color wraps it in a full-size div that has that background.
                             if (Color.Transparent == bgcolor)
-                                strJS += @"var ele = document.getElementById('" + zoneid + "');" +
+                                strJS += @"var ele = document.getElementById('" + JSTask_Set_Text.EscapeJsString(zoneid) + "');" +
                                          @"while (ele.childNodes.length > 0) ele.removeChild(ele.lastChild);" +
                                          @"var eleimg = document.createElement('img');" +
-                                         @"eleimg.src = '" + filePath.AbsoluteUri + "';" +
+                                         @"eleimg.src = '" + JSTask_Set_Text.EscapeJsString(filePath.AbsoluteUri) + "';" +
                                          @"ele.appendChild(eleimg);";
                             else
                             {
@@ -69,10 +69,10 @@ namespace ZennoLix.Sign.Manager.Render.JSTask
                                     bgcolor_webcontrol = String.Format("rgba({0},{1},{2},{3})", bgcolor.R.ToString(CultureInfo.InvariantCulture), bgcolor.G.ToString(CultureInfo.InvariantCulture), bgcolor.B.ToString(CultureInfo.InvariantCulture), ((double)(bgcolor.A) / 255.0).ToString("G02", CultureInfo.InvariantCulture));
                                 }
 
-                                strJS += @"var ele = document.getElementById('" + zoneid + "');" +
+                                strJS += @"var ele = document.getElementById('" + JSTask_Set_Text.EscapeJsString(zoneid) + "');" +
                                          @"while (ele.childNodes.length > 0) ele.removeChild(ele.lastChild);" +
                                          @"var eleimg = document.createElement('img');" +
-                                         @"eleimg.src = '" + filePath.AbsoluteUri + "';" +
+                                         @"eleimg.src = '" + JSTask_Set_Text.EscapeJsString(filePath.AbsoluteUri) + "';" +
                                          @"var subdiv = document.createElement('div');" +
                                          @"subdiv.setAttribute('style','background-color:" + bgcolor_webcontrol + "; width: 100%; height: 100%;');" +
                                          @"subdiv.appendChild(eleimg);" +

@@ -51,7 +51,7 @@ namespace ZennoLix.Sign.Manager.Render.JSTask
             }
         }
 
-        private static string EscapeJsString(string value)
+        internal static string EscapeJsString(string value)
         {
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
