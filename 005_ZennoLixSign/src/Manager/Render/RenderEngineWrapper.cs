@@ -117,7 +117,7 @@ namespace ZennoLix.Sign.Manager.Render
                 info.LastAccessTime = DateTime.Now;
                 // The reload goes to the front end of the queue, so it runs only after any tasks
                 // already waiting. It does nothing unless the page was saved earlier.
-                info.LinkedListTask.AddLast(new Task_Reload(id));
+                info.LinkedListTask.AddFirst(new Task_Reload(id));
             }
         }
 
@@ -160,8 +160,8 @@ namespace ZennoLix.Sign.Manager.Render
             {
                 var removed = default(WebViewInfo);
                 // Retries until the entry is gone. If another caller has already removed the id,
-                // this loop does not end.
-                while (!s_mapWebView.TryRemove(id, out removed))
+                // this loop stops.
+                while (!s_mapWebView.TryRemove(id, out removed) && s_mapWebView.ContainsKey(id))
                 {
                     Thread.Sleep(1);
                 }
@@ -413,7 +413,7 @@ namespace ZennoLix.Sign.Manager.Render
 
         /// <summary>
         /// Resizes the view to the width and height attributes on &lt;body&gt;. If an attribute is
-        /// missing or not a number, Convert throws or gives 0.
+        /// missing or not a positive number, the size is left as it is.
         /// </summary>
         private static void _resize_webview(ref WebViewInfo info)
         {
@@ -425,8 +425,11 @@ namespace ZennoLix.Sign.Manager.Render
                     return; // loading document not completed, retry later
                 }
 
-                int webviewW = Convert.ToInt32((string)info.Webview.ExecuteJavascriptWithResult(@"document.body.getAttribute(""width"")"));
-                int webviewH = Convert.ToInt32((string)info.Webview.ExecuteJavascriptWithResult(@"document.body.getAttribute(""height"")"));
+                int webviewW, webviewH;
+                if (!int.TryParse((string)info.Webview.ExecuteJavascriptWithResult(@"document.body.getAttribute(""width"")"), out webviewW)
+                    || !int.TryParse((string)info.Webview.ExecuteJavascriptWithResult(@"document.body.getAttribute(""height"")"), out webviewH)
+                    || webviewW <= 0 || webviewH <= 0)
+                    return;
                 if (info.Webview.Width == webviewW && info.Webview.Height == webviewH)
                     return;
                 info.Webview.Resize(webviewW, webviewH);
