@@ -3,6 +3,7 @@ using System.Linq;
 using Awesomium.Core;
 using ZennoLix.Sign.Model;
 using System.Drawing;
+using System.Globalization;
 
 namespace ZennoLix.Sign.Manager.Render
 {
@@ -60,9 +61,9 @@ namespace ZennoLix.Sign.Manager.Render
             if (str_font.Contains(' '))
                 str_font = string.Format("'{0}'", str_font);
 
-            // The size is formatted with the current culture, so 12.5 may be written as 12,5 and
-            // arrive in the page as two arguments.
-            string jscode = string.Format("ia_settextstyle('{0}',\"{1}\",{2},'{3}')", GroupName, str_font, str_fontsize, str_color);
+            // The size is formatted with the invariant culture, so 12.5 is always written with a
+            // dot and arrives in the page as one argument.
+            string jscode = string.Format(CultureInfo.InvariantCulture, "ia_settextstyle('{0}',\"{1}\",{2},'{3}')", GroupName, str_font, str_fontsize, str_color);
             info.Webview.ExecuteJavascript(jscode);
         }
     }
