@@ -300,9 +300,8 @@ namespace ZennoLix.Sign.Manager
         /// <param name="url">key url</param>
         public void RemoveCache(Uri url)
         {
-            // Looking the entry up goes through the cloud check, so this may also start a
-            // background download before the entry is removed.
-            var info = GetCloudServerUrlCacheFile(url);
+            // The entry is read straight from m_Recent, so no cloud check or download runs.
+            var info = m_Recent.GetCacheFileInfo(url);
             if (info != null)
             {
                 try
