@@ -78,8 +78,8 @@ namespace ZennoLix.Sign.Manager
         /// </summary>
         public void Close()
         {
-            // Close before Startup does nothing. m_Startup is not reset here, so a later Startup
-            // call would return early.
+            // Close before Startup does nothing. m_Startup is reset at the end, so a later Startup
+            // call attaches the handlers and the monitor again.
             if (!m_Startup)
             {
                 return;
@@ -101,7 +101,7 @@ namespace ZennoLix.Sign.Manager
 
             bgw_open.DoWork -= new DoWorkEventHandler(bgw_open_DoWork);
             bgw_open.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(bgw_open_RunWorkerCompleted);
-
+            m_Startup = false;
         }
         #region Internal Member Function
         public int PageWidth
@@ -636,6 +636,11 @@ namespace ZennoLix.Sign.Manager
         public void AddPlayloopItem(string strID, Playitem item)
         {
             if (!_check_presentation_valid())
+            {
+                return;
+            }
+
+            if (!_adjustPlayItem(item))
             {
                 return;
             }
@@ -1497,9 +1502,12 @@ namespace ZennoLix.Sign.Manager
                 return;
             }
             // The presentation and _presentation.CurrentTheme are now the same object, so SetTheme
-            // returns at its equality check. Applying the stored theme to the parser here depends
-            // on that check letting it through.
-            SetTheme(_presentation.CurrentTheme);
+            // would return at its equality check. The stored theme is therefore sent to the parser
+            // directly.
+            if (!string.IsNullOrEmpty(_presentation.CurrentTheme))
+            {
+                _parser.DoTask(new Task_Set_Theme(_presentation.CurrentTheme));
+            }
 
             #region Set user text
             _setUserTextToElement();
