@@ -78,6 +78,13 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
 			this._updateInfos.Clear();
 			this._updateInfos = null;
 
+			if (this._loadingTimer != null)
+			{
+				this._loadingTimer.Stop();
+				this._loadingTimer.Dispose();
+				this._loadingTimer = null;
+			}
+
 			GC.Collect();
 		}
 
@@ -330,12 +337,12 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
                 String currentVersion = "none";
                 if (localModule != null) {
                     // An installed module is expected to have at least one branch, because
-                    // ElementAt(0) throws on an empty sequence.
-                    currentVersion = localModule.Branches.OrderByDescending(l => l.Version).Select(l => l.Version).ElementAt(0);
+                    // Aggregate throws on an empty sequence.
+                    currentVersion = localModule.Branches.Select(l => l.Version).Aggregate((a, b) => _compareVersion(a, b) >= 0 ? a : b);
                     // Skip widgets whose newest installed branch is at or above the server
                     // version. Widgets that are not installed are always listed, with "none" as
                     // the current version.
-                    if (String.Compare(currentVersion, updateModule.Version) >= 0)
+                    if (_compareVersion(currentVersion, updateModule.Version) >= 0)
                         continue;
                 }
 
@@ -349,6 +356,14 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
             }
 
             this.OnPropertyChanged("AllLatest");
+        }
+
+        private static int _compareVersion(string a, string b)
+        {
+            Version va, vb;
+            if (Version.TryParse(a, out va) && Version.TryParse(b, out vb))
+                return va.CompareTo(vb);
+            return String.Compare(a, b);
         }
 
     }
