@@ -22,6 +22,12 @@ namespace signlib.Tests.Players
             string installed = Path.Combine(Settings.GetInstance().DataDir, "widget", clock.Branches[0].Location);
             Assert.True(File.Exists(installed));
             Assert.Equal("clock", LocalWidgetXml.LoadFrom(Path.Combine(Settings.GetInstance().DataDir, "widget", "widgetConfig.xml")).Widgets[0].Id);
+
+            // With the widget files in place but the catalogue gone, the next start copies the
+            // bundled catalogue back over the files.
+            File.Delete(Path.Combine(Settings.GetInstance().DataDir, "widget", "widgetConfig.xml"));
+            new WidgetProvider().Startup();
+            Assert.Equal("clock", LocalWidgetXml.LoadFrom(Path.Combine(Settings.GetInstance().DataDir, "widget", "widgetConfig.xml")).Widgets[0].Id);
         }
 
         [Fact]

@@ -93,7 +93,7 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
                         foreach (var branch in desWidgetModule.Branches)
                         {
                             var old_version_location = Path.Combine(_widgetDir, branch.Location);
-                            if (File.Exists(old_version_location))
+                            if (branch.Location != location && File.Exists(old_version_location))
                             {
                                 File.Delete(old_version_location);
                             }
@@ -176,8 +176,7 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
                         var fileInfo = new FileInfo(Path.Combine(internalDir, branch.Location));
                         if (fileInfo.Exists)
                         {
-                            // CopyTo does not overwrite and throws if the file already exists.
-                            fileInfo.CopyTo(Path.Combine(_widgetDir, branch.Location));
+                            fileInfo.CopyTo(Path.Combine(_widgetDir, branch.Location), true);
                             var widgetBranch = new LocalWidgetBranch();
                             widgetBranch.Version = branch.Version;
                             widgetBranch.Location = branch.Location;
@@ -201,7 +200,7 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
         }
 
         /// <summary>
-        /// Copies only top-level files and never overwrites existing ones.
+        /// Copies only top-level files and overwrites existing ones.
         /// </summary>
         private void copy(string srcDir, string destDir)
         {
@@ -209,7 +208,7 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater
             foreach (var fileInfo in dirInfo.GetFiles())
             {
                 string destDirFullPath = Path.Combine(destDir, fileInfo.Name);
-                fileInfo.CopyTo(destDirFullPath);
+                fileInfo.CopyTo(destDirFullPath, true);
             }
         }
     }
