@@ -30,12 +30,18 @@ namespace ZennoLix.Sign.Manager.WidgetUpdater {
             Id = id;
             Branches = branches;
             _baseDir = baseDir;
-            // Newest first, so index 0 is the default choice. Ordering uses the default comparison
-            // of Version. ToArray builds a new array, so the caller's array keeps its order.
-            Branches = Branches.OrderByDescending(branch => branch.Version).ToArray();
+            // Newest first, so index 0 is the default choice. Ordering compares the numeric parts
+            // of Version, then the text. ToArray builds a new array, so the caller's array keeps its order.
+            Branches = Branches.OrderByDescending(branch => ParseBranchVersion(branch.Version))
+                .ThenByDescending(branch => branch.Version).ToArray();
             // Branches must hold at least one entry or this throws. _branchIndex starts at 0,
             // matching this version.
             _selectVersion = Branches[0].Version;
+        }
+
+        private static Version ParseBranchVersion(string text) {
+            Version parsed;
+            return Version.TryParse(text, out parsed) ? parsed : new Version(0, 0);
         }
 
         /// <summary>
