@@ -182,7 +182,8 @@ namespace ZennoLix.Sign.Model
                     if (_cancelToken != null)
                         _cancelToken.Cancel();
 
-                    _cancelToken = new CancellationTokenSource();
+                    var cts = new CancellationTokenSource();
+                    _cancelToken = cts;
                     try
                     {
                         var targetDir = Path.Combine(ZennoLix.Sign.Manager.Settings.GetInstance().DataDir,
@@ -190,7 +191,7 @@ namespace ZennoLix.Sign.Model
                                                      TaskFileInfo.STR_USERUNZIP);
                         // Download failures that throw are swallowed and fall through to loading
                         // whatever files are present; only a false return aborts.
-                        if (!CloudContentManager.GetInstance().DownloadContent(CloudContent.ServerID, CloudContent.ContentID, targetDir, CommonAPIs.ConvertToZennoLixID, _cancelToken.Token))
+                        if (!CloudContentManager.GetInstance().DownloadContent(CloudContent.ServerID, CloudContent.ContentID, targetDir, CommonAPIs.ConvertToZennoLixID, cts.Token))
                             return false;
                     }
                     catch
@@ -198,8 +199,8 @@ namespace ZennoLix.Sign.Model
                     }
                     finally
                     {
-                        _cancelToken.Dispose();
-                        _cancelToken = null;
+                        Interlocked.CompareExchange(ref _cancelToken, null, cts);
+                        cts.Dispose();
                     }
                 }
 
@@ -409,7 +410,8 @@ namespace ZennoLix.Sign.Model
             if (_tskCreatePlaylist != null)
                 return;
 
-            _cancelToken = new System.Threading.CancellationTokenSource();
+            var cts = new System.Threading.CancellationTokenSource();
+            _cancelToken = cts;
 
             _tskCreatePlaylist = Task.Factory
                 .StartNew((o) =>
@@ -443,13 +445,13 @@ namespace ZennoLix.Sign.Model
                                       Thread.Sleep(100);
                                   }
                               }
-                          }, _cancelToken.Token);
+                          }, cts.Token);
             // Clearing these fields once the task ends allows a later call to start a new
             // download.
             _tskCreatePlaylist.ContinueWith((prevTask) =>
                 {
-                    _cancelToken.Dispose();
-                    _cancelToken = null;
+                    Interlocked.CompareExchange(ref _cancelToken, null, cts);
+                    cts.Dispose();
                     _tskCreatePlaylist = null;
                 });
         }
