@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -8,6 +9,27 @@ namespace ZennoLix.Sign.Model.Playloops
 {
     public class GenericSerializer
     {
+        private static readonly Dictionary<string, XmlSerializer> serializerCache = new Dictionary<string, XmlSerializer>();
+
+        private static XmlSerializer GetSerializer(Type type, Type[] extraTypes)
+        {
+            StringBuilder key = new StringBuilder(type.AssemblyQualifiedName);
+            if (extraTypes != null)
+                foreach (Type extraType in extraTypes)
+                    key.Append('|').Append(extraType == null ? string.Empty : extraType.AssemblyQualifiedName);
+            string cacheKey = key.ToString();
+            lock (serializerCache)
+            {
+                XmlSerializer serializer;
+                if (!serializerCache.TryGetValue(cacheKey, out serializer))
+                {
+                    serializer = new XmlSerializer(type, extraTypes);
+                    serializerCache.Add(cacheKey, serializer);
+                }
+                return serializer;
+            }
+        }
+
         #region Serialize
         public static string Serialize<T>(T obj)
         {
@@ -38,7 +60,7 @@ namespace ZennoLix.Sign.Model.Playloops
             StringWriter writer = null;
             try
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(T), extraTypes);
+                XmlSerializer serializer = GetSerializer(typeof(T), extraTypes);
                 writer = new StringWriter();
                 serializer.Serialize(writer, obj);
                 writer.Flush();
@@ -64,7 +86,7 @@ namespace ZennoLix.Sign.Model.Playloops
         }
         public static void Serialize<T>(T obj, XmlWriter writer, Type[] extraTypes)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), extraTypes);
+            XmlSerializer serializer = GetSerializer(typeof(T), extraTypes);
             serializer.Serialize(writer, obj);
         }
         #endregion
@@ -77,7 +99,7 @@ namespace ZennoLix.Sign.Model.Playloops
         }
         public static T Deserialize<T>(XmlReader reader, Type[] extraTypes)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), extraTypes);
+            XmlSerializer serializer = GetSerializer(typeof(T), extraTypes);
             return (T)serializer.Deserialize(reader);
         }
 
@@ -112,7 +134,7 @@ namespace ZennoLix.Sign.Model.Playloops
             StringReader reader = null;
             try
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(T), extraTypes);
+                XmlSerializer serializer = GetSerializer(typeof(T), extraTypes);
                 reader = new StringReader(XML);
                 return (T)serializer.Deserialize(reader);
             }
