@@ -267,7 +267,7 @@ namespace ZennoLix.Sign.Model.Playloops
                 }
                else
                {
-                   if (_taskPreprocess != null)
+                   if (_taskPreprocess != null && _taskPreprocess.IsCompleted)
                    {
                        _taskPreprocess.Dispose();
                        _taskPreprocess = null;
@@ -292,7 +292,7 @@ namespace ZennoLix.Sign.Model.Playloops
             {
                 if (_taskPreprocess != null)
                 {
-                    if (_taskPreprocess.Status == TaskStatus.Running)
+                    if (_taskPreprocess.IsCompleted == false)
                     {
                         if (sync)
                             _taskPreprocess.Wait();
