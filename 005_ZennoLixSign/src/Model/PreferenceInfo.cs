@@ -93,7 +93,7 @@ namespace ZennoLix.Sign.Model {
             get {
                 // The stored value is an option key. Its label is shown when one exists, and the
                 // raw value otherwise.
-                if (_options.ContainsKey(this.Value)) {
+                if (this.Value != null && _options.ContainsKey(this.Value)) {
                     return _options[this.Value];
                 }
                 return Value;
