@@ -154,9 +154,9 @@ namespace ZennoLix.Sign.Model
                         Logo logo;
                         string objtext;
                         var action = new Dictionary<ELEMENT_TYPE, Action>() {
-                            { ELEMENT_TYPE.Playloop, ()=>{ obj.SetPlayloop(kv, this.GetPlayloop(kv).Clone()); } },
-                            { ELEMENT_TYPE.BackgroundMusic,()=>{ obj.SetPlayloop(kv, this.GetPlayloop(kv).Clone()); } },
-                            { ELEMENT_TYPE.Logo,()=>{ logo = this.GetLogo(kv); obj.SetLogo(kv, logo.Item); } },
+                            { ELEMENT_TYPE.Playloop, ()=>{ if (this.GetPlayloop(kv) != null) obj.SetPlayloop(kv, this.GetPlayloop(kv).Clone()); } },
+                            { ELEMENT_TYPE.BackgroundMusic,()=>{ if (this.GetPlayloop(kv) != null) obj.SetPlayloop(kv, this.GetPlayloop(kv).Clone()); } },
+                            { ELEMENT_TYPE.Logo,()=>{ logo = this.GetLogo(kv); if (logo != null) obj.SetLogo(kv, logo.Item); } },
                             { ELEMENT_TYPE.Text,()=>{ objtext = this.GetText(kv); if (objtext != null) obj.SetText(kv, objtext); } }
                         };
                         if (action.ContainsKey(info.ElementType))
@@ -414,18 +414,18 @@ namespace ZennoLix.Sign.Model
 		}
 
 		/// <summary>
-		/// Captures only what changed since the last save: edited element content, changed groups
-		/// and current images. When nothing changed, the memento is empty, and restoring it only
-		/// resets IsLogoEnabled to false.
+		/// Captures the content of every element, the group text styles, the theme and current
+		/// images. Before Load, the memento is empty, and restoring it only resets IsLogoEnabled
+		/// to false.
 		/// </summary>
 		public IMemento<Presentation> CreateMemento()
 		{
 			PresentationMemento m = new PresentationMemento();
-			if (IsChanged)
+			if (IsLoaded)
 			{
-                // An unchanged theme stays empty in the memento, and SetMemento treats an empty
-                // theme as "leave as is".
-                if (_orgTheme != CurrentTheme)
+                // A null theme is not stored, and SetMemento treats an empty theme as
+                // "leave as is".
+                if (CurrentTheme != null)
                     m.Theme = CurrentTheme;
 
                 m.IsLogoEnabled = IsLogoEnabled;
@@ -436,7 +436,7 @@ namespace ZennoLix.Sign.Model
                 Dictionary<string, Logo> dicLogo = new Dictionary<string, Logo>();
                 Dictionary<string, PresentationMemento.ElementInfo> dicElementInfo = new Dictionary<string, PresentationMemento.ElementInfo>();
 
-				foreach (var id in _listContentChangedID)
+				foreach (var id in _dicElementBaseInfo.Keys)
 				{
 					ElementBaseInfo info;
 					if (_dicElementBaseInfo.TryGetValue(id, out info))
@@ -447,22 +447,26 @@ namespace ZennoLix.Sign.Model
                             { ELEMENT_TYPE.Text,()=>{ 
                                 if (_dicUserText.TryGetValue(id, out str)) dicText[id] = str; }},
                             { ELEMENT_TYPE.Playloop,()=>{
-                                // Stores a read-only wrapper. SetMemento clones it again, so the
-                                // live playloop and the snapshot never share one instance through
-                                // this path.
-                                dicPlayloop[id] = GetPlayloop(id);
+                                // Stores a read-only wrapper of a copy, so later edits of the live
+                                // playloop do not reach the snapshot. SetMemento clones it again.
+                                // An element with no playloop is left out.
+                                var playloop = GetPlayloop(id);
+                                if (playloop != null)
+                                    dicPlayloop[id] = new ReadonlyPlayloop(playloop.Clone());
                                 if (info.PositionType == ElementBaseInfo.POSITION_TYPE.Dynamic)
                                 {
                                     dicElementInfo[id] = new PresentationMemento.ElementInfo() { rect = info.Rect, visibility = info.Display };
                                 } } },
                             { ELEMENT_TYPE.BackgroundMusic,()=>{
-                                dicPlayloop[id] = GetPlayloop(id);
+                                var playloop = GetPlayloop(id);
+                                if (playloop != null)
+                                    dicPlayloop[id] = new ReadonlyPlayloop(playloop.Clone());
                                 if (info.PositionType == ElementBaseInfo.POSITION_TYPE.Dynamic)
                                 {
                                     dicElementInfo[id] = new PresentationMemento.ElementInfo() { rect = info.Rect, visibility = info.Display };
                                 }
                             } },
-                            {ELEMENT_TYPE.Logo,()=>{ dicLogo[id] = GetLogo(id); }}
+                            {ELEMENT_TYPE.Logo,()=>{ Logo lg = GetLogo(id); if (lg != null) dicLogo[id] = lg.Clone(); }}
                         };
                         if (action.ContainsKey(info.ElementType))
                         {
@@ -471,7 +475,7 @@ namespace ZennoLix.Sign.Model
 					}
 				}
 
-				foreach (var groupname in _listChangedGroup)
+				foreach (var groupname in _dicGroupTextStyle.Keys)
 				{
 					TextStyle tstyleResult;
 					if (_dicGroupTextStyle.TryGetValue(groupname, out tstyleResult))
@@ -484,6 +488,8 @@ namespace ZennoLix.Sign.Model
                     m.Text = dicText;
                 if (dicPlayloop.Count > 0)
                     m.Playloop = dicPlayloop;
+                if (dicLogo.Count > 0)
+                    m.Logo = dicLogo;
 				if (dicTextStyle.Count > 0)
                     m.GroupTextStyle = dicTextStyle;
                 if (dicElementInfo.Count > 0)
@@ -1296,7 +1302,8 @@ namespace ZennoLix.Sign.Model
 								// layout folder here. Local files keep a filesystem path and
 								// remote ones keep an absolute URI, so later code can compare them
 								// against real files.
-								pic.FilePath = pic.IsLocalFile ? fullpath.LocalPath : fullpath.AbsoluteUri;
+								if (fullpath != null)
+									pic.FilePath = pic.IsLocalFile ? fullpath.LocalPath : fullpath.AbsoluteUri;
 							}
 							o.Preprocess();
 						}
@@ -1349,7 +1356,8 @@ namespace ZennoLix.Sign.Model
 					Uri fullpath = _get_fullpath(pic.FilePath);
 					// Unlike the playloop path, this branch chooses between local path and URI by
 					// Uri.IsFile, not by the item's IsLocalFile flag.
-					pic.FilePath = fullpath.IsFile ? fullpath.LocalPath : fullpath.AbsoluteUri;
+					if (fullpath != null)
+						pic.FilePath = fullpath.IsFile ? fullpath.LocalPath : fullpath.AbsoluteUri;
 				}
 				catch
 				{
@@ -1422,9 +1430,8 @@ namespace ZennoLix.Sign.Model
                         case ELEMENT_TYPE.Playloop:
                             {
                                 // GetPlayloop returns null for an id with no loaded playloop, and
-                                // the Clone call here would throw before the null test. The
-                                // surrounding try swallows that, and the XML is still written.
-                                Playloop playloop = GetPlayloop(id).Clone();
+                                // such an element is skipped.
+                                Playloop playloop = GetPlayloop(id) == null ? null : GetPlayloop(id).Clone();
                                 if (playloop != null)
                                 {
                                     foreach (var playItem in playloop.Items)
@@ -1432,7 +1439,9 @@ namespace ZennoLix.Sign.Model
                                         if (playItem is ImagePlayitem)
                                         {
                                             ImagePlayitem imageitem = playItem as ImagePlayitem;
-                                            _copy_imagefile_to_user_resource_dir(ref dicUsedFiles, ref imageitem, root, userResourceDir);
+                                            // An image that cannot be copied keeps its original path.
+                                            try { _copy_imagefile_to_user_resource_dir(ref dicUsedFiles, ref imageitem, root, userResourceDir); }
+                                            catch (Exception) { }
                                         }
                                         else if (playItem is FilePlayitem)
                                         {
@@ -1450,14 +1459,15 @@ namespace ZennoLix.Sign.Model
                             break;
                         case ELEMENT_TYPE.Logo:
                             {
-                                Logo logo = GetLogo(id).Clone();
+                                Logo logo = GetLogo(id) == null ? null : GetLogo(id).Clone();
                                 if (logo != null)
                                 {
                                     Playitem item = logo.Item;
                                     if (item is ImagePlayitem)
                                     {
                                         ImagePlayitem imageitem = item as ImagePlayitem;
-                                        _copy_imagefile_to_user_resource_dir(ref dicUsedFiles, ref imageitem, root, userResourceDir);
+                                        try { _copy_imagefile_to_user_resource_dir(ref dicUsedFiles, ref imageitem, root, userResourceDir); }
+                                        catch (Exception) { }
                                     }
                                     if (_listContentChangedID.Contains(id))
                                         dicChangedLogo[id] = logo;
@@ -1466,7 +1476,7 @@ namespace ZennoLix.Sign.Model
                             break;
                         case ELEMENT_TYPE.BackgroundMusic:
                             {
-                                Playloop bgmPlayloop = GetPlayloop(id).Clone();
+                                Playloop bgmPlayloop = GetPlayloop(id) == null ? null : GetPlayloop(id).Clone();
                                 if (bgmPlayloop != null)
                                 {
                                     if (_listContentChangedID.Contains(id))
