@@ -518,7 +518,7 @@ namespace ZennoLix.Sign.Model
             if (null != item)
                foreach (var filter in item.SelectSingleNode("productfilterkey").InnerText.Split(','))
                   if (filter.Trim() != "")
-                     _productfilterkey.Add(filter);
+                     _productfilterkey.Add(filter.Trim());
          }
          catch
          {
