@@ -174,10 +174,10 @@ namespace ZennoLix.Sign.Model
                     var listDayOfMonth = new List<int>();
                     foreach (var item in node.InnerText.Split(','))
                     {
-                        // Non-numeric text throws instead of returning Fail. Days above 31 pass
+                        // Non-numeric or empty text returns Fail. Days above 31 pass
                         // this check, and the DayOfMonth setter later drops them.
-                        int day = Convert.ToInt32(item);
-                        if (day <= 0) return CommonResult.Fail("Format error. Parse mdays failed.");
+                        int day;
+                        if (!int.TryParse(item, out day) || day <= 0) return CommonResult.Fail("Format error. Parse mdays failed.");
                         listDayOfMonth.Add(day);
                     }
                     DayOfMonth = listDayOfMonth;
