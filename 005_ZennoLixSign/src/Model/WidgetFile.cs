@@ -181,6 +181,13 @@ namespace ZennoLix.Sign.Model
         #region
 
 
+        // Stable short key for a full file path, so packages of the same name in different folders get separate folders.
+        private static string _path_key(string fullpath)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(fullpath))).Replace("-", "").Substring(0, 16);
+        }
+
         // 解壓縮
         private bool _unzip_widget_file()
         {
@@ -192,7 +199,8 @@ namespace ZennoLix.Sign.Model
             DateTime dt = File.GetLastWriteTimeUtc(WidgetFilePath.LocalPath);
 
             // 偵測解壓縮路徑
-            string name = Path.GetFileNameWithoutExtension(WidgetFilePath.LocalPath);
+            string name = Path.GetFileNameWithoutExtension(WidgetFilePath.LocalPath)
+                + "_" + _path_key(Path.GetFullPath(WidgetFilePath.LocalPath)) + "_" + dt.Ticks.ToString();
             _unzippath = Path.Combine(path, name);
 
             // 解壓縮
