@@ -242,7 +242,7 @@ namespace SAUpdater.FileFormat
                   xnode = xnode2.SelectSingleNode("ad:forceUpdate", m_XmlNs);
                   if (xnode != null)
                   {
-                     XmlNodeList xnList2 = xnode.SelectNodes("//ad:forceUpdate", m_XmlNs);
+                     XmlNodeList xnList2 = xnode2.SelectNodes("ad:forceUpdate", m_XmlNs);
                      foreach (XmlNode xn in xnList2)
                      {
                         xnode = xn.SelectSingleNode("ad:cloud", m_XmlNs);
