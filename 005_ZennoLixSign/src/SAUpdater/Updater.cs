@@ -268,6 +268,15 @@ namespace SAUpdater
                   Reason = "User cancels the download."
                });
             }
+            else if (e.Error != null)
+            {
+               UpdateCompleted(this, new UpdateCompleteEventArgs()
+               {
+                  IsCancel = false,
+                  DownloadFilePath = null,
+                  Reason = e.Error.Message
+               });
+            }
             else
             {
                UpdateCompleted(this, new UpdateCompleteEventArgs()

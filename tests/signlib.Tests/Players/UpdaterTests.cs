@@ -40,13 +40,22 @@ namespace signlib.Tests.Players
                 {
                     updater.DownloadAsync(folder, "update.msi");
                     Assert.True(signal.WaitOne(20000));
+                    Assert.False(done.IsCancel);
+                    Assert.Equal("installer", File.ReadAllText(done.DownloadFilePath));
+
+                    // A download that fails is reported with no file and a reason.
+                    server.Bodies.TryRemove("/PC1/update.msi", out _);
+                    signal.Reset();
+                    updater.DownloadAsync(folder, "update.msi");
+                    Assert.True(signal.WaitOne(20000));
                 }
                 finally
                 {
                     updater.UpdateCompleted -= handler;
                 }
                 Assert.False(done.IsCancel);
-                Assert.Equal("installer", File.ReadAllText(done.DownloadFilePath));
+                Assert.Null(done.DownloadFilePath);
+                Assert.False(string.IsNullOrEmpty(done.Reason));
             }
         }
 
