@@ -534,9 +534,9 @@ namespace SignApp.Logger
 
                 SignLogReturnCode ret;
 
-                // Daily rolling is matched by this first branch, so a date change also deletes the
-                // previous file.
-                if (LogType == SignLogType.LogDailyRolling && _lastLogDate.Date != DateTime.Now.Date
+                // The single-file types open a new file and delete the old one; daily rolling is
+                // handled by the second branch, so a date change keeps the previous file.
+                if (LogType == SignLogType.LogDaily && _lastLogDate.Date != DateTime.Now.Date
                     || LogType == SignLogType.LogFileSize && _fileSize >= (long)_fileMaxSize)
                 {
                     // The old path must be saved because SetNewFilePath overwrites _filePath. The
