@@ -191,8 +191,9 @@ namespace ZennoLix.Sign.Translator
 
                 return true;
             }
-            catch
+            catch (Exception e)
             {
+                errorMessage = e.Message;
                 return false;
             }
         }
@@ -265,7 +266,7 @@ namespace ZennoLix.Sign.Translator
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
 
         }
@@ -300,16 +301,15 @@ namespace ZennoLix.Sign.Translator
                                 // skipped entirely.
                                 if (elementPos != Rectangle.Empty)
                             {
-                                    // Scale factor from presentation pixels to output pixels; with
-                                    // integer types a root width of 1920 over a presentation width
-                                    // of 1280 gives 1, not 1.5, so positions are truncated toward
-                                    // the presentation size.
-                                    var out_region_unit = SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
+                                    // Scale from presentation pixels to output pixels; each value
+                                    // is multiplied by the root width before dividing by the
+                                    // presentation width, so non-integer ratios are kept.
+                                    var out_root_width = SMIL.Root.Header.Layout.RootLayout.Width;
                                     var r = new Smil.Element.Smil_Region(
-                                        elementPos.Width * out_region_unit,
-                                        elementPos.Height * out_region_unit,
-                                        elementPos.Left * out_region_unit,
-                                        elementPos.Top * out_region_unit)
+                                        elementPos.Width * out_root_width / presentation.PixelWidth,
+                                        elementPos.Height * out_root_width / presentation.PixelWidth,
+                                        elementPos.Left * out_root_width / presentation.PixelWidth,
+                                        elementPos.Top * out_root_width / presentation.PixelWidth)
                                     {
                                         Id = region_playloop_id,
                                         BackgroundColor = Colors.Black,
