@@ -534,7 +534,7 @@ namespace ZennoLix.Sign.Translator
 			}
 			catch (Exception)
 			{
-				return false;
+				throw;
 			}
 		}
 
@@ -571,17 +571,15 @@ namespace ZennoLix.Sign.Translator
 							{
 								if (t_ElementBaseInfo.Display != ElementBaseInfo.Visibility.hidden)
 								{
-									// This is integer division, so the scale factor is truncated.
-									// For example, a 1920-wide root layout with a 960-wide
-									// presentation gives 2, but with a 1280-wide presentation it
-									// gives 1. A presentation wider than the root layout gives 0
-									// and collapses the region.
-									int scaleFactor = SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
+									// The scale factor is fractional, so a 1920-wide root layout
+									// with a 1280-wide presentation gives 1.5, and a presentation
+									// wider than the root layout scales down.
+									double scaleFactor = (double)SMIL.Root.Header.Layout.RootLayout.Width / presentation.PixelWidth;
 									ele_region_playloop = new Smil_Region(
-											(Smil_Attr_Position)(elementPos.Width * scaleFactor),
-											(Smil_Attr_Position)(elementPos.Height * scaleFactor),
-											(Smil_Attr_Position)(elementPos.Left * scaleFactor),
-											(Smil_Attr_Position)(elementPos.Top * scaleFactor))
+											(Smil_Attr_Position)(int)Math.Round(elementPos.Width * scaleFactor),
+											(Smil_Attr_Position)(int)Math.Round(elementPos.Height * scaleFactor),
+											(Smil_Attr_Position)(int)Math.Round(elementPos.Left * scaleFactor),
+											(Smil_Attr_Position)(int)Math.Round(elementPos.Top * scaleFactor))
 									{
 										Id = region_playloop_id,
 										BackgroundColor = (Smil_Attr_Color)Colors.Black,
@@ -781,8 +779,8 @@ namespace ZennoLix.Sign.Translator
 								if (!fi.Exists)
 								{
 									// A missing blackbox.jpg aborts the translation. The exception
-									// reaches the catch in _generate_presentation_smil, which
-									// returns false.
+									// passes through _generate_presentation_smil to the catch in
+									// _translate, which returns false.
 									throw new Exception("blackbox.jpg is not exist");
 								}
 
