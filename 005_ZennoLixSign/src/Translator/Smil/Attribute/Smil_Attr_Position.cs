@@ -46,7 +46,7 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
                 {
                     double number;
                     // Strips the trailing "%", for example "12.5%" becomes 12.5 percent.
-                    if (double.TryParse(position.Substring(0, position.Length - 1), out number))
+                    if (double.TryParse(position.Substring(0, position.Length - 1), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                     {
                         return new Smil_Attr_Position(Smil_PositionType.Relative, number);
                     }
