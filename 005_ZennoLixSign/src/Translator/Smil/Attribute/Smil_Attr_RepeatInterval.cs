@@ -48,9 +48,10 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
                 else
                 {
                     double sec;
-                    // Seconds need the "s" suffix. "0.5s" gives 0.5, but a bare "1" returns null.
-                    if (interval.EndsWith("s", StringComparison.InvariantCultureIgnoreCase) 
-                        && double.TryParse(interval.Substring(0, interval.Length - 1), out sec))
+                    // The "s" suffix is optional. "0.5s" gives 0.5, and a bare "1" gives 1.
+                    string secText = interval.EndsWith("s", StringComparison.InvariantCultureIgnoreCase)
+                        ? interval.Substring(0, interval.Length - 1) : interval;
+                    if (double.TryParse(secText, NumberStyles.Float, CultureInfo.InvariantCulture, out sec))
                     {
                         return new Smil_Attr_RepeatInterval(sec);
                     }
