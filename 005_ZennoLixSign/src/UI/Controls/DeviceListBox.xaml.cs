@@ -65,7 +65,7 @@ namespace ZennoLix.Sign.UI.Controls
                 if (deviceCol == null)
                 {
                     deviceCol = new ObservableCollection<Device>();
-                    SetValue(DevicesProperty, deviceCol);
+                    SetCurrentValue(DevicesProperty, deviceCol);
                 }
                 return deviceCol;
             }
@@ -85,18 +85,18 @@ namespace ZennoLix.Sign.UI.Controls
             if (node != null)
             {
                 var deviceCol = e.NewValue as ObservableCollection<Device>;
-                // This writes the incoming value back through the wrapper. It equals the current
-                // value, so the property system raises no second change and the callback does not
-                // recurse.
-                node.Devices = deviceCol;
+                // This writes the incoming value back as a current value, which keeps any binding.
+                // It equals the current value, so the property system raises no second change and
+                // the callback does not recurse.
+                node.SetCurrentValue(DevicesProperty, deviceCol);
             }
         }
         #endregion
         #region SelectedItem
         /// <summary>
         /// This dependency property only forwards to the wrapper below, whose getter reads the
-        /// inner ListBox. After a user click, the stored value and SelectedItem can therefore
-        /// differ.
+        /// inner ListBox. After a user click, the selection handler copies the ListBox selection
+        /// into the stored value.
         /// </summary>
         public static readonly DependencyProperty SelectedItemProperty =
           DependencyProperty.Register(
@@ -328,6 +328,7 @@ namespace ZennoLix.Sign.UI.Controls
         {
             // This is re-raised as the control's own event with the control as the source. It
             // carries no added or removed items, so listeners read SelectedItem or SelectedItems.
+            SetCurrentValue(SelectedItemProperty, _lbDevices.SelectedItem as Device);
             this.RaiseEvent(new RoutedEventArgs(SelectionChangedEvent, this));
         }
         #endregion
