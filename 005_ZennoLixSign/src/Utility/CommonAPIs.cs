@@ -303,6 +303,7 @@ namespace ZennoLix.Sign.Utility
 					fs.Read(bytes, 0, (int)fs.Length);
 					MemoryStream ms = new MemoryStream();
 					ms.Write(bytes, 0, (int)fs.Length);
+					ms.Position = 0;
 					return System.Drawing.Image.FromStream(ms);
 				}
 			}
