@@ -23,7 +23,7 @@ namespace ZennoLix.Sign.Utility.DataValidator
 			if (Uri.TryCreate(value.ToString(), UriKind.RelativeOrAbsolute, out uri))
 			{
 				// Takes the last path segment, so "/media/a.png" gives "a.png".
-				string filename = Path.GetFileName(uri.Segments.LastOrDefault());
+				string filename = Path.GetFileName(uri.IsAbsoluteUri ? uri.Segments.LastOrDefault() : uri.OriginalString);
 				if (IsEnableUriWithoutFileName)
 				{
 					// With the flag set, a last segment that is empty, ends in a slash or has no
