@@ -75,6 +75,7 @@ namespace ZennoLix.Sign.Utility
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
             }
@@ -98,12 +99,13 @@ namespace ZennoLix.Sign.Utility
                             }
                             catch (Exception)
                             {
+                                return;
                             }
                         }
                     }
                 }
             }
-            // Memory is cleared even when the save failed or was skipped.
+            // Memory is kept when the save failed; it is cleared when the save succeeded or was skipped.
             _image.Image = null;
         }
 
