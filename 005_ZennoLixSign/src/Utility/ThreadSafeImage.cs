@@ -118,7 +118,7 @@ namespace ZennoLix.Sign.Utility
 				}
 
 			}
-			catch (Exception) { }
+			catch (Exception) { throw; }
             finally { _lock.ExitReadLock(); }
         }
     }
