@@ -178,7 +178,7 @@ namespace ZennoLix.Weblib
                 Port = SAWebConstants.SignagePort,
                 Method = HttpMethod.Post,
                 RequestUri = SAWebConstants.SignageNetUri + "/" + networkID + "/players",
-                QueryString = "pairing_code=" + pairingCode
+                QueryString = "pairing_code=" + Uri.EscapeDataString(pairingCode ?? string.Empty)
             },
             parameters);
         }
