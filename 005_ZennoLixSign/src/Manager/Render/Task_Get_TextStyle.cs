@@ -58,7 +58,7 @@ namespace ZennoLix.Sign.Manager.Render
                 if (3 == items.Length)
                 {
                     string font = items[0];
-                    double fontsize = Convert.ToDouble(items[1]);
+                    double fontsize = Convert.ToDouble(items[1], System.Globalization.CultureInfo.InvariantCulture);
                     System.Drawing.Color color = System.Drawing.ColorTranslator.FromHtml(items[2]);
 
                     // A font such as "'Open Sans', sans-serif" becomes Open Sans; a name without
