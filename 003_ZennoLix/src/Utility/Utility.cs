@@ -143,9 +143,17 @@ namespace ZennoLix.Utility
         {
             if (false == m_Disposed)
             {
-                if (m_File.Exists)
+                // A locked file is left behind: an IOException on the finalizer thread would end
+                // the process.
+                try
                 {
-                    m_File.Delete();
+                    if (m_File.Exists)
+                    {
+                        m_File.Delete();
+                    }
+                }
+                catch (IOException)
+                {
                 }
             }
             m_Disposed = true;
