@@ -64,11 +64,11 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
 
         public Smil_TimingItem_Event(Element.TimeContainerElement.Smil_TimeContainer_Base elem, Smil_TimingItem_EventType type)
         {
-            // Changes elem: an element without an Id gets its hash code in hex, for example hash
-            // 42 gives "2A", so the event has a target name.
+            // Changes elem: an element without an Id gets a generated unique id, so the event has
+            // a target name.
             if (string.IsNullOrEmpty(elem.Id))
             {
-                elem.Id = elem.GetHashCode().ToString("X");
+                elem.Id = "id" + Guid.NewGuid().ToString("N");
             }
 
             m_TargetId = elem.Id;
