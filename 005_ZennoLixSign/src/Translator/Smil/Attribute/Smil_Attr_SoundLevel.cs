@@ -37,7 +37,7 @@ namespace ZennoLix.Sign.Translator.Smil.Attribute
                 {
                     double result;
                     // The suffix match ignores case. "-6dB" gives an absolute level of -6.
-                    if (double.TryParse(sound.Substring(0, sound.Length - 2), out result))
+                    if (double.TryParse(sound.Substring(0, sound.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                     {
                         return new Smil_Attr_SoundLevel(SoundLevelType.Absolute, result);
                     }
