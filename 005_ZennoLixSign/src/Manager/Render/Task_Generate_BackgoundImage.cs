@@ -95,7 +95,7 @@ namespace ZennoLix.Sign.Manager.Render
                                     // Emptying the region and making its background transparent
                                     // keeps its box in the layout, so the other content does not
                                     // move.
-                                    js = "var ele = document.getElementById('" + id + "');while (ele.childNodes.length > 0) ele.removeChild(ele.lastChild);ele.style.background = \"transparent\";ele.innerHTML = '';";
+                                    js = "var ele = document.getElementById('" + JSTask.JSTask_Set_Text.EscapeJsString(id) + "');while (ele.childNodes.length > 0) ele.removeChild(ele.lastChild);ele.style.background = \"transparent\";ele.innerHTML = '';";
                                     webview.ExecuteJavascript(js);
                                 }
                                 document2.body.style.width = webview.Width;

@@ -104,12 +104,12 @@ namespace ZennoLix.Sign.Manager.Render
                                 {
                                     // Playloop regions are emptied but keep their box, so the
                                     // static parts stay where they are.
-                                    js = "var ele = document.getElementById('" + id + "');while (ele.childNodes.length > 0) ele.removeChild(ele.lastChild);ele.style.background = \"transparent\";";
+                                    js = "var ele = document.getElementById('" + JSTask.JSTask_Set_Text.EscapeJsString(id) + "');while (ele.childNodes.length > 0) ele.removeChild(ele.lastChild);ele.style.background = \"transparent\";";
                                     webview.ExecuteJavascript(js);
                                 }
                                 foreach (var id in StaticContentID)
                                 {
-                                    js = "var ele = document.getElementById('" + id + "');ele.style.opacity = 0.99;";
+                                    js = "var ele = document.getElementById('" + JSTask.JSTask_Set_Text.EscapeJsString(id) + "');ele.style.opacity = 0.99;";
                                     webview.ExecuteJavascript(js);
                                 }
                                 // The body background is set to transparent again after the region

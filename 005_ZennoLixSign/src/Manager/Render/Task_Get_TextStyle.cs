@@ -47,7 +47,7 @@ namespace ZennoLix.Sign.Manager.Render
 
         internal override void _do_task(ref WebViewInfo info)
         {
-            string str = "ia_gettextstyle('" + GroupName + "');";
+            string str = "ia_gettextstyle('" + JSTask.JSTask_Set_Text.EscapeJsString(GroupName) + "');";
             JSValue jsvalue = info.Webview.ExecuteJavascriptWithResult(str);
 
             if (!jsvalue.IsUndefined)

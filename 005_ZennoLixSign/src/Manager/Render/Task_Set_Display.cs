@@ -66,7 +66,7 @@ namespace ZennoLix.Sign.Manager.Render
                 {
                     // No check that the element exists, so an unknown id makes getElementById
                     // return null and the assignment fails in the page.
-                    string script = "document.getElementById('" + ID + "').style.display = '" + str + "';";
+                    string script = "document.getElementById('" + JSTask.JSTask_Set_Text.EscapeJsString(ID) + "').style.display = '" + str + "';";
                     info.Webview.ExecuteJavascript(script);
                 }
             }

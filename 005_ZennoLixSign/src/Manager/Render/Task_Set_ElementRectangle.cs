@@ -47,7 +47,7 @@ namespace ZennoLix.Sign.Manager.Render
         {
             Rectangle rect = Rectangle;
 
-            string str = "var ele = document.getElementById('" + ID + "');" +
+            string str = "var ele = document.getElementById('" + JSTask.JSTask_Set_Text.EscapeJsString(ID) + "');" +
                 "if (ele) {" +
                     "ele.style.position = \"absolute\";" +
                     "ele.style.left = " + rect.X.ToString() + ";" +

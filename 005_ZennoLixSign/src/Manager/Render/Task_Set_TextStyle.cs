@@ -63,7 +63,7 @@ namespace ZennoLix.Sign.Manager.Render
 
             // The size is formatted with the invariant culture, so 12.5 is always written with a
             // dot and arrives in the page as one argument.
-            string jscode = string.Format(CultureInfo.InvariantCulture, "ia_settextstyle('{0}',\"{1}\",{2},'{3}')", GroupName, str_font, str_fontsize, str_color);
+            string jscode = string.Format(CultureInfo.InvariantCulture, "ia_settextstyle('{0}',\"{1}\",{2},'{3}')", JSTask.JSTask_Set_Text.EscapeJsString(GroupName), str_font, str_fontsize, str_color);
             info.Webview.ExecuteJavascript(jscode);
         }
     }

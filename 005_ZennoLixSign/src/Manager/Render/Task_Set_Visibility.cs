@@ -68,7 +68,7 @@ namespace ZennoLix.Sign.Manager.Render
                 {
                     // The id is put into the script without any check, so a missing element makes
                     // the script fail in the page.
-                    string script = "document.getElementById('" + ID + "').style.visibility = '" + str + "';";
+                    string script = "document.getElementById('" + JSTask.JSTask_Set_Text.EscapeJsString(ID) + "').style.visibility = '" + str + "';";
                     info.Webview.ExecuteJavascript(script);
                 }
             }
