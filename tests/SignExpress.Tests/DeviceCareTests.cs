@@ -8,7 +8,7 @@ using ZennoLix.Weblib.ZennoLixCare;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// Job 24: the virtual devices of the signed-in device-care account as the started program lists
+    /// The virtual devices of the signed-in device-care account as the started program lists
     /// them (PlayerManager follows the device monitor once ManagerService has started it).
     /// </summary>
     public partial class ManagerServiceTests

@@ -7,7 +7,7 @@ using ZennoLix.Sign.RS232;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// Job 1: the program's start and shut down as App.OnStartup and OnExit run them.
+    /// The program's start and shut down as App.OnStartup and OnExit run them.
     /// </summary>
     [Collection("app")]
     public partial class ManagerServiceTests

@@ -6,7 +6,7 @@ using ZennoLix.Sign.Manager;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// Job 15: the started program finds the players on the network through SSDP and its online
+    /// The started program finds the players on the network through SSDP and its online
     /// monitor follows them. Runs inside the started program (see ManagerServiceTests).
     /// </summary>
     public partial class ManagerServiceTests

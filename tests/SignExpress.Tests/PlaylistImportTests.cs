@@ -10,7 +10,7 @@ using SignExpress.UI.Utility;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// Job 9: a playlist backed up by the backup job is restored into the playlist folder and
+    /// A playlist backed up by the backup job is restored into the playlist folder and
     /// listed by the playlist manager.
     /// </summary>
     [Collection("app")]

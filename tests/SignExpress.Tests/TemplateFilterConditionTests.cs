@@ -10,7 +10,7 @@ using SignExpress.UI.Utility.Adapter;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// The template selector's filter (job 3) over the system template "Full screen": a 1920 x 1080
+    /// The template selector's filter over the system template "Full screen": a 1920 x 1080
     /// empty layout with one zone, design type Retail.
     /// </summary>
     [Collection("app")]

@@ -14,7 +14,7 @@ using ZennoLix.Weblib;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// Jobs 26 and 13: the web drive service turned on and off with its WAN players, and a playlist
+    /// The web drive service turned on and off with its WAN players, and a playlist
     /// exported to the web drive, against the signage web service stand-in. Runs inside the started
     /// program (see ManagerServiceTests).
     /// </summary>

@@ -8,7 +8,7 @@ using SignExpress.UI.Utility.Adapter;
 namespace SignExpress.Tests
 {
     /// <summary>
-    /// The schedule page orders time slots by their next occurrence (job 6).
+    /// The schedule page orders time slots by their next occurrence.
     /// </summary>
     public class WrapTimeSlotInfoTests
     {

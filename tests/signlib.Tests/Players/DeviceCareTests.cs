@@ -66,7 +66,7 @@ namespace signlib.Tests.Players
         }
 
         /// <summary>
-        /// Job 23: sign-in and the licences of the account; the service grants none.
+        /// Sign-in and the licences of the account; the service grants none.
         /// </summary>
         [Fact]
         public void SignInRefusesAWrongPassword_ReadsTheCredential_AndCloudContentIsNotAssignedWithoutLicence()
