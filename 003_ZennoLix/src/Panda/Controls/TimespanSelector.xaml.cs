@@ -94,42 +94,42 @@ namespace ZennoLix.Panda.Controls
         {
             // Localized unit words come from application resources, with the English words as
             // fallback.
-            string str1 = Application.Current.TryFindResource("Text.Second") as string;
-            string str2 = Application.Current.TryFindResource("Text.Seconds") as string;
-            string str3 = Application.Current.TryFindResource("Text.Minute") as string;
-            string str4 = Application.Current.TryFindResource("Text.Minutes") as string;
-            string str5 = Application.Current.TryFindResource("Text.Hour") as string;
-            string str6 = Application.Current.TryFindResource("Text.Hours") as string;
-            if (str1 == null)
-                str1 = "second";
-            if (str2 == null)
-                str2 = "seconds";
-            if (str3 == null)
-                str3 = "minute";
-            if (str4 == null)
-                str4 = "minutes";
-            if (str5 == null)
-                str5 = "hour";
-            if (str6 == null)
-                str6 = "hours";
-            string str7 = " " + str1;
-            string str8 = " " + str2;
-            string str9 = " " + str3;
-            string str10 = " " + str4;
-            string str11 = " " + str5;
-            string str12 = " " + str6;
+            string second = Application.Current.TryFindResource("Text.Second") as string;
+            string seconds = Application.Current.TryFindResource("Text.Seconds") as string;
+            string minute = Application.Current.TryFindResource("Text.Minute") as string;
+            string minutes = Application.Current.TryFindResource("Text.Minutes") as string;
+            string hour = Application.Current.TryFindResource("Text.Hour") as string;
+            string hours = Application.Current.TryFindResource("Text.Hours") as string;
+            if (second == null)
+                second = "second";
+            if (seconds == null)
+                seconds = "seconds";
+            if (minute == null)
+                minute = "minute";
+            if (minutes == null)
+                minutes = "minutes";
+            if (hour == null)
+                hour = "hour";
+            if (hours == null)
+                hours = "hours";
+            string secondSuffix = " " + second;
+            string secondsSuffix = " " + seconds;
+            string minuteSuffix = " " + minute;
+            string minutesSuffix = " " + minutes;
+            string hourSuffix = " " + hour;
+            string hoursSuffix = " " + hours;
             StringBuilder stringBuilder = new StringBuilder();
             if (span.Hours > 0)
             {
                 stringBuilder.Append(span.Hours);
-                stringBuilder.Append(span.Hours > 1 ? str12 : str11);
+                stringBuilder.Append(span.Hours > 1 ? hoursSuffix : hourSuffix);
             }
             if (span.Minutes > 0)
             {
                 if (stringBuilder.Length > 0)
                     stringBuilder.Append(" ");
                 stringBuilder.Append(span.Minutes);
-                stringBuilder.Append(span.Minutes > 1 ? str10 : str9);
+                stringBuilder.Append(span.Minutes > 1 ? minutesSuffix : minuteSuffix);
             }
             // Seconds are listed only after hours or minutes when nonzero. A span with no hours or
             // minutes always prints its seconds, so zero gives "0 second". Days are ignored.
@@ -139,13 +139,13 @@ namespace ZennoLix.Panda.Controls
                 {
                     stringBuilder.Append(" ");
                     stringBuilder.Append(span.Seconds);
-                    stringBuilder.Append(span.Seconds > 1 ? str8 : str7);
+                    stringBuilder.Append(span.Seconds > 1 ? secondsSuffix : secondSuffix);
                 }
             }
             else
             {
                 stringBuilder.Append(span.Seconds);
-                stringBuilder.Append(span.Seconds > 1 ? str8 : str7);
+                stringBuilder.Append(span.Seconds > 1 ? secondsSuffix : secondSuffix);
             }
             return stringBuilder.ToString();
         }

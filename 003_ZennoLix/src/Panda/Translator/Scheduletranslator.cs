@@ -48,7 +48,7 @@ namespace ZennoLix.Panda.Translator
         private string[] m_aWeekDays;
 
         /// <summary>
-        /// Tells _timelost_to_par whether a zone's sequence may end its parent (Stop) or must loop
+        /// Tells _timeslot_children_to_par whether a zone's sequence may end its parent (Stop) or must loop
         /// forever (Repeat).
         /// </summary>
         private enum PlaylistEnd { Stop = 0, Repeat };
@@ -1169,46 +1169,46 @@ namespace ZennoLix.Panda.Translator
             playlistContent.RepeatCount = RepeatCount.Indefinite;
             // This par repeats forever. Each pass runs a 300 s sequence beside a prefetch of every
             // content file, so media is fetched again about every five minutes.
-            Seq s2 = new Seq();
-            playlistContent.Add(s2);
+            Seq refreshCycle = new Seq();
+            playlistContent.Add(refreshCycle);
             {
-                s2.Duration = (Duration)300;
-                s2.Begin.Add(0);
+                refreshCycle.Duration = (Duration)300;
+                refreshCycle.Begin.Add(0);
             }
-            var s3 = new Seq();
-            playlistContent.Add(s3);
+            var prefetchAll = new Seq();
+            playlistContent.Add(prefetchAll);
             {
-                s3.Begin.Add(0);
+                prefetchAll.Begin.Add(0);
                 foreach (var en in m_oSchedule.ContentInfo.GetAllContents())
                 {
-                    var s4 = new Prefetch();
-                    s3.Add(s4);
+                    var prefetch = new Prefetch();
+                    prefetchAll.Add(prefetch);
                     {
-                        s4.Source = "media/" + en.Value.FileName;
+                        prefetch.Source = "media/" + en.Value.FileName;
                     }
                 }
             }
 
-            var s5 = new Seq();
-            parGlobal.Add(s5);
+            var mainSeq = new Seq();
+            parGlobal.Add(mainSeq);
             {
-                s5.Begin.Add(0);
+                mainSeq.Begin.Add(0);
                 if (settings.PlayerRestartRegular)
                 {
-                    var s6 = new Seq();
-                    parGlobal.Add(s6);
+                    var restartTimer = new Seq();
+                    parGlobal.Add(restartTimer);
                     {
                         // The restart flag is set after one hour when any layout has several
                         // regions, and after two hours otherwise.
-                        int next_resatrt_interval = (anyLayoutConsistOfMultipleRegions) ? 3600 : 7200;
-                        s6.Begin.Add(next_resatrt_interval);
-                        var s7 = new Setvalue("isAbleToRestart", "1");
-                        s6.Add(s7);
+                        int next_restart_interval = (anyLayoutConsistOfMultipleRegions) ? 3600 : 7200;
+                        restartTimer.Begin.Add(next_restart_interval);
+                        var setRestartFlag = new Setvalue("isAbleToRestart", "1");
+                        restartTimer.Add(setRestartFlag);
                     }
                 }
 
                 var gpioAudience = new Excl();
-                s5.Add(gpioAudience);
+                mainSeq.Add(gpioAudience);
                 gpioAudience.RepeatCount = RepeatCount.Indefinite;
 
             // Slots are added in reverse order into one excl. Each slot's priority class stops
@@ -1362,7 +1362,7 @@ namespace ZennoLix.Panda.Translator
                                         // sequences.
                                         retainGpioParams.Begin.Add(new Event(content, SmilTimingEventType.Begin));
                                     }
-                                    _timelost_to_par(consistOfTimeslotChildren, content, PlaylistEnd.Repeat, regionIdMap, settings, wp);
+                                    _timeslot_children_to_par(consistOfTimeslotChildren, content, PlaylistEnd.Repeat, regionIdMap, settings, wp);
                                 }
                                 else // default is false
                                 {
@@ -1384,7 +1384,7 @@ namespace ZennoLix.Panda.Translator
                                             // sequences end when the default content starts again.
                                             retainGpioParams.End.Add(new Event(content, SmilTimingEventType.Begin));
                                         }
-                                        _timelost_to_par(consistOfTimeslotChildren, channelAudience, PlaylistEnd.Stop, regionIdMap, settings, wp);
+                                        _timeslot_children_to_par(consistOfTimeslotChildren, channelAudience, PlaylistEnd.Stop, regionIdMap, settings, wp);
                                     }
                                     else
                                     {
@@ -1424,12 +1424,12 @@ namespace ZennoLix.Panda.Translator
 
                                         if ((beginSyncId & ChannelBeginType.GPI9) == ChannelBeginType.GPI9)
                                         { channellGpioN.Begin.Add(new Event(gpioJ, SmilTimingEventType.End)); }
-                                        _timelost_to_par(consistOfTimeslotChildren, channellGpioN, PlaylistEnd.Stop, regionIdMap, settings, wp);
+                                        _timeslot_children_to_par(consistOfTimeslotChildren, channellGpioN, PlaylistEnd.Stop, regionIdMap, settings, wp);
                                     }
                                 }
                                 break;
                             case TimeSlotMode.Loop:
-                                _timelost_to_par(consistOfTimeslotChildren, gpiContent, PlaylistEnd.Repeat, regionIdMap, settings, wp);
+                                _timeslot_children_to_par(consistOfTimeslotChildren, gpiContent, PlaylistEnd.Repeat, regionIdMap, settings, wp);
                                 break;
                         }
                     }
@@ -1489,7 +1489,7 @@ namespace ZennoLix.Panda.Translator
         /// sequence ends elem. An empty playlist there lasts 0.01 s. All other sequences repeat
         /// forever.
         /// </summary>
-        private void _timelost_to_par(List<TimeslotChild> childs, SmilElement elem, PlaylistEnd end,
+        private void _timeslot_children_to_par(List<TimeslotChild> childs, SmilElement elem, PlaylistEnd end,
                                       Dictionary<Guid, Id> region_id_map, ScheduleTranslatorSettings settings, WidgetProfile wp)
         {
             bool ret = false;
@@ -1497,20 +1497,20 @@ namespace ZennoLix.Panda.Translator
             {
                 var plist = child.Playlist.PlayitemsCopy;
 
-                var timelost = new Seq();
-                elem.Add(timelost);
-                timelost.Id = Id.New().ToString();
+                var childSeq = new Seq();
+                elem.Add(childSeq);
+                childSeq.Id = Id.New().ToString();
                 if (end == PlaylistEnd.Stop && ret == false && child.Region.GetMetaValue("_videoSupport").Equals("yes", StringComparison.Ordinal))
                 {
-                    elem.End.Add(new Event(timelost, SmilTimingEventType.End));
+                    elem.End.Add(new Event(childSeq, SmilTimingEventType.End));
                     ret = true;
 
                     if (plist.Count <= 0)
-                        timelost.Duration = (Duration)0.01;
+                        childSeq.Duration = (Duration)0.01;
                 }
                 else
                 {
-                    timelost.RepeatCount = RepeatCount.Indefinite;
+                    childSeq.RepeatCount = RepeatCount.Indefinite;
                 }
                 for (int i = 0; i < plist.Count; ++i)
                 {
@@ -1662,7 +1662,7 @@ namespace ZennoLix.Panda.Translator
                     }
                     if (mo != null)
                     {
-                        timelost.Add(mo);
+                        childSeq.Add(mo);
                         // The region must already be in the map. ExportSMIL fills it from every
                         // layout's regions, and a region not in any layout throws here.
                         mo.Region = region_id_map[child.Region.UUID].ToString();
@@ -1704,10 +1704,10 @@ namespace ZennoLix.Panda.Translator
                     // element that runs only when isAbleToRestart is 1.
                     if (child.Region.GetMetaValue("_videoSupport").Equals("yes", StringComparison.Ordinal) && settings.PlayerRestartRegular)
                     {
-                    var e1 = new W3C.Smil.MediaObject();
-                    e1.Source = "adapi:x-restart-rm-1366";
-                    e1.Expression = "isAbleToRestart=1";
-                    timelost.Add(e1);
+                    var restartElement = new W3C.Smil.MediaObject();
+                    restartElement.Source = "adapi:x-restart-rm-1366";
+                    restartElement.Expression = "isAbleToRestart=1";
+                    childSeq.Add(restartElement);
                 }
             }
         }
@@ -1722,13 +1722,13 @@ namespace ZennoLix.Panda.Translator
             light_blink_seq.RepeatCount = RepeatCount.Indefinite;
 
             // <Seq dur="2.5s">
-            var fourAndAHalfeSecond = new Seq();
-            light_blink_seq.Add(fourAndAHalfeSecond);
-            fourAndAHalfeSecond.Duration = (Duration)2.5d;
+            var blinkCycle = new Seq();
+            light_blink_seq.Add(blinkCycle);
+            blinkCycle.Duration = (Duration)2.5d;
 
             var lightControlAllOn = LightControl.AllOn;
             lightControlAllOn.Duration = (Duration)2d;
-            fourAndAHalfeSecond.Add(lightControlAllOn);
+            blinkCycle.Add(lightControlAllOn);
  
             return light_blink_seq;
         }
