@@ -18,8 +18,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ZennoLix.Sign.Manager.Setting;
 using PlayerPropTypes = ZennoLix.Sign.Player.PropertyType;
-using WAOperationMode = ZennoLix.Weblib.ZennoLixCare.ConfigBasicSetting;
-using WANetworkSettingType = ZennoLix.Weblib.ZennoLixCare.ConfigNetworkSetting;
 
 namespace ZennoLix.Sign.Manager
 {
@@ -1133,105 +1131,105 @@ namespace ZennoLix.Sign.Manager
             return this._lanPlayerManager.NewJobReboot(lanPlayerStatus.ID, false);
         }
 
-        private void _convert_player_config_to_zennolix_care_config(IDictionary<PlayerPropTypes, string> settings, out Dictionary<WAOperationMode, string> basicSettings, out Dictionary<WANetworkSettingType, string> networkSettings)
+        private void _convert_player_config_to_zennolix_care_config(IDictionary<PlayerPropTypes, string> settings, out Dictionary<ConfigBasicSetting, string> basicSettings, out Dictionary<ConfigNetworkSetting, string> networkSettings)
         {
-            basicSettings = new Dictionary<WAOperationMode, string>();
-            networkSettings = new Dictionary<WANetworkSettingType, string>();
+            basicSettings = new Dictionary<ConfigBasicSetting, string>();
+            networkSettings = new Dictionary<ConfigNetworkSetting, string>();
             foreach (KeyValuePair<PlayerPropTypes, string> pair in settings)
             {
                 switch (pair.Key)
                 {
                     case PlayerPropTypes.PlayerName:
-                        basicSettings[WAOperationMode.PlayerName] = pair.Value;
+                        basicSettings[ConfigBasicSetting.PlayerName] = pair.Value;
                         break;
                     case PlayerPropTypes.TimezoneDescription:
-                        basicSettings[WAOperationMode.TimeZone] = pair.Value;
+                        basicSettings[ConfigBasicSetting.TimeZone] = pair.Value;
                         break;
                     case PlayerPropTypes.DisplayFormat:
-                        basicSettings[WAOperationMode.Screen_Resolution] = pair.Value;
+                        basicSettings[ConfigBasicSetting.Screen_Resolution] = pair.Value;
                         break;
                     case PlayerPropTypes.DisplayRotation:
-                        basicSettings[WAOperationMode.Screen_Orientation] = pair.Value;
+                        basicSettings[ConfigBasicSetting.Screen_Orientation] = pair.Value;
                         break;
                     case PlayerPropTypes.Schedule_Reboot_Time:
-                        basicSettings[WAOperationMode.ScheduleReboot_Time] = pair.Value;
+                        basicSettings[ConfigBasicSetting.ScheduleReboot_Time] = pair.Value;
                         break;
                     case PlayerPropTypes.Schedule_Reboot_Days:
                         if (string.IsNullOrEmpty(pair.Value))
                         {
-                            basicSettings[WAOperationMode.ScheduleReboot_Enable] = bool.FalseString;
+                            basicSettings[ConfigBasicSetting.ScheduleReboot_Enable] = bool.FalseString;
                         }
                         else
                         {
-                            basicSettings[WAOperationMode.ScheduleReboot_Enable] = bool.TrueString;
+                            basicSettings[ConfigBasicSetting.ScheduleReboot_Enable] = bool.TrueString;
                         }
                         break;
                     case PlayerPropTypes.ContentServerUrl:
-                        basicSettings[WAOperationMode.Content_ServerUrl] = pair.Value;
+                        basicSettings[ConfigBasicSetting.Content_ServerUrl] = pair.Value;
                         break;
                     case PlayerPropTypes.BootFromServer:
-                        basicSettings[WAOperationMode.Content_bootFromServer] = pair.Value;
+                        basicSettings[ConfigBasicSetting.Content_bootFromServer] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_DHCP_Enabled:
-                        networkSettings[WANetworkSettingType.Ethernet_DHCP_Enable] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Ethernet_DHCP_Enable] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_DnsServers:
                         string[] dnsList = pair.Value.Split(',');
                         if (dnsList.Count() > 0)
                         {
-                            networkSettings[WANetworkSettingType.Ethernet_DNS1] = dnsList[0].Trim();
+                            networkSettings[ConfigNetworkSetting.Ethernet_DNS1] = dnsList[0].Trim();
                         }
                         if (dnsList.Count() > 1)
                         {
-                            networkSettings[WANetworkSettingType.Ethernet_DNS2] = dnsList[1].Trim();
+                            networkSettings[ConfigNetworkSetting.Ethernet_DNS2] = dnsList[1].Trim();
                         }
                         break;
                     case PlayerPropTypes.Ethernet_Enable:
-                        networkSettings[WANetworkSettingType.Ethernet_Enable] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Ethernet_Enable] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_Gateway:
-                        networkSettings[WANetworkSettingType.Ethernet_Gateway] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Ethernet_Gateway] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_IP:
-                        networkSettings[WANetworkSettingType.Ethernet_IP] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Ethernet_IP] = pair.Value;
                         break;
                     case PlayerPropTypes.Ethernet_Netmask:
-                        networkSettings[WANetworkSettingType.Ethernet_Netmask] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Ethernet_Netmask] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_DHCP_Enabled:
-                        networkSettings[WANetworkSettingType.Wifi_DHCP_Enable] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_DHCP_Enable] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_DnsServers:
                         string[] dnsList2 = pair.Value.Split(',');
                         if (dnsList2.Count() > 0)
                         {
-                            networkSettings[WANetworkSettingType.Wifi_DNS1] = dnsList2[0].Trim();
+                            networkSettings[ConfigNetworkSetting.Wifi_DNS1] = dnsList2[0].Trim();
                         }
                         if (dnsList2.Count() > 1)
                         {
-                            networkSettings[WANetworkSettingType.Wifi_DNS2] = dnsList2[1].Trim();
+                            networkSettings[ConfigNetworkSetting.Wifi_DNS2] = dnsList2[1].Trim();
                         }
                         break;
                     case PlayerPropTypes.Wifi_Enabled:
-                        networkSettings[WANetworkSettingType.Wifi_Enable] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_Enable] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_Gateway:
-                        networkSettings[WANetworkSettingType.Wifi_Gateway] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_Gateway] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_IP:
-                        networkSettings[WANetworkSettingType.Wifi_IP] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_IP] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_Netmask:
-                        networkSettings[WANetworkSettingType.Wifi_Netmask] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_Netmask] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_Ssid:
-                        networkSettings[WANetworkSettingType.Wifi_SSID] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_SSID] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_Authentication:
-                        networkSettings[WANetworkSettingType.Wifi_Authentication] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_Authentication] = pair.Value;
                         break;
                     case PlayerPropTypes.Wifi_password:
-                        networkSettings[WANetworkSettingType.Wifi_Password] = pair.Value;
+                        networkSettings[ConfigNetworkSetting.Wifi_Password] = pair.Value;
                         break;
                 }
             }

@@ -22,7 +22,6 @@ using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Size = System.Drawing.Size;
 using UserControl = System.Windows.Controls.UserControl;
-using UserInactivityMonitor = UserInactivityMonitoring.IInactivityMonitor;
 
 namespace SignExpress.UI.Utility.ItemEditor
 {
@@ -129,7 +128,7 @@ namespace SignExpress.UI.Utility.ItemEditor
 		private int _cropDecode;
 		private int _stretchDecode;
 		private int _fitDecode;
-		private UserInactivityMonitor _inactivityMonitor = MonitorCreator.CreateInstance(MonitorType.DeactivationDetector);
+		private IInactivityMonitor _inactivityMonitor = MonitorCreator.CreateInstance(MonitorType.DeactivationDetector);
 		private DispatcherOperation? _inactivity_operation;
 		private Point _ptPrevMousePosition;
 		private FillOption _filloption = FillOption.Crop;
@@ -309,14 +308,14 @@ namespace SignExpress.UI.Utility.ItemEditor
 		{
 			get
 			{
-				return _is_enable_zoon_in_out(Zoom_In_Out_Mode.ZoomIn);
+				return _is_zoom_in_out_enabled(Zoom_In_Out_Mode.ZoomIn);
 			}
 		}//property IsEnableZoonIn
 		public bool IsEnableZoonOut
 		{
 			get
 			{
-				return _is_enable_zoon_in_out(Zoom_In_Out_Mode.ZoomOut);
+				return _is_zoom_in_out_enabled(Zoom_In_Out_Mode.ZoomOut);
 			}
 		}//property IsEnableZoonOut
 
@@ -460,14 +459,14 @@ namespace SignExpress.UI.Utility.ItemEditor
 					if(_ptPrevMousePosition.X != 0 || _ptPrevMousePosition.Y != 0)
 					{
 						{
-							var xDiffernce = newPosition.X - _ptPrevMousePosition.X;
-							var yDiffernce = newPosition.Y - _ptPrevMousePosition.Y;
+							var xDifference = newPosition.X - _ptPrevMousePosition.X;
+							var yDifference = newPosition.Y - _ptPrevMousePosition.Y;
 
 							// A pixel delta becomes a viewbox fraction. Example: dragging 20 px
 							// right over a 1000 px wide image lowers Left by 0.02, so the picture
 							// follows the cursor.
-							double fLeft = this.ImageViewbox.Left - xDiffernce / this.WholeImage.Width;
-							double fTop = this.ImageViewbox.Top - yDiffernce / this.WholeImage.Height;
+							double fLeft = this.ImageViewbox.Left - xDifference / this.WholeImage.Width;
+							double fTop = this.ImageViewbox.Top - yDifference / this.WholeImage.Height;
 							if(this.EnableSmallerThanControl == false)
 							{
 								// Without the smaller-than-control mode, the viewbox must stay
@@ -797,7 +796,7 @@ namespace SignExpress.UI.Utility.ItemEditor
 			}
 		}//update_image_brush
 
-		private bool _is_enable_zoon_in_out(Zoom_In_Out_Mode mode)
+		private bool _is_zoom_in_out_enabled(Zoom_In_Out_Mode mode)
 		{
 			if(Rect.Empty == this.WholeImage
 				|| Rect.Empty == this.ImageViewbox)
