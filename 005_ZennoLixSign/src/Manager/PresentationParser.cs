@@ -225,13 +225,13 @@ namespace ZennoLix.Sign.Manager
 				// it. Otherwise the presentation is opened and this thread polls until
 				// RunWorkerCompleted sets the flag. It gives up after the timeout, or when the
 				// entry is removed from the map.
-				if (false == (newInfo.IsLoadeComplete = p.IsLoaded && RenderEngineWrapper.IsLoadedComplete(LastPresentationID)))
+				if (false == (newInfo.IsLoadComplete = p.IsLoaded && RenderEngineWrapper.IsLoadedComplete(LastPresentationID)))
 				{
 					TimeSpan timeoutForLoadExternalResource = TimeSpan.FromSeconds(TIMEOUT_FOR_PREPARE_PRESENTATION);
 					Stopwatch timer = Stopwatch.StartNew();
 
 					RenderEngineWrapper.DoTask(p.UUID, new Task_Open() { Filepath = uriTemplateLocal });
-					while (newInfo.IsLoadeComplete == false)
+					while (newInfo.IsLoadComplete == false)
 					{
 						// A removed entry means DoWork returned without a result, so the flag
 						// would never be set.
@@ -285,8 +285,7 @@ namespace ZennoLix.Sign.Manager
 
 			GC.SuppressFinalize(this);
 
-			PresentationParser dum = null;
-			s_object.TryRemove(_parserid, out dum);
+			s_object.TryRemove(_parserid, out _);
 		}
 
 		/// <summary>
@@ -310,7 +309,7 @@ namespace ZennoLix.Sign.Manager
 			if (!s_mapLoadInfo.TryGetValue(LastPresentationID, out info))
 				return false;
 
-			if (info.IsLoadeComplete == false)
+			if (info.IsLoadComplete == false)
 				return false;
 
 			return RenderEngineWrapper.DoTask(LastPresentationID, task);
@@ -495,10 +494,9 @@ namespace ZennoLix.Sign.Manager
 			if (info == null)
 				return;
 
-			LoadInfo dum;
-			// Returning without a result leaves IsLoadeComplete false, which ends the waiting
+			// Returning without a result leaves IsLoadComplete false, which ends the waiting
 			// prepare through its map check.
-			if (!s_mapLoadInfo.TryGetValue(info.Presentation.UUID, out dum))
+			if (!s_mapLoadInfo.TryGetValue(info.Presentation.UUID, out _))
 				return;
 
 			// static content
@@ -575,7 +573,7 @@ namespace ZennoLix.Sign.Manager
 			LoadInfo info = e.Error == null ? e.Result as LoadInfo : null;
 			if (info != null)
 			{
-				info.IsLoadeComplete = true;
+				info.IsLoadComplete = true;
 			}
 
 			s_bgw_generateScreenShotTopBg_doneEvent.Set();
@@ -613,7 +611,7 @@ namespace ZennoLix.Sign.Manager
 		{
 			// Screenshots are ignored until loading completes. Each accepted one re-reads all
 			// element rectangles first.
-			return s_mapLoadInfo.TryGetValue(id, out info) && info.IsLoadeComplete && _updateElementRect(ref info);
+			return s_mapLoadInfo.TryGetValue(id, out info) && info.IsLoadComplete && _updateElementRect(ref info);
 		}
 
 		private static void _initElementBaseInfo(ref LoadInfo info)
@@ -765,7 +763,7 @@ namespace ZennoLix.Sign.Manager
 				_presentation = p;
 			}
 
-			public bool IsLoadeComplete { get { return _loadComplete; } set { _loadComplete = value; } }
+			public bool IsLoadComplete { get { return _loadComplete; } set { _loadComplete = value; } }
 			public Model.Presentation Presentation { get { return _presentation; } set { _presentation = value; } }
 			public int Count { get { return _count; } set { _count = value; } }
 		}
