@@ -212,7 +212,7 @@ namespace ZennoLix.Panda.Configuration
 		/// declared in the configuration, ignoring case. Then it checks the fixed names below,
 		/// which must match exactly. Anything left over goes to DeviceTypeUtility.Parse.
 		/// </summary>
-		public DeviceType GetType(string modelname)
+		public DeviceType GetDeviceType(string modelname)
 		{
 			string modelname_upper = modelname.ToUpperInvariant();
 			foreach (Profile profile in this.m_ProfileMap.Values)

@@ -51,7 +51,7 @@ namespace ZennoLix.Panda.Configuration
                 foreach (XmlNode node_model in nodeList_model)
                 {
                     Player player = new Player();
-                    player.Type = pool.GetType(node_model.Attributes["profile"].Value);
+                    player.Type = pool.GetDeviceType(node_model.Attributes["profile"].Value);
                     // A model with no name element throws; the description element is optional.
                     player.Name = node_model.SelectSingleNode("ad:name", xmlNSM).InnerText;
                     if (node_model.SelectSingleNode("ad:description", xmlNSM) != null)
