@@ -225,7 +225,7 @@ namespace ZennoLix.Weblib
             if (ZennoLixCareService.Instance.APIVersion == ZennoLixCareAPIVersion.v23July2019)
             {
                 return _tokens.TryGetValue(ZennoLixCareTokenType.Application, out token) && !string.IsNullOrEmpty(token) &&
-                    !SetVirtualDeviceTaskAdapter.SetVirutalDeviceTask(token, virtualDeviceID, TaskActionID.TakeScreenshot).IsFault;
+                    !SetVirtualDeviceTaskAdapter.SetVirtualDeviceTask(token, virtualDeviceID, TaskActionID.TakeScreenshot).IsFault;
             }
             return _tokens.TryGetValue(ZennoLixCareTokenType.User, out token) && !string.IsNullOrEmpty(token) &&
                 !ZennoLixCare.v1.ZennoLixCareAPIV1Helper.IsRequestFail(

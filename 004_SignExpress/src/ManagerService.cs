@@ -30,7 +30,7 @@ namespace SignExpress {
         private static TemplateManager g_TemplateManager = TemplateManager.GetInstance();
         private static PlaylistManager g_PlaylistManager = PlaylistManager.GetInstance();
         private static EditInfoManager g_EditInfoManager = EditInfoManager.GetInstance();
-        private static ViewManager g_ViewManager = ViewManager.Instatnce;
+        private static ViewManager g_ViewManager = ViewManager.Instance;
         private static ResourcePool g_ResourcePool = ResourcePool.GetInstance();
         private static PlayerGroupManager g_PlayerGroupManager = PlayerGroupManager.GetInstance();
         private static LangManager g_LangManager = LangManager.GetInstance();

@@ -18,7 +18,7 @@ namespace SignExpress {
 
         #region Constructs
         private static ViewManager _instance = null;
-        public static ViewManager Instatnce {
+        public static ViewManager Instance {
             get {
                 if (_instance == null) {
                     _instance = new ViewManager();

@@ -107,16 +107,16 @@ namespace SignExpress
                         case enumPage.PAGE_PLAYER_CONFIG:
                             {
                                 CurrentToolbar = null;
-                                UserControl ucpg = _currentPageViewModel as UserControl;
-                                if (ucpg != null)
+                                UserControl pageControl = _currentPageViewModel as UserControl;
+                                if (pageControl != null)
                                 {
-                                    PlayerConfigViewModel plcvm = ucpg.DataContext as PlayerConfigViewModel;
-                                    if (plcvm != null)
+                                    PlayerConfigViewModel playerConfigViewModel = pageControl.DataContext as PlayerConfigViewModel;
+                                    if (playerConfigViewModel != null)
                                     {
                                         // The player configuration page receives the player IDs
                                         // passed through GoToPage. They are cleared so a later
                                         // visit does not reuse them.
-                                        plcvm.SelectedPlayerID = _paramGoToPageTemp as IEnumerable<Guid>;
+                                        playerConfigViewModel.SelectedPlayerID = _paramGoToPageTemp as IEnumerable<Guid>;
                                     }
                                     _paramGoToPageTemp = null;
                                 }
@@ -1346,8 +1346,8 @@ namespace SignExpress
                 }
                 case CommandType.GoToPage:
                     {
-                        bool bcanExcute = (parameter is enumPage || parameter is GoToPageCommandParams);
-                        if (bcanExcute)
+                        bool canExecute = (parameter is enumPage || parameter is GoToPageCommandParams);
+                        if (canExecute)
                         {
                             GoToPageCommandParams param;
                             if (!(parameter is GoToPageCommandParams))
@@ -1360,10 +1360,10 @@ namespace SignExpress
                             }
                             if (param.page == ManagerService.ViewManager.CurrentPage)
                             {
-                                bcanExcute = false;
+                                canExecute = false;
                             }
                         }
-                        return bcanExcute;
+                        return canExecute;
                     }
                 case CommandType.GoToPrevPage:
                     return true;

@@ -10,7 +10,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
     /// </summary>
     internal class SetVirtualDeviceTaskAdapter : SAWebServiceAdapter<DBNull, SetVirtualDeviceTaskAdapter.SetVirtualDeviceTaskResponse>
     {
-        public static SAWSResponse SetVirutalDeviceTask(string applicationToken,
+        public static SAWSResponse SetVirtualDeviceTask(string applicationToken,
                                                         string virtualDeviceID, TaskActionID action,
                                                         string[] preConditionList = null,
                                                         int retryTimes = 0,

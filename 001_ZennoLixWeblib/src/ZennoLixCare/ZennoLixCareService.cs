@@ -204,19 +204,19 @@ namespace ZennoLix.Weblib.ZennoLixCare
 
                         try
                         {
-                            var base64_creadential = createSecurityDataV1Result.ResponseData.Data;
+                            var base64_credential = createSecurityDataV1Result.ResponseData.Data;
                             // Base64 text must be a multiple of 4 characters long, so missing '='
                             // padding is restored here. A length of 10 gives mod4 = 2, so "==" is
                             // added to reach 12. A length of 11 gets one "=". A length with mod4 =
                             // 1 gets "===", which FromBase64String rejects; that lands in the
                             // catch as "Parse cloud data fail".
-                            var mod4 = base64_creadential.Length % 4;
+                            var mod4 = base64_credential.Length % 4;
                             if (mod4 > 0)
                             {
-                                base64_creadential += new string('=', 4 - mod4);
+                                base64_credential += new string('=', 4 - mod4);
                             }
 
-                            var data = Convert.FromBase64String(base64_creadential);
+                            var data = Convert.FromBase64String(base64_credential);
                             // The decoded bytes are read as UTF-8. Invalid sequences are replaced
                             // rather than thrown, so only the Base64 step can fail here.
                             this.CredentialString = Encoding.GetEncoding("utf-8").GetString(data);
@@ -1008,7 +1008,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
                 case ZennoLixCareAPIVersion.v23July2019:
                     // v23July2019 tasks are addressed by virtual device ID alone.
                     // virtualDevicePairedID is not sent.
-                    var result = SetVirtualDeviceTaskAdapter.SetVirutalDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
+                    var result = SetVirtualDeviceTaskAdapter.SetVirtualDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
                                                                                   virtualDeviceID, TaskActionID.Reboot);
                     return !result.IsFault;
             }
@@ -1064,7 +1064,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
                         return ele;
                     }).ToArray();
 
-                    var result = SetVirtualDeviceTaskAdapter.SetVirutalDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
+                    var result = SetVirtualDeviceTaskAdapter.SetVirtualDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
                                                                                   virtualDeviceID, TaskActionID.Config_Basic,
                                                                                   imageparams: basicImageParams2);
 
@@ -1117,11 +1117,11 @@ namespace ZennoLix.Weblib.ZennoLixCare
                         return ele;
                     }).ToArray();
 
-                    var setTaskTickResult2 = SetVirtualDeviceTaskAdapter.SetVirutalDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
+                    var setTaskTickResult = SetVirtualDeviceTaskAdapter.SetVirtualDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
                                                                                             virtualDeviceID, TaskActionID.Config_Network,
                                                                                             imageparams: basicImageParams2);
 
-                    return !setTaskTickResult2.IsFault;
+                    return !setTaskTickResult.IsFault;
             }
         }
 
@@ -1178,7 +1178,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
                     var imageparams2 = new Dictionary<string, dynamic>();
                     imageparams2["mode"] = "start";
 
-                    var setTaskTickV1Result2 = SetVirtualDeviceTaskAdapter.SetVirutalDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
+                    var setTaskTickV1Result2 = SetVirtualDeviceTaskAdapter.SetVirtualDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
                                                                                               virtualDeviceID, TaskActionID.System_App_Switch,
                                                                                               imageparams: imageparams2);
 
@@ -1214,7 +1214,7 @@ namespace ZennoLix.Weblib.ZennoLixCare
 
                     return true;
                 case ZennoLixCareAPIVersion.v23July2019:
-                    var result = SetVirtualDeviceTaskAdapter.SetVirutalDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
+                    var result = SetVirtualDeviceTaskAdapter.SetVirtualDeviceTask(this._dicToken[ZennoLixCareTokenType.Application].Token,
                                                                         virtualDeviceID, TaskActionID.Config_CurrentSettings_Refresh);
 
                     return !result.IsFault;

@@ -323,7 +323,7 @@ namespace ZennoLix.Device
 		/// </summary>
 		private static bool _separate(string src, ref uint i, ref ReleaseQuality q)
 		{
-			bool isnFirst = false;
+			bool numberFirst = false;
 			System.Text.RegularExpressions.Match m;
 
 			m = System.Text.RegularExpressions.Regex.Match(src, @"^([0-9]+)$");
@@ -337,14 +337,14 @@ namespace ZennoLix.Device
 			m = System.Text.RegularExpressions.Regex.Match(src, @"^([0-9]+)([a-zA-Z]+)$");
 			if (m.Success)
 			{
-				isnFirst = true;
+				numberFirst = true;
 			}
 			else
 			{
 				m = System.Text.RegularExpressions.Regex.Match(src, @"^([a-zA-Z]+)([0-9]+)$");
 				if (m.Success)
 				{
-					isnFirst = false;
+					numberFirst = false;
 				}
 				else
 				{
@@ -352,9 +352,9 @@ namespace ZennoLix.Device
 				}
 			}
 
-			i = uint.Parse(m.Groups[isnFirst ? 1 : 2].Value,
+			i = uint.Parse(m.Groups[numberFirst ? 1 : 2].Value,
 				CultureInfo.InvariantCulture);
-			string releaseQuality = m.Groups[isnFirst ? 2 : 1].Value;
+			string releaseQuality = m.Groups[numberFirst ? 2 : 1].Value;
 			if (releaseQuality.Equals("a", StringComparison.OrdinalIgnoreCase))
 			{
 				q = ReleaseQuality.Alpha;

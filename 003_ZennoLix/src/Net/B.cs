@@ -115,7 +115,7 @@ namespace ZennoLix.Net
 		/// </summary>
 		public static SAUpnpDeviceDescription Parse(Uri uri)
 		{
-			SAUpnpDeviceDescription sadd = null;
+			SAUpnpDeviceDescription description = null;
 			string xml;
 			DateTime modified;
 			if (uri == null)
@@ -136,7 +136,7 @@ namespace ZennoLix.Net
 			while (string.IsNullOrEmpty(xml));
 			try
 			{
-				sadd = new SAUpnpDeviceDescription();
+				description = new SAUpnpDeviceDescription();
 
 				XmlDocument xml2 = new XmlDocument();
 				// Loading through XmlDocument with no resolver stops external entities from being
@@ -149,21 +149,21 @@ namespace ZennoLix.Net
 				xml2.LoadXml(xml);
 				using (StringReader reader = new StringReader(xml2.InnerXml))
 				{
-					sadd = (SAUpnpDeviceDescription)serializer.Deserialize(reader);
+					description = (SAUpnpDeviceDescription)serializer.Deserialize(reader);
 				}
 
 				if (string.IsNullOrEmpty(uri.Host) || string.IsNullOrEmpty(uri.OriginalString))
 				{
 					return null;
 				}
-				sadd.Host = uri.Host;
-				sadd.Port = uri.Port;
-				sadd.OriginalFileUri = uri.OriginalString;
+				description.Host = uri.Host;
+				description.Port = uri.Port;
+				description.OriginalFileUri = uri.OriginalString;
 
 				// Records the modification time reported by the fetch, or DateTime.MinValue if the
 				// fetch did not set one.
-				sadd.FetchedTime = modified;
-				return sadd;
+				description.FetchedTime = modified;
+				return description;
 			}
 			catch (NullReferenceException)
 			{

@@ -83,9 +83,9 @@ namespace ZennoLix.Sign.Manager
                 {
                     // Blocks the calling thread until pairing finishes; a faulted task or a false
                     // result keeps the original not-in-service result instead of throwing.
-                    var parirTask = PlayerManager.GetInstance().PairLANPlayerToZennoLixCareAsync(playerID);
-                    parirTask.Wait();
-                    if (!parirTask.IsFaulted && parirTask.Result)
+                    var pairTask = PlayerManager.GetInstance().PairLANPlayerToZennoLixCareAsync(playerID);
+                    pairTask.Wait();
+                    if (!pairTask.IsFaulted && pairTask.Result)
                         exportability = _get_exportability(playlistID, playerID);
                 }
                 // Players are grouped by result so each blocked result raises one event carrying

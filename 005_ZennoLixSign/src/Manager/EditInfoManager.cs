@@ -2325,10 +2325,10 @@ namespace ZennoLix.Sign.Manager
             if (1 == tsl.Content.ChildCount)
             {
                 // 單一 item 一直播放
-                var infoPreos = new SlideInfo(tsl.Content.GetChild(0) as SlideSetting);
-                if (infoPreos.Duration == DefaultActivitySetting.DUR_NONE)
-                    infoPreos.Duration = DefaultActivitySetting.DUR_DEFAULT;
-                this.UpdateSlide(infoPreos);
+                var onlySlideInfo = new SlideInfo(tsl.Content.GetChild(0) as SlideSetting);
+                if (onlySlideInfo.Duration == DefaultActivitySetting.DUR_NONE)
+                    onlySlideInfo.Duration = DefaultActivitySetting.DUR_DEFAULT;
+                this.UpdateSlide(onlySlideInfo);
             }
 
             SlideSetting setting = new SlideSetting(s.UUID);
@@ -2395,9 +2395,9 @@ namespace ZennoLix.Sign.Manager
                     if (r &&
                         1 == tsl.Content.ChildCount)
                     {
-                        var infoPreos = new SlideInfo(tsl.Content.GetChild(0) as SlideSetting);
-                        infoPreos.Duration = DefaultActivitySetting.DUR_NONE;
-                        this.UpdateSlide(infoPreos);
+                        var onlySlideInfo = new SlideInfo(tsl.Content.GetChild(0) as SlideSetting);
+                        onlySlideInfo.Duration = DefaultActivitySetting.DUR_NONE;
+                        this.UpdateSlide(onlySlideInfo);
                     }
                     return r;
                 }

@@ -1032,27 +1032,27 @@ namespace ZennoLix.Sign.Manager
                 case ELEMENT_TYPE.Playloop:
                 case ELEMENT_TYPE.BackgroundMusic:
                     int cntDefaultItem = 0;
-                    Playloop playitmes = new Playloop();
+                    Playloop adjustedPlayloop = new Playloop();
                     // Items that fail _adjustPlayItem are dropped silently. The stored playloop
                     // can be shorter than the one passed in.
                     foreach (Playitem item in playloop.Items)
                     {
                         if (_adjustPlayItem(item))
                         {
-                            playitmes.Items.Add(item);
+                            adjustedPlayloop.Items.Add(item);
                             if ((item is ImagePlayitem) && (item as ImagePlayitem).IsDefault)
                             {
                                 cntDefaultItem++;
                             }
                         }
                     }
-                    _presentation.SetPlayloop(strID, playitmes);
+                    _presentation.SetPlayloop(strID, adjustedPlayloop);
 
                     if (ELEMENT_TYPE.Playloop == elementType)
                     {
                         // Show default content if exist
-                        int val = (playitmes.Items.Count) > 0 ? 0 : -1;
-                        if (previewIndex >= 0 && previewIndex < playitmes.Items.Count)
+                        int val = (adjustedPlayloop.Items.Count) > 0 ? 0 : -1;
+                        if (previewIndex >= 0 && previewIndex < adjustedPlayloop.Items.Count)
                         {
                             val = previewIndex;
                         }
@@ -1060,7 +1060,7 @@ namespace ZennoLix.Sign.Manager
                         // val is at least 3. This uses the total count of default items, not the
                         // first non-default position, and applies only when there is more than one
                         // item.
-                        if (playitmes.Items.Count > 1 && cntDefaultItem > val)
+                        if (adjustedPlayloop.Items.Count > 1 && cntDefaultItem > val)
                         {
                             val = cntDefaultItem;
                         }

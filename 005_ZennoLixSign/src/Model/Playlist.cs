@@ -1486,14 +1486,14 @@ namespace ZennoLix.Sign.Model
                 for ( int tIdx = 0; tIdx < this.Content.ChildCount; tIdx++ ) // all time slot
                 {
                     TimeSlotSetting tS = this.Content.GetChild(tIdx) as TimeSlotSetting;
-                    XmlElement xTSE = xmldoc.CreateElement("timeslot");
-                    tS.Save(xmldoc, xTSE, culture);
+                    XmlElement timeslotElement = xmldoc.CreateElement("timeslot");
+                    tS.Save(xmldoc, timeslotElement, culture);
 
                     Component tContent = tS.Content;
                     xnode_subnode = xmldoc.CreateElement("content");
-                    xTSE.AppendChild(xnode_subnode);
+                    timeslotElement.AppendChild(xnode_subnode);
                     _saveTimeSlotContent(ref listCurrTsk, tContent, xmldoc, xnode_subnode, culture);
-                    xnode_root.AppendChild(xTSE);
+                    xnode_root.AppendChild(timeslotElement);
                 }
             }
             //
@@ -1554,20 +1554,20 @@ namespace ZennoLix.Sign.Model
             else if ( obj is SlideSetting )
             {
                 SlideSetting ss = obj as SlideSetting;
-                XmlElement xSSE = xmldoc.CreateElement("slide");
-                ss.Save(xmldoc, xSSE, culture);
+                XmlElement slideElement = xmldoc.CreateElement("slide");
+                ss.Save(xmldoc, slideElement, culture);
                 
                 for ( int i = 0; i < ss.Content.ChildCount; i++ )
                 {
                     Decorator d = ss.Content.GetChild( i ) as Decorator;
                     if ( d == null ) throw new NotImplementedException();
 
-                    XmlElement xADE = xmldoc.CreateElement("activity");
-                    if ( d is DefaultActivitySetting ) xADE.SetAttribute( "type", "default" );
-                    else if( d is InteractivitySetting ) xADE.SetAttribute( "type", "interactivity" );
+                    XmlElement activityElement = xmldoc.CreateElement("activity");
+                    if ( d is DefaultActivitySetting ) activityElement.SetAttribute( "type", "default" );
+                    else if( d is InteractivitySetting ) activityElement.SetAttribute( "type", "interactivity" );
                     else throw new NotSupportedException();
                     
-                    d.Save(xmldoc, xADE, culture);
+                    d.Save(xmldoc, activityElement, culture);
                     
                     Presentation p = d.Content as Presentation;
                     XmlNode xnode_presentation = xmldoc.CreateElement("presentation");
@@ -1606,12 +1606,12 @@ namespace ZennoLix.Sign.Model
                         }
                         xnode_presentation.InnerText = p.UUID.ToString();
                     }
-                    xADE.AppendChild(xnode_presentation);
+                    activityElement.AppendChild(xnode_presentation);
                     
-                    xSSE.AppendChild(xADE);
+                    slideElement.AppendChild(activityElement);
                 }
                 
-                root.AppendChild(xSSE);
+                root.AppendChild(slideElement);
             }
         }
         #region handle userunzip cache folder

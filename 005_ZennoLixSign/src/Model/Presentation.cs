@@ -1821,7 +1821,7 @@ namespace ZennoLix.Sign.Model
         }
         Uri _get_imagepath_thumbnail(string root)
         {
-            return new Uri(Path.Combine(root, STR_TNUMBNAIL));
+            return new Uri(Path.Combine(root, STR_THUMBNAIL));
         }
 
         static string _get_filename_extension(ImageFormat format)
@@ -1884,7 +1884,7 @@ namespace ZennoLix.Sign.Model
         public static readonly string STR_INDEX_HTML = "index.html";
         public static readonly string STR_CONTENT_XML = "content.xml";
         public static readonly string STR_INFO_XML = "info.xml";
-        public static readonly string STR_TNUMBNAIL = "thumbnail.jpg";
+        public static readonly string STR_THUMBNAIL = "thumbnail.jpg";
         public static readonly string STR_RESOURCE = "resource";
         public static readonly string STR_USER_RESOURCE = "UserResource";
         public static readonly string STR_IMAGE = "img";

@@ -21,7 +21,7 @@ namespace ZennoLix.Sign.Model
       public Guid                UUID      { get { return _uuid; }      private set { _uuid = value; } }
       public string              Name      { get { return _name; }      private set { _name = value; } }
       public string              Version   { get { return _version; }   private set { _version = value; } }
-      public string ThumbnailPath { get { return Path.Combine(UnzipPath, Presentation.STR_TNUMBNAIL); } }
+      public string ThumbnailPath { get { return Path.Combine(UnzipPath, Presentation.STR_THUMBNAIL); } }
 
       public TemplateSpecialType        TemplateSpecialType              { get { return _specialType; } set { _specialType = value; } }
       public Size        Resolution   
@@ -535,7 +535,7 @@ namespace ZennoLix.Sign.Model
       /// </summary>
       private bool _is_unzip_file_valid()
       {
-         if (!File.Exists(Path.Combine(UnzipPath, Presentation.STR_TNUMBNAIL)))
+         if (!File.Exists(Path.Combine(UnzipPath, Presentation.STR_THUMBNAIL)))
             return false;
 
          var indexFilePath = Path.Combine(UnzipPath, Presentation.STR_INDEX_HTML);

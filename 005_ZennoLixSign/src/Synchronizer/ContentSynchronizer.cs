@@ -67,7 +67,7 @@ namespace ZennoLix.Sign.Synchronizer
         public event EventHandler<SynchronizerStatusChangedEventArgs> StatusChanged;
         public event EventHandler<WarningEventArgs> ProcessWarning;
 
-        private ConcurrentQueue<ExportBaseJob> _JobQueue2 = new ConcurrentQueue<ExportBaseJob>();
+        private ConcurrentQueue<ExportBaseJob> _JobQueue = new ConcurrentQueue<ExportBaseJob>();
 
         private ConcurrentDictionary<Guid, ProcessingState> _dicSourceStatus = new ConcurrentDictionary<Guid, ProcessingState>();
         private ConcurrentDictionary<Guid, ProcessingState> _dicPlayerStatus = new ConcurrentDictionary<Guid, ProcessingState>();
@@ -118,7 +118,7 @@ namespace ZennoLix.Sign.Synchronizer
             {
                 // Each queued job is cancelled before the wait so that the job currently running
                 // can finish early and let the worker thread exit.
-                foreach (var job in _JobQueue2.ToArray())
+                foreach (var job in _JobQueue.ToArray())
                 {
                     job.Cancel();
                     job.JobStatus = ExportJobStatus.Cancel;
@@ -158,7 +158,7 @@ namespace ZennoLix.Sign.Synchronizer
         {
             Task.Factory.StartNew(() =>
             {
-                foreach (var job in _JobQueue2.ToArray())
+                foreach (var job in _JobQueue.ToArray())
                 {
                     if (job.Source.ID == playlistID)
                     {
@@ -175,14 +175,14 @@ namespace ZennoLix.Sign.Synchronizer
         /// <param name="players">欲取消的播放器</param>
         public void CancelPlayerExport(IEnumerable<Guid> players)
         {
-            _cancel_player_job2(players);
+            _cancel_player_job(players);
         }
 
-        private void _cancel_player_job2(IEnumerable<Guid> players)
+        private void _cancel_player_job(IEnumerable<Guid> players)
         {
             Task.Factory.StartNew(() =>
             {
-                foreach (var job in _JobQueue2.ToArray())
+                foreach (var job in _JobQueue.ToArray())
                 {
                     job.Cancel(players);
                 }
@@ -238,7 +238,7 @@ namespace ZennoLix.Sign.Synchronizer
                 // Each pending job first drops the newly requested players, so no player is served
                 // by two jobs. Then any job for the same playlist takes them by merging, and no
                 // new job is queued.
-                foreach (var job in _JobQueue2.ToArray())
+                foreach (var job in _JobQueue.ToArray())
                 {                  
                     var cancelIds = job.Cancel(availablePlayers);
                     if (cancelIds.Count() > 0)
@@ -261,8 +261,8 @@ namespace ZennoLix.Sign.Synchronizer
                     var job = new ExportToLanJob((Playlist)PlaylistManager.GetInstance().GetCompletePlaylist(plst.ID), availablePlayers, _dataProvider);
                     job.JobStatusChanged += job_JobStatusChanged;
                     job.WarningPrompted += job_WarningPrompted;
-                    _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _update_processing_status(job);
+                    _JobQueue.Enqueue(job);
                 }
             }
             catch
@@ -278,7 +278,7 @@ namespace ZennoLix.Sign.Synchronizer
             try
             {
                 Boolean bMerged = false;
-                foreach (var job in _JobQueue2.ToArray())
+                foreach (var job in _JobQueue.ToArray())
                 {
                     var cancelIds = job.Cancel(exportPlayers);
                     if (cancelIds.Count() > 0)
@@ -295,8 +295,8 @@ namespace ZennoLix.Sign.Synchronizer
                     var job = new ExportToWanJob((Playlist)PlaylistManager.GetInstance().GetCompletePlaylist(plst.ID), exportPlayers, _dataProvider);
                     job.JobStatusChanged += job_JobStatusChanged;
                     job.WarningPrompted += job_WarningPrompted;
-                    _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _update_processing_status(job);
+                    _JobQueue.Enqueue(job);
 
                     // WAN configuration is pushed only when a new job is queued, not when the
                     // players are merged into an existing one.
@@ -322,7 +322,7 @@ namespace ZennoLix.Sign.Synchronizer
             try
             {
                 Boolean bMerged = false;
-                foreach (var job in _JobQueue2.ToArray())
+                foreach (var job in _JobQueue.ToArray())
                 {
                     var cancelIds = job.Cancel(exportPlayers);
                     cancelIds.Count();
@@ -338,8 +338,8 @@ namespace ZennoLix.Sign.Synchronizer
                     var job = new ExportToCloudJob(server, plst, exportPlayers, _dataProvider);
                     job.JobStatusChanged += job_JobStatusChanged;
                     job.WarningPrompted += job_WarningPrompted;
-                    _update_processing_status2(job);
-                    _JobQueue2.Enqueue(job);
+                    _update_processing_status(job);
+                    _JobQueue.Enqueue(job);
                 }
             }
             catch
@@ -359,7 +359,7 @@ namespace ZennoLix.Sign.Synchronizer
             var exjob = sender as ExportBaseJob;
             if (exjob != null)
             {
-                _update_processing_status2(exjob.Source.ID, args);
+                _update_processing_status(exjob.Source.ID, args);
             }
         }
 
@@ -372,8 +372,8 @@ namespace ZennoLix.Sign.Synchronizer
             var job = new ExportToUsbJob(plst, destination, password, _dataProvider);
             job.JobStatusChanged += job_JobStatusChanged;
             job.WarningPrompted += job_WarningPrompted;
-            _update_processing_status2(job);
-            _JobQueue2.Enqueue(job);
+            _update_processing_status(job);
+            _JobQueue.Enqueue(job);
         }
 
         #region 重試、轉檔與匯出處理
@@ -488,14 +488,14 @@ namespace ZennoLix.Sign.Synchronizer
                 // The job stays at the head of the queue while it runs, so the cancel loops, which
                 // snapshot the queue, can still reach it and merge into it; it is dequeued only
                 // after Do and result processing finish.
-                if (_JobQueue2.TryPeek(out job))
+                if (_JobQueue.TryPeek(out job))
                 {
                     job.Do();
                     _process_job_result(job);
                     ExportBaseJob result;
                     // Only this thread dequeues, so the item removed here is the same job that was
                     // peeked above.
-                    _JobQueue2.TryDequeue(out result);
+                    _JobQueue.TryDequeue(out result);
                     result.JobStatusChanged -= job_JobStatusChanged;
                     result.WarningPrompted -= job_WarningPrompted;
                     result.Dispose();
@@ -503,7 +503,7 @@ namespace ZennoLix.Sign.Synchronizer
 
                 // The loop sleeps 100 ms while idle and 1 ms between queued jobs, so a drained
                 // queue does not spin the CPU.
-                if (_JobQueue2.IsEmpty)
+                if (_JobQueue.IsEmpty)
                     Thread.Sleep(100);
                 else
                     Thread.Sleep(1);
@@ -563,7 +563,7 @@ namespace ZennoLix.Sign.Synchronizer
         /// 根據匯出工作的狀態來更新來源的處理狀態
         /// </summary>
         /// <param name="job">匯出工作</param>
-        private void _update_processing_status2(ExportBaseJob job)
+        private void _update_processing_status(ExportBaseJob job)
         {
             var status = _get_processing_status(job.JobStatus);
             // The add path leaves Progress, Description and ErrorMessage null. The update path
@@ -578,7 +578,7 @@ namespace ZennoLix.Sign.Synchronizer
             _invoke_status_changed(job.Source.ID);
         }
 
-        private void _update_processing_status2(Guid sourceID, JobStatusChangeEventArgs args)
+        private void _update_processing_status(Guid sourceID, JobStatusChangeEventArgs args)
         {
             var status = _get_processing_status(args.JobStatus);
             // Unlike the job overload, this one also copies the progress, description and error

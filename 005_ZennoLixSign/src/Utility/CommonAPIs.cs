@@ -469,7 +469,7 @@ namespace ZennoLix.Sign.Utility
 			return true;
 		}
 
-		public static bool isIPAdressValid(string address)
+		public static bool isIPAddressValid(string address)
 		{
             // Without \b anchors a plain number such as "1" would pass TryParse; the regex
             // requires a dotted four-part form first.
@@ -482,7 +482,7 @@ namespace ZennoLix.Sign.Utility
 
 		public static string GetIPDomain(string ip)
 		{
-			if (!isIPAdressValid(ip))
+			if (!isIPAddressValid(ip))
 				return string.Empty;
 
 			IPAddress enIp;
@@ -502,8 +502,8 @@ namespace ZennoLix.Sign.Utility
 			}
 
 			// These characters are valid in paths but not in a single file or folder name.
-			char[] invalidPathChars2 = new char[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' };
-			if (name.IndexOfAny(invalidPathChars2) != -1)
+			char[] invalidNameChars = new char[] { '<', '>', ':', '"', '/', '\\', '|', '?', '*' };
+			if (name.IndexOfAny(invalidNameChars) != -1)
 			{
 				return false;
 			}

@@ -24,9 +24,9 @@ namespace signlib.Tests.Translator
         [Fact]
         public void IPAddressChecks_NeedFourParts()
         {
-            Assert.True(CommonAPIs.isIPAdressValid("192.168.1.20"));
-            Assert.False(CommonAPIs.isIPAdressValid("1"));
-            Assert.False(CommonAPIs.isIPAdressValid("192.168.1.300"));
+            Assert.True(CommonAPIs.isIPAddressValid("192.168.1.20"));
+            Assert.False(CommonAPIs.isIPAddressValid("1"));
+            Assert.False(CommonAPIs.isIPAddressValid("192.168.1.300"));
 
             Assert.Equal("192.168.1", CommonAPIs.GetIPDomain("192.168.1.20"));
             Assert.Equal(string.Empty, CommonAPIs.GetIPDomain("192.168.1"));

@@ -75,8 +75,8 @@ namespace ZennoLix.Weblib.CloudServer.AWS
             try
             {
                 var lines = File.ReadAllLines(filepath);
-                var strCrential = String.Join(Environment.NewLine, lines);
-                return _generate_credential_by_string(strCrential);
+                var strCredential = String.Join(Environment.NewLine, lines);
+                return _generate_credential_by_string(strCredential);
             }
             catch (Exception ex)
             {
@@ -85,9 +85,9 @@ namespace ZennoLix.Weblib.CloudServer.AWS
             }
         }
 
-        public static IAWSCredential GenerateCredentialByString(string strCrential)
+        public static IAWSCredential GenerateCredentialByString(string strCredential)
         {
-            return _generate_credential_by_string(strCrential);
+            return _generate_credential_by_string(strCredential);
         }
         /// <summary>
         /// All three values are required. An empty or null value throws instead of producing a
@@ -160,7 +160,7 @@ namespace ZennoLix.Weblib.CloudServer.AWS
             return String.Join(",", kvps.Select(kvp => kvp.Key)) + Environment.NewLine + String.Join(",", kvps.Select(kvp => kvp.Value));
         }
 
-        private static IAWSCredential _generate_credential_by_string(string strCrential)
+        private static IAWSCredential _generate_credential_by_string(string strCredential)
         {
             try
             {
@@ -169,7 +169,7 @@ namespace ZennoLix.Weblib.CloudServer.AWS
                 // Empty lines are dropped, so blank lines before the header do not shift rows. At
                 // least two rows are required; otherwise indexing throws and the method returns
                 // null.
-                var headerTokens = strCrential.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                var headerTokens = strCredential.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
                 var headerName = headerTokens[0].Split(new[] { ',' });
                 var token = headerTokens[1].Split(new[] { ',' });
                 if (headerName.Count() != token.Count())

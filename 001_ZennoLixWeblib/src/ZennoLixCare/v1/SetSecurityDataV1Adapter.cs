@@ -7,7 +7,7 @@ namespace ZennoLix.Weblib.ZennoLixCare.v1
     /// <summary>
     /// Stores a named piece of security data under an account through the super-account path.
     /// </summary>
-    public class SetSecurityDataV1Adapter : SAWebServiceAdapter<DBNull, SetSecurityDataV1Adapter.SeSecurityDataV1Response>
+    public class SetSecurityDataV1Adapter : SAWebServiceAdapter<DBNull, SetSecurityDataV1Adapter.SetSecurityDataV1Response>
     {
         public static SAWSResponse Send(string securityDataID,
                                         string securityData,
@@ -20,7 +20,7 @@ namespace ZennoLix.Weblib.ZennoLixCare.v1
             if (String.IsNullOrEmpty(token)) { throw new ArgumentNullException("token"); }
 
             // The caller's securityDataID goes out under the JSON name securityDataName.
-            var body = new SeSecurityDataV1TxData
+            var body = new SetSecurityDataV1TxData
             {
                 securityDataName = securityDataID,
                 securityData = securityData
@@ -42,7 +42,7 @@ namespace ZennoLix.Weblib.ZennoLixCare.v1
             }, null, JsonConvert.SerializeObject(body));
         }
 
-        public class SeSecurityDataV1Response : ZennoLixCareResponse<String>
+        public class SetSecurityDataV1Response : ZennoLixCareResponse<String>
         {
         }
 
@@ -50,7 +50,7 @@ namespace ZennoLix.Weblib.ZennoLixCare.v1
         /// Public fields so Newtonsoft.Json serializes both names exactly as the request body
         /// expects.
         /// </summary>
-        public class SeSecurityDataV1TxData
+        public class SetSecurityDataV1TxData
         {
             public string securityDataName;
             public string securityData;

@@ -31,7 +31,7 @@ namespace ZennoLix.Panda.Configuration
         /// <summary>
         /// Order follows dictionary insertion and is not guaranteed.
         /// </summary>
-        public Widget[] Widghts { get { return m_WidgetMap.Values.ToArray(); } }
+        public Widget[] Widgets { get { return m_WidgetMap.Values.ToArray(); } }
         #endregion
 
         private Dictionary<Guid, Widget> m_WidgetMap = new Dictionary<Guid, Widget>();

@@ -331,15 +331,15 @@ namespace ZennoLix.Panda.Task
                     // Only items that implement IAnimation and have an attribute other than None
                     // get an animate child. en-US culture fixes the number format, so files read
                     // the same on any machine locale.
-                    IAnimation iamge = playitem as IAnimation;
-                    if ((iamge != null) && (iamge.Animation.Attribute != AnimationAttribute.None))
+                    IAnimation animated = playitem as IAnimation;
+                    if ((animated != null) && (animated.Animation.Attribute != AnimationAttribute.None))
                     {
                         xml_writer.WriteStartElement(c_XmlStr_Animate);
-                        xml_writer.WriteAttributeString("attributeName", iamge.Animation.Attribute.ToString());
-                        xml_writer.WriteAttributeString("from", iamge.Animation.FromPosition.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
-                        xml_writer.WriteAttributeString("to", iamge.Animation.ToPosition.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
-                        xml_writer.WriteAttributeString("begin", iamge.Animation.StartTime.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
-                        xml_writer.WriteAttributeString(c_XmlStr_Duration, iamge.Animation.Duration.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
+                        xml_writer.WriteAttributeString("attributeName", animated.Animation.Attribute.ToString());
+                        xml_writer.WriteAttributeString("from", animated.Animation.FromPosition.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
+                        xml_writer.WriteAttributeString("to", animated.Animation.ToPosition.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
+                        xml_writer.WriteAttributeString("begin", animated.Animation.StartTime.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
+                        xml_writer.WriteAttributeString(c_XmlStr_Duration, animated.Animation.Duration.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US")));
                         xml_writer.WriteEndElement();
                     }
 
@@ -887,14 +887,14 @@ namespace ZennoLix.Panda.Task
 
                                 case c_XmlStr_Animate:
                                     {
-                                        IAnimation iamge = playitem as IAnimation;
-                                        if (iamge != null)
+                                        IAnimation animated = playitem as IAnimation;
+                                        if (animated != null)
                                         {
-                                            iamge.Animation.Attribute = (AnimationAttribute)Xml.GetXmlNodeAttributeEnumeration(xml_node3, "attributeName", typeof(AnimationAttribute), Animation.DefaultAttribute);
-                                            iamge.Animation.FromPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "from", Animation.DefaultFromPosition);
-                                            iamge.Animation.ToPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "to", Animation.DefaultToPosition);
-                                            iamge.Animation.StartTime = Xml.GetXmlNodeAttributeInteger(xml_node3, "begin", Animation.DefaultStartTime);
-                                            iamge.Animation.Duration = Xml.GetXmlNodeAttributeDuration(xml_node3, c_XmlStr_Duration, Animation.DefaultDuration);
+                                            animated.Animation.Attribute = (AnimationAttribute)Xml.GetXmlNodeAttributeEnumeration(xml_node3, "attributeName", typeof(AnimationAttribute), Animation.DefaultAttribute);
+                                            animated.Animation.FromPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "from", Animation.DefaultFromPosition);
+                                            animated.Animation.ToPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "to", Animation.DefaultToPosition);
+                                            animated.Animation.StartTime = Xml.GetXmlNodeAttributeInteger(xml_node3, "begin", Animation.DefaultStartTime);
+                                            animated.Animation.Duration = Xml.GetXmlNodeAttributeDuration(xml_node3, c_XmlStr_Duration, Animation.DefaultDuration);
                                         }
                                     }
                                     break;
@@ -1187,14 +1187,14 @@ namespace ZennoLix.Panda.Task
 
                                 case c_XmlStr_Animate:
                                     {
-                                        IAnimation iamge = playitem as IAnimation;
-                                        if (iamge != null)
+                                        IAnimation animated = playitem as IAnimation;
+                                        if (animated != null)
                                         {
-                                            iamge.Animation.Attribute = (AnimationAttribute)Xml.GetXmlNodeAttributeEnumeration(xml_node3, "attributeName", typeof(AnimationAttribute), Animation.DefaultAttribute);
-                                            iamge.Animation.FromPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "from", Animation.DefaultFromPosition);
-                                            iamge.Animation.ToPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "to", Animation.DefaultToPosition);
-                                            iamge.Animation.StartTime = Xml.GetXmlNodeAttributeInteger(xml_node3, "begin", Animation.DefaultStartTime);
-                                            iamge.Animation.Duration = Xml.GetXmlNodeAttributeDuration(xml_node3, c_XmlStr_Duration, Animation.DefaultDuration);
+                                            animated.Animation.Attribute = (AnimationAttribute)Xml.GetXmlNodeAttributeEnumeration(xml_node3, "attributeName", typeof(AnimationAttribute), Animation.DefaultAttribute);
+                                            animated.Animation.FromPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "from", Animation.DefaultFromPosition);
+                                            animated.Animation.ToPosition = Xml.GetXmlNodeAttributeInteger(xml_node3, "to", Animation.DefaultToPosition);
+                                            animated.Animation.StartTime = Xml.GetXmlNodeAttributeInteger(xml_node3, "begin", Animation.DefaultStartTime);
+                                            animated.Animation.Duration = Xml.GetXmlNodeAttributeDuration(xml_node3, c_XmlStr_Duration, Animation.DefaultDuration);
                                         }
                                     }
                                     break;

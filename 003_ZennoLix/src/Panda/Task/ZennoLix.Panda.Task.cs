@@ -636,13 +636,13 @@ namespace ZennoLix.Panda.Task
 
     public class VideoPlayitem : Task.FilePlayitem
     {
-        private const DisplayMode c_DefaultDiaplayMode = DisplayMode.Meet;
+        private const DisplayMode c_DefaultDisplayMode = DisplayMode.Meet;
 
         private static readonly String c_OpenFileFilter;
 
         private DisplayMode m_DisplayMode = DefaultDisplayMode;
 
-        public static DisplayMode DefaultDisplayMode { get { return c_DefaultDiaplayMode; } }
+        public static DisplayMode DefaultDisplayMode { get { return c_DefaultDisplayMode; } }
         public static String OpenFileFilter { get { return c_OpenFileFilter; } }
 
         public override PlayitemType Type { get { return PlayitemType.Video; } }
@@ -660,11 +660,11 @@ namespace ZennoLix.Panda.Task
 
     public class VideoInputPlayitem : Playitem
     {
-        private const DisplayMode c_DefaultDiaplayMode = DisplayMode.Meet;
+        private const DisplayMode c_DefaultDisplayMode = DisplayMode.Meet;
 
         private DisplayMode m_DisplayMode = DefaultDisplayMode;
 
-        public static DisplayMode DefaultDisplayMode { get { return c_DefaultDiaplayMode; } }
+        public static DisplayMode DefaultDisplayMode { get { return c_DefaultDisplayMode; } }
         public override PlayitemType Type { get { return PlayitemType.VideoInput; } }
         public DisplayMode DisplayMode { get { return m_DisplayMode; } set { m_DisplayMode = value; } }
         public override bool IsFilePlayitem { get { return false; } }
@@ -676,7 +676,7 @@ namespace ZennoLix.Panda.Task
 
     public class ImagePlayitem : FilePlayitem, IAnimation
     {
-        private const DisplayMode c_DefaultDiaplayMode = DisplayMode.Fill;
+        private const DisplayMode c_DefaultDisplayMode = DisplayMode.Fill;
 
         private static readonly String c_OpenFileFilter;
 
@@ -684,7 +684,7 @@ namespace ZennoLix.Panda.Task
         private ImageTransition m_Transition = new ImageTransition();
         private Animation m_Animation = new Animation();
 
-        public static DisplayMode DefaultDisplayMode { get { return c_DefaultDiaplayMode; } }
+        public static DisplayMode DefaultDisplayMode { get { return c_DefaultDisplayMode; } }
         public static String OpenFileFilter { get { return c_OpenFileFilter; } }
 
         public override PlayitemType Type { get { return PlayitemType.Image; } }
@@ -707,10 +707,10 @@ namespace ZennoLix.Panda.Task
         private const String c_OpenFileFilter2003 = "*.ppt";
         private const String c_OpenFileFilter2007 = "*.ppt;*.pptx";
         private const int c_NullSlideClickDuration = -1;
-        private const DisplayMode c_DefaultDiaplayMode = DisplayMode.Fill;
+        private const DisplayMode c_DefaultDisplayMode = DisplayMode.Fill;
 
         private int m_SlideClickDuration = c_NullSlideClickDuration;
-        private DisplayMode m_DisplayMode = c_DefaultDiaplayMode;
+        private DisplayMode m_DisplayMode = c_DefaultDisplayMode;
 
         public static int NullSlideClickDuration { get { return c_NullSlideClickDuration; } }
         public static String OpenFileFilter(bool IsPowerPoint2007Installed)

@@ -14,7 +14,7 @@ namespace ZennoLix.Panda.Translator
 		/// <summary>
 		/// The result is returned through the out parameter, kept separate from orig.
 		/// </summary>
-		void Transtate(Task.Schedule orig, out Task.Schedule trans, TranslationArgu e);
+		void Translate(Task.Schedule orig, out Task.Schedule trans, TranslationArgu e);
 	}
 
 	public enum TextConvent

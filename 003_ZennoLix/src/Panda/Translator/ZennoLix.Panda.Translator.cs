@@ -68,7 +68,7 @@ namespace ZennoLix.Panda.Translator
             Schedule trans_sche = null;
             foreach (ITranslator translator in m_Translators)
             {
-                translator.Transtate(temp_sche, out trans_sche, new TranslationArgu(family, m_OutputDirectory, argu));
+                translator.Translate(temp_sche, out trans_sche, new TranslationArgu(family, m_OutputDirectory, argu));
                 if (trans_sche == null) { return null; }
                 temp_sche = trans_sche;
                 // This is reset so that a translator that never assigns its out parameter is
@@ -81,7 +81,7 @@ namespace ZennoLix.Panda.Translator
         /// <summary>
         /// Duplicates are ignored, so a translator instance runs at most once per Translate call.
         /// </summary>
-        public void Regist(ITranslator translator)
+        public void Register(ITranslator translator)
         {
             if (!m_Translators.Contains(translator))
             {
@@ -112,7 +112,7 @@ namespace ZennoLix.Panda.Translator
         }
     }
 
-    public class WidgetTranslotor : ITranslator
+    public class WidgetTranslator : ITranslator
     {
         /// <summary>
         /// Reads the widget profile, text direction and time format from the loose argument array,
@@ -120,7 +120,7 @@ namespace ZennoLix.Panda.Translator
         /// appears more than once, the last one wins. With no profile present, the result is just
         /// an unchanged clone.
         /// </summary>
-        void ITranslator.Transtate(Schedule orig, out Schedule trans, TranslationArgu e)
+        void ITranslator.Translate(Schedule orig, out Schedule trans, TranslationArgu e)
         {
             trans = orig.Clone();
 

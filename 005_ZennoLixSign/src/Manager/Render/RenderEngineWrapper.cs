@@ -36,7 +36,7 @@ namespace ZennoLix.Sign.Manager.Render
 
         private static NotifyQueue s_queueNotify = null;
         private static ConcurrentDictionary<Guid, WebViewInfo> s_mapWebView = new ConcurrentDictionary<Guid, WebViewInfo>();
-        private static ConcurrentDictionary<Guid, WebViewInfoMomento> s_mapToReloadWebViewInfo = new ConcurrentDictionary<Guid, WebViewInfoMomento>();
+        private static ConcurrentDictionary<Guid, WebViewInfoMemento> s_mapToReloadWebViewInfo = new ConcurrentDictionary<Guid, WebViewInfoMemento>();
 
         private static ConcurrentQueue<WebView> s_queueWebViewToBeRemoved = new ConcurrentQueue<WebView>();
 
@@ -479,7 +479,7 @@ namespace ZennoLix.Sign.Manager.Render
                 {
                     // TryAdd keeps an earlier snapshot record for the same id, if one is still
                     // pending.
-                    s_mapToReloadWebViewInfo.TryAdd(ID, new WebViewInfoMomento { IndexPath = workingdir, Uri = info.uri, Count = info.Count, DicElementType = info.DicElementType });
+                    s_mapToReloadWebViewInfo.TryAdd(ID, new WebViewInfoMemento { IndexPath = workingdir, Uri = info.uri, Count = info.Count, DicElementType = info.DicElementType });
                 }
             }
             #endregion
@@ -511,12 +511,12 @@ namespace ZennoLix.Sign.Manager.Render
             #region Override
             internal override void _do_task(ref WebViewInfo info)
             {
-                WebViewInfoMomento momento = null;
-                if (s_mapToReloadWebViewInfo.TryRemove(ID, out momento))
+                WebViewInfoMemento memento = null;
+                if (s_mapToReloadWebViewInfo.TryRemove(ID, out memento))
                 {
-                    info.Count = momento.Count;
-                    info.DicElementType = momento.DicElementType;
-                    info.uri = momento.Uri;
+                    info.Count = memento.Count;
+                    info.DicElementType = memento.DicElementType;
+                    info.uri = memento.Uri;
                     // Blocks the task thread, and so every other page, until this page has loaded.
                     while (!info.IsLoaded)
                     {
@@ -524,17 +524,17 @@ namespace ZennoLix.Sign.Manager.Render
                         Thread.Sleep(1);
                     }
 
-                    if (File.Exists(momento.IndexPath))
+                    if (File.Exists(memento.IndexPath))
                     {
                         // The file contents are escaped so they fit inside a single-quoted JS
                         // string literal given to document.write.
-                        var escapedHtmlStr = Regex.Escape(File.ReadAllText(momento.IndexPath)).Replace("'", @"\'");
+                        var escapedHtmlStr = Regex.Escape(File.ReadAllText(memento.IndexPath)).Replace("'", @"\'");
                         var js = @"document.write('" + escapedHtmlStr + @"');";
                         info.Webview.ExecuteJavascriptWithResult(js);
 
                         // The snapshot is used only once; after it is restored the file is
                         // removed.
-                        File.Delete(momento.IndexPath);
+                        File.Delete(memento.IndexPath);
                     }
                 }
             }
@@ -697,7 +697,7 @@ namespace ZennoLix.Sign.Manager.Render
     /// What Task_Save keeps for a page so Task_Reload can restore its user count, element types,
     /// uri and saved HTML file.
     /// </summary>
-    class WebViewInfoMomento
+    class WebViewInfoMemento
     {
         public int Count;
         public Uri Uri;

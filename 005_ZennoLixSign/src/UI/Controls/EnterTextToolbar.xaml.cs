@@ -88,7 +88,7 @@ namespace ZennoLix.Sign.UI.Controls
                     case TextType.AcceptEmpty:
                         return true;
                     case TextType.IP:
-                        return !string.IsNullOrEmpty(value) && CommonAPIs.isIPAdressValid(value);
+                        return !string.IsNullOrEmpty(value) && CommonAPIs.isIPAddressValid(value);
                     case TextType.Filename:
                         return !string.IsNullOrEmpty(value) && CommonAPIs.isNameValidToPath(value) && CommonAPIs.isFilenameValid(value);
                     default:
