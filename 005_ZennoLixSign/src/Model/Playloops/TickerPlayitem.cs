@@ -56,7 +56,7 @@ namespace ZennoLix.Sign.Model.Playloops
         if (_duration != value)
         {
           // Negative values are normalised to -1, matching c_NullDuration.
-          _duration = value < 0 ? -1 : value;
+          _duration = value < 0 ? c_NullDuration : value;
           OnPropertyChanged("Duration");
         }
       }
@@ -93,7 +93,7 @@ namespace ZennoLix.Sign.Model.Playloops
         if (_textlineDuration == value)
           return;
 
-        _textlineDuration = value < 0 ? -1 : value;
+        _textlineDuration = value < 0 ? c_NullDuration : value;
         OnPropertyChanged("TextlineDuration");
       }
     }
@@ -110,7 +110,7 @@ namespace ZennoLix.Sign.Model.Playloops
         // The HTML string carries only RGB; the current alpha is kept, so opacity survives in
         // either order of deserialization.
         Color color = ColorTranslator.FromHtml(value);
-        Foreground = Color.FromArgb((int)ForegroundOpacity, color.R, color.G, color.B);
+        Foreground = Color.FromArgb(ForegroundOpacity, color.R, color.G, color.B);
       }
     }
 
@@ -124,7 +124,7 @@ namespace ZennoLix.Sign.Model.Playloops
       set
       {
         Color color = ColorTranslator.FromHtml(value);
-        Background = Color.FromArgb((int)BackgroundOpacity, color.R, color.G, color.B);
+        Background = Color.FromArgb(BackgroundOpacity, color.R, color.G, color.B);
       }
     }
 

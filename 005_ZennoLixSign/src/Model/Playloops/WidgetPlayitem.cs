@@ -48,7 +48,7 @@ namespace ZennoLix.Sign.Model.Playloops
         {
           // Any negative value collapses to -1, the same value as c_NullDuration; -5 and -1 both
           // store -1.
-          _duration = value < 0 ? -1 : value;
+          _duration = value < 0 ? c_NullDuration : value;
           OnPropertyChanged("Duration");
         }
       }
