@@ -833,7 +833,7 @@ namespace SignExpress
         private static extern int SetWindowLong(IntPtr hWnd, int nIndex, uint dwNewLong);
 
         const int GWL_STYLE = -16;
-        const uint WS_SYSMENU = (uint)0x80000;
+        const uint WS_SYSMENU = 0x80000;
 
         /// <summary>
         /// The handle exists only after SourceInitialized. Clearing WS_SYSMENU removes the window

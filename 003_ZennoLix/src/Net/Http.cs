@@ -498,7 +498,7 @@ namespace ZennoLix.Net
 							// This is the target time in seconds for 16 buffers of 8 KB. At 716800
 							// bytes/s it is 8 / 716800 * 16 * 1024 ≈ 0.18 s; a faster batch makes
 							// the sleep grow by 1 ms.
-							ticksCap = (double)8 / (double)m_SpeedLimit * (double)samples * (double)1024;
+							ticksCap = (double)8 / m_SpeedLimit * samples * 1024;
 						}
 						int len;
 						while (0 < (len = m_UploadStream.Read(buffer, 0, buffer.Length)))

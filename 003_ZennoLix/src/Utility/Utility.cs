@@ -592,10 +592,10 @@ namespace ZennoLix.Utility
 
         private Id(System.Guid id)
         {
-            long value = (long)Math.Abs( Convert.ToInt64(id.GetHashCode()) );
+            long value = Math.Abs( Convert.ToInt64(id.GetHashCode()) );
             if (value > C_MaxValue)
             {
-                value = (long)value % Id.C_MaxValue;
+                value = value % Id.C_MaxValue;
             }
             m_Value = value;
         }
@@ -925,7 +925,7 @@ namespace ZennoLix.Utility
             {
                 if (percentage)
                 {
-                    value /= (double)100;
+                    value /= 100;
                 }
                 return value;
             }

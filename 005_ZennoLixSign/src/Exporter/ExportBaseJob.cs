@@ -318,7 +318,7 @@ namespace ZennoLix.Sign.Exporter
             //using playlist manager 拿出來獨立的playlist
             return new TranslateParams()
             {
-                Playlist = (Playlist)PlaylistManager.GetInstance().GetCompletePlaylist(_source.ID),
+                Playlist = PlaylistManager.GetInstance().GetCompletePlaylist(_source.ID),
                 ExportMode = _exportMode,
                 PlaylistZennolixName = _source.GetPlaylistCacheFolderName()
             };

@@ -333,7 +333,7 @@ namespace ZennoLix.Sign.Model
             {
                 var days = new List<DayOfWeek>();
                 for (int i = 0; i < m_WDays.Length; ++i)
-                    if (m_WDays[i]) days.Add((DayOfWeek)(System.DayOfWeek.Sunday + i));
+                    if (m_WDays[i]) days.Add(System.DayOfWeek.Sunday + i);
                 return days;
             }
             set

@@ -258,7 +258,7 @@ namespace ZennoLix.Sign.Synchronizer
                 // merge.
                 if (!bMerged)
                 {
-                    var job = new ExportToLanJob((Playlist)PlaylistManager.GetInstance().GetCompletePlaylist(plst.ID), availablePlayers, _dataProvider);
+                    var job = new ExportToLanJob(PlaylistManager.GetInstance().GetCompletePlaylist(plst.ID), availablePlayers, _dataProvider);
                     job.JobStatusChanged += job_JobStatusChanged;
                     job.WarningPrompted += job_WarningPrompted;
                     _update_processing_status(job);
@@ -292,7 +292,7 @@ namespace ZennoLix.Sign.Synchronizer
 
                 if (!bMerged)
                 {
-                    var job = new ExportToWanJob((Playlist)PlaylistManager.GetInstance().GetCompletePlaylist(plst.ID), exportPlayers, _dataProvider);
+                    var job = new ExportToWanJob(PlaylistManager.GetInstance().GetCompletePlaylist(plst.ID), exportPlayers, _dataProvider);
                     job.JobStatusChanged += job_JobStatusChanged;
                     job.WarningPrompted += job_WarningPrompted;
                     _update_processing_status(job);

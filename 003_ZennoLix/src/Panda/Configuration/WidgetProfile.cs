@@ -54,7 +54,7 @@ namespace ZennoLix.Panda.Configuration
                 // A missing or malformed id throws. A duplicate id makes the Add below throw.
                 w.Id = new Guid(wn.Attributes["id"].Value);
                 w.Source = Path.Combine(internalContentDir, wn.SelectSingleNode("ad:source", xmlNSM).InnerText);
-                w.Name = (string)wn.Attributes["name"].Value;
+                w.Name = wn.Attributes["name"].Value;
                 w.SetupWhenAdd = Xml.GetXmlNodeAttributeBoolean(wn, "setWhenAdd");
                 w.HideForUser = Xml.GetXmlNodeAttributeBoolean(wn, "hideForUser");
                 w.Disabled = Xml.GetXmlNodeAttributeBoolean(wn, "disabled");

@@ -420,9 +420,9 @@ namespace ZennoLix.Panda.Translator
                 {
                     if ((
                         (pt.m_bWeekDays[iWeekday] == true) && 
-                        (iHour == (int)pt.m_aStartTimes[iWeekday][k].m_iHours) && 
-                        (iMin == (int)pt.m_aStartTimes[iWeekday][k].m_iMins) && 
-                        (iSec == (int)pt.m_aStartTimes[iWeekday][k].m_iSecs)) &&
+                        (iHour == pt.m_aStartTimes[iWeekday][k].m_iHours) && 
+                        (iMin == pt.m_aStartTimes[iWeekday][k].m_iMins) && 
+                        (iSec == pt.m_aStartTimes[iWeekday][k].m_iSecs)) &&
                         (pt.m_aStartTimes[iWeekday][k] != pt.m_aEndTimes[iWeekday][k]) && 
                         (iZoneId < m_aTimeSlots[pt.m_iTimeSlotId].ChildsCopy.Count))
                     {
@@ -447,12 +447,12 @@ namespace ZennoLix.Panda.Translator
             int screenWidth = 1280;
             int screenHeight = 720;
             Size size = m_oSchedule.LayoutPool.Layouts[0].Size;
-            if (((double)size.Width / (double)size.Height) == (4.0 / 3.0))
+            if (((double)size.Width / size.Height) == (4.0 / 3.0))
             {
                 screenWidth = 1024;
                 screenHeight = 768;
             }
-            else if (((double)size.Width / (double)size.Height) == (16.0 / 9.0))
+            else if (((double)size.Width / size.Height) == (16.0 / 9.0))
             {
                 screenWidth = 1280;
                 screenHeight = 720;

@@ -92,7 +92,7 @@ namespace W3C.Smil
                     R.ToString(CultureInfo.InvariantCulture),
                     G.ToString(CultureInfo.InvariantCulture),
                     B.ToString(CultureInfo.InvariantCulture),
-                    ((double)A / (double)255).ToString("G02", CultureInfo.InvariantCulture)
+                    ((double)A / 255).ToString("G02", CultureInfo.InvariantCulture)
                 );
             }
             else if ( (R|G|B) == 255)
