@@ -33,7 +33,7 @@ namespace StandIns
         }
 
         /// <summary>The first four bytes of every player id: the family of XMP-8550 and XMP-7300 in the
-        /// program's player profiles (005_ZennoLixSign/Defaults/ProductConfiguration.xml).</summary>
+        /// program's player profiles (ZennoLix.Sign/Defaults/ProductConfiguration.xml).</summary>
         public static readonly Guid Family = new Guid("5e1f0000-0000-0000-0000-000000000000");
 
         public readonly Guid Id;
