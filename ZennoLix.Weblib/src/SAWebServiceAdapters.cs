@@ -57,8 +57,7 @@ namespace ZennoLix.Weblib
                 RequestUri = SAWebConstants.SignageNetUri + "/" + subPathToContent,
             };
             // Sent without form data or a cancel token.
-            SAWSResponse response = SAWebCheckAccountAuthAdapter.SendRequestAsync(request, null, null);
-            return response;
+            return SAWebCheckAccountAuthAdapter.SendRequestAsync(request, null, null);
         }
     }
 
@@ -107,8 +106,7 @@ namespace ZennoLix.Weblib
                 Method = HttpMethod.Post,
                 RequestUri = SAWebConstants.SignageNetUri + "/" + subPathToAccountTypeCreate,
             };
-            SAWSResponse response = SAWebCreateAccountAdapter.SendRequestAsync(request, formData, null);
-            return response;
+            return SAWebCreateAccountAdapter.SendRequestAsync(request, formData, null);
         }
     }
 
@@ -148,8 +146,7 @@ namespace ZennoLix.Weblib
                 QueryString = queryString,
                 WaitTimeout = new TimeSpan(0, 0, 30),
             };
-            SAWSResponse response = SAWebDeleteItemAdapter.SendRequestAsync(request, null, null);
-            return response;
+            return SAWebDeleteItemAdapter.SendRequestAsync(request, null, null);
         }
     }
 
@@ -216,8 +213,7 @@ namespace ZennoLix.Weblib
                 WaitTimeout = new TimeSpan(0, 0, 30),
             };
             // This is the only adapter here that passes a caller's cancel token.
-            SAWSResponse response = SAWebGetItemAdapter.SendRequestAsync(request, null, cancelToken);
-            return response;
+            return SAWebGetItemAdapter.SendRequestAsync(request, null, cancelToken);
         }
     }
 
@@ -268,8 +264,7 @@ namespace ZennoLix.Weblib
                 Method = HttpMethod.Get,
                 RequestUri = SAWebConstants.SignageNetUri + "/" + extendPath,
             };
-            SAWSResponse response = SAWebListDriveAdapter.SendRequestAsync(request, null, null);
-            return response;
+            return SAWebListDriveAdapter.SendRequestAsync(request, null, null);
         }
     }
 
@@ -323,8 +318,7 @@ namespace ZennoLix.Weblib
                 QueryString = queryString,
                 WaitTimeout = new TimeSpan(0, 1, 0)
             };
-            SAWSResponse response = SAWebPrepareFolderAdapter.SendRequestAsync(request, null, null);
-            return response;
+            return SAWebPrepareFolderAdapter.SendRequestAsync(request, null, null);
         }
     }
 
@@ -369,8 +363,7 @@ namespace ZennoLix.Weblib
                 QueryString = queryString,
                 WaitTimeout = new TimeSpan(0, 0, 30),
             };
-            SAWSResponse response = SAWebRenameItemAdapter.SendRequestAsync(request, formData, null);
-            return response;
+            return SAWebRenameItemAdapter.SendRequestAsync(request, formData, null);
         }
     }
 }

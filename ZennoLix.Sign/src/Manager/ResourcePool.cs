@@ -384,8 +384,7 @@ namespace ZennoLix.Sign.Manager
                         }
                     }
                     _markAccessTime(resourceFile);
-                    Uri uri = new Uri(resourceFile);
-                    return uri;
+                    return new Uri(resourceFile);
                 }
                 return null;
             }
@@ -447,8 +446,7 @@ namespace ZennoLix.Sign.Manager
                         }
                     }
                     _markAccessTime(resourceFile);
-                    Uri uri = new Uri(resourceFile);
-                    return uri;
+                    return new Uri(resourceFile);
                 }
                 return null;
             }
@@ -606,8 +604,7 @@ namespace ZennoLix.Sign.Manager
                         }
                     }
                     _markAccessTime(widgetPath);
-                    Uri uri = new Uri(widgetPath);
-                    return uri;
+                    return new Uri(widgetPath);
                 }
                 return null;
             }
