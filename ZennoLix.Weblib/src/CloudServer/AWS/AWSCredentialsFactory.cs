@@ -55,7 +55,7 @@ namespace ZennoLix.Weblib.CloudServer.AWS
         /// <summary>
         /// Numbering starts at 1 so that Unknown keeps the default value 0.
         /// </summary>
-        enum CRDT
+        enum CredentialColumn
         {
             Unknown=0,
             UserName = 1,
