@@ -54,5 +54,26 @@ namespace weblib.Tests
 
             Assert.Equal(expected, Rule<CloudPlayerContentStatus>("_get_content_status", info));
         }
+
+        [Fact]
+        public void AnUnchangedPollRefreshesTheStoredMonitorTime()
+        {
+            var manager = CloudPlayerManager.GetInstance();
+            var info = Player(TimeSpan.Zero, "c1/index.smil-1", "c1/index.smil-1", TimeSpan.Zero);
+            object[] added = { info, Now, null };
+            typeof(CloudPlayerManager).GetMethod("_add_status_by_playerInfo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, added);
+            try
+            {
+                // The poll ten minutes later finds nothing changed: a server failure after it is
+                // measured from this poll, not from the first one.
+                typeof(CloudPlayerManager).GetMethod("_update_status_by_playerInfo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { info, Now.AddMinutes(10), null });
+                Assert.Equal(Now.AddMinutes(10), ((CloudPlayerStatus)added[2]).LastMonitorTime);
+            }
+            finally
+            {
+                var map = (System.Collections.Concurrent.ConcurrentDictionary<Guid, CloudPlayerStatus>)typeof(CloudPlayerManager).GetField("_mapPlayerStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                map.TryRemove(info.PlayerID, out _);
+            }
+        }
     }
 }
