@@ -516,7 +516,7 @@ namespace ZennoLix.Sign.Model
             {
                 PresentationMemento m = memento as PresentationMemento;
 
-                // Theme stays empty when the memento did not record a theme change.
+                // Theme stays empty when the memento recorded no theme.
                 if (m.Theme != string.Empty)
                     CurrentTheme = m.Theme;
                 IsLogoEnabled = m.IsLogoEnabled;
