@@ -111,7 +111,7 @@ namespace ZennoLix.Net
 	{
 		/// <summary>
 		/// Returns null when the URI is null, the HTTP fetch does not return OK, the XML is
-		/// malformed, or the URI has no host.
+		/// malformed or does not fit the description types, or the URI has no host.
 		/// </summary>
 		public static SAUpnpDeviceDescription Parse(Uri uri)
 		{
@@ -122,18 +122,13 @@ namespace ZennoLix.Net
 			{
 				return null;
 			}
-			// Keeps requesting for as long as the server answers OK with an empty body. Any status
-			// other than OK ends the call with null.
-			do
+			// Any status other than OK ends the call with null; an empty body fails to load below.
+			xml = string.Empty;
+			modified = DateTime.MinValue;
+			if (HttpStatusCode.OK != Http.TryGet(uri, string.Empty, 2000, 2, ref xml, ref modified))
 			{
-				xml = string.Empty;
-				modified = DateTime.MinValue;
-				if (HttpStatusCode.OK != Http.TryGet(uri, string.Empty, 2000, 2, ref xml, ref modified))
-				{
-					return null;
-				}
+				return null;
 			}
-			while (string.IsNullOrEmpty(xml));
 			try
 			{
 				description = new SAUpnpDeviceDescription();
@@ -170,6 +165,10 @@ namespace ZennoLix.Net
 				return null;
 			}
 			catch (XmlException)
+			{
+				return null;
+			}
+			catch (InvalidOperationException)
 			{
 				return null;
 			}

@@ -44,6 +44,14 @@ namespace mgrlib.Tests.Net
                 Assert.Null(UpnpDeviceParser.Parse(new Uri(server.BaseUri + "nmpdesc.xml")));
                 Assert.Null(UpnpDeviceParser.Parse(new Uri(server.BaseUri + "xmpdesc.xml")));
             }
+            using (var empty = Serve("/xmpdesc.xml", ""))
+            {
+                Assert.Null(UpnpDeviceParser.Parse(new Uri(empty.BaseUri + "xmpdesc.xml")));
+            }
+            using (var wordVersion = Serve("/xmpdesc.xml", Description.Replace("<major>1</major>", "<major>one</major>")))
+            {
+                Assert.Null(UpnpDeviceParser.Parse(new Uri(wordVersion.BaseUri + "xmpdesc.xml")));
+            }
         }
     }
 }
