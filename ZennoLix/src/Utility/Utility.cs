@@ -946,7 +946,8 @@ namespace ZennoLix.Utility
             }
             catch (Exception e)
             {
-                if (e is XmlException || e is XPathException)
+                // No matching node, or a node without the attribute, gives an empty string too.
+                if (e is XmlException || e is XPathException || e is NullReferenceException)
                 {
                     return string.Empty;
                 }

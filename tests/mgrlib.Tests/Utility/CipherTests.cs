@@ -18,6 +18,17 @@ namespace mgrlib.Tests.Utility
         }
 
         [Fact]
+        public void QuickGetSingleNodeAttribute_GivesEmptyForNoNodeOrNoAttribute()
+        {
+            string file = Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "<root><item name=\"a\"/></root>");
+            Assert.Equal("a", Xml.QuickGetSingleNodeAttribute(file, "/root/item", "name"));
+            Assert.Equal(string.Empty, Xml.QuickGetSingleNodeAttribute(file, "/root/other", "name"));
+            Assert.Equal(string.Empty, Xml.QuickGetSingleNodeAttribute(file, "/root/item", "size"));
+            System.IO.File.Delete(file);
+        }
+
+        [Fact]
         public void IsWritableDir_LeavesAUserFileNamedTmpAlone()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
