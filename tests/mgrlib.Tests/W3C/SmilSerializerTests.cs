@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using W3C.Smil;
 using Xunit;
 using ZennoLix.Panda.Translator;
@@ -61,6 +62,23 @@ namespace mgrlib.Tests.W3C
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void Layout_ReadFromXml_KeepsEachRegionsAttributes()
+        {
+            const string xml = "<layout><region xml:id=\"r1\" width=\"50%\" height=\"100%\" left=\"0px\" top=\"0px\" soundLevel=\"40%\" backgroundColor=\"rgba(255,0,0,0.5)\"/>" +
+                "<region xml:id=\"r2\" width=\"25%\" height=\"25%\" left=\"10px\" z-index=\"2\"/></layout>";
+
+            var layout = (Layout)new XmlSerializer(typeof(Layout), new XmlRootAttribute("layout")).Deserialize(new StringReader(xml));
+
+            Assert.Equal(2, layout.Regions.Length);
+            Assert.Equal(0.4, layout.Regions[0].SoundLevel, 3);
+            Assert.Equal("rgba(255,0,0,0.5)", layout.Regions[0].BackgroundColor.ToString());
+            Assert.Equal("r2", layout.Regions[1].Id);
+            Assert.Equal("10px", layout.Regions[1].Left.ToString());
+            Assert.Null(layout.Regions[1].Top.ToString());
+            Assert.Equal(2, layout.Regions[1].Zindex);
         }
     }
 }

@@ -39,6 +39,8 @@ namespace W3C.Smil
 
         public static implicit operator Position(string value)
         {
+            // A missing attribute (null) gives no position, as an unreadable value does.
+            value = value ?? string.Empty;
             if (value.EndsWith("%", StringComparison.Ordinal))
             {
                 double v;
@@ -111,6 +113,21 @@ namespace W3C.Smil
                 G = drawing_c.G,
                 B = drawing_c.B
             };
+        }
+
+        public static implicit operator Color(string value)
+        {
+            // rgba(227,23,13,.5), as ToString writes a partly transparent color; else an HTML color.
+            if (value.StartsWith("rgba(", StringComparison.Ordinal))
+            {
+                string[] v = value.Substring(5).TrimEnd(')').Split(',');
+                return System.Drawing.Color.FromArgb(
+                    (int)Math.Round(double.Parse(v[3], CultureInfo.InvariantCulture) * 255),
+                    int.Parse(v[0], CultureInfo.InvariantCulture),
+                    int.Parse(v[1], CultureInfo.InvariantCulture),
+                    int.Parse(v[2], CultureInfo.InvariantCulture));
+            }
+            return System.Drawing.ColorTranslator.FromHtml(value);
         }
 
         public static implicit operator Color(System.Windows.Media.Color windows_c)
@@ -303,6 +320,22 @@ namespace W3C.Smil
             {
                 this.MediaAlign = MediaAlignType.Center;
             }
+
+            double level;
+            string soundLevel = reader.GetAttribute("soundLevel");
+            if (soundLevel != null && double.TryParse(soundLevel.TrimEnd('%'), NumberStyles.Float, CultureInfo.InvariantCulture, out level))
+            {
+                this.SoundLevel = level / 100;
+            }
+
+            string backgroundColor = reader.GetAttribute("backgroundColor");
+            if (backgroundColor != null)
+            {
+                this.BackgroundColor = backgroundColor;
+            }
+
+            // Moves past the region element, so the serializer goes on with what follows it.
+            reader.Skip();
         }
 
         System.Xml.Schema.XmlSchema IXmlSerializable.GetSchema()
