@@ -112,7 +112,7 @@ namespace SignExpress.UI.Utility.ItemEditor
                 switch (m_fill)
                 {
                     case FillOption.Fit: return Stretch.Uniform;
-                    case FillOption.Crop: return Stretch.Fill;
+                    case FillOption.Crop: return Stretch.UniformToFill;
                     // Any fill value without its own case previews as Uniform.
                     default: return Stretch.Uniform;
                 }
