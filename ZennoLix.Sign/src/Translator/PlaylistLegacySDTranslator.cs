@@ -73,9 +73,9 @@ namespace ZennoLix.Sign.Translator
                         {
                             if (Source.IsRS232Enable)
                             {
-                                // When RS-232 is enabled but no protocol was found, cmdScreenPower
-                                // is still null here and this line throws, which the outer catch
-                                // turns into a failed translation.
+                                // cmdScreenPower is set here: GetProtocol gives the "New" template
+                                // for an unknown name, and a protocol without a ScreenPower
+                                // command ended the translation above.
                                 ele_timeslot.Add(Smil.API.Smil_API_ScreenPowerControl.CreateRS232ScreenCommand(cmdScreenPower.ID_Off));
                                 // Remembered across time slots so that any later slide can switch
                                 // the screen back on with the matching RS-232 command.

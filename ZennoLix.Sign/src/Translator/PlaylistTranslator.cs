@@ -57,9 +57,9 @@ namespace ZennoLix.Sign.Translator
 
 				if (Source.IsRS232Enable)
 				{
-					// When the protocol is found but has no ScreenPower command, translation
-					// fails. If the protocol itself is missing, c stays null, and any later
-					// screen-off under RS232 would dereference null.
+					// When the protocol has no ScreenPower command, translation fails. An
+					// unknown protocol name gives the "New" template (GetProtocol), so c is
+					// set for every screen-off under RS232 below.
 					p = ZennoLix.Sign.RS232.RS232Manager.GetInstance().GetProtocol(Source.SelectedRS232ProtcolName);
 					if (p != null)
 						if (!p.Commands.TryGetValue(RS232_CommandCategory.ScreenPower, out c))

@@ -384,8 +384,8 @@ namespace ZennoLix.Panda.Translator
         }
         /// <summary>
         /// Resets all buffers and takes the schedule's current slot list. This must run before
-        /// GeneratePlaylist or ExportSMIL. m_aTimeSlots then refers to the schedule's own list, not
-        /// a copy.
+        /// GeneratePlaylist or ExportSMIL. m_aTimeSlots then holds a copy of the schedule's list
+        /// (TimeslotList returns one), so clearing it on the next run leaves the schedule alone.
         /// </summary>
         public void initilize_translator()
         {
