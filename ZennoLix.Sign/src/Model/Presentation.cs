@@ -1535,8 +1535,12 @@ namespace ZennoLix.Sign.Model
                 {
                     FileInfo fi = new FileInfo(srcFileUri.LocalPath);
 
-                    // Overwrites any same-named file already there, so two different source images
-                    // with the same file name end up sharing one copy.
+                    // A same-named file with other content may be another element's image: the
+                    // copy then takes a free name, "name(1).jpg" and so on.
+                    for (int i = 1; File.Exists(destFilePath) && !File.ReadAllBytes(destFilePath).SequenceEqual(File.ReadAllBytes(fi.FullName)); i++)
+                    {
+                        destFilePath = Path.Combine(strDestImgDirPath, string.Format("{0}({1}){2}", Path.GetFileNameWithoutExtension(fi.Name), i, fi.Extension));
+                    }
                     fi.CopyTo(destFilePath, true);
                 }
                 dicUsedFiles[destFilePath] = true;
