@@ -1481,6 +1481,7 @@ namespace ZennoLix.Sign.Model
             xnode_root.AppendChild( xnode_subnode );
             //
             List<Guid> listCurrTsk = new List<Guid>();
+            List<System.Threading.Tasks.Task> packTasks = new List<System.Threading.Tasks.Task>();
             if ( this.Content != null )
             {
                 for ( int tIdx = 0; tIdx < this.Content.ChildCount; tIdx++ ) // all time slot
@@ -1492,7 +1493,7 @@ namespace ZennoLix.Sign.Model
                     Component tContent = tS.Content;
                     xnode_subnode = xmldoc.CreateElement("content");
                     timeslotElement.AppendChild(xnode_subnode);
-                    _saveTimeSlotContent(ref listCurrTsk, tContent, xmldoc, xnode_subnode, culture);
+                    _saveTimeSlotContent(ref listCurrTsk, packTasks, tContent, xmldoc, xnode_subnode, culture);
                     xnode_root.AppendChild(timeslotElement);
                 }
             }
@@ -1523,7 +1524,7 @@ namespace ZennoLix.Sign.Model
             try
             {
                 // File.CreateText truncates and rewrites config.xml; failures are swallowed and
-                // Save still returns true, so a true result only means the directory path was set.
+                // Save still returns true.
                 using ( System.IO.StreamWriter tw = System.IO.File.CreateText( Path.Combine( this._dirpath, Playlist.STR_CONFIG_FILENAME ) ) )
                 {
                     xmldoc.Save( tw );
@@ -1537,9 +1538,19 @@ namespace ZennoLix.Sign.Model
                 xmldoc = null;
                 GC.Collect();
             }
+            // Save returns once every .tsk is whole, so a later save, duplicate or backup never
+            // meets a half-packed file; an exception while packing gives false.
+            try
+            {
+                System.Threading.Tasks.Task.WaitAll(packTasks.ToArray());
+            }
+            catch (AggregateException)
+            {
+                return false;
+            }
             return true;
         }
-        private void _saveTimeSlotContent(ref List<Guid> listTsk,Component obj, XmlDocument xmldoc, XmlNode root, System.Globalization.CultureInfo culture)
+        private void _saveTimeSlotContent(ref List<Guid> listTsk, List<System.Threading.Tasks.Task> packTasks, Component obj, XmlDocument xmldoc, XmlNode root, System.Globalization.CultureInfo culture)
         {
             // A Composite writes nothing itself; it only recurses, so all slides of a time slot
             // land flat under the same content node.
@@ -1548,7 +1559,7 @@ namespace ZennoLix.Sign.Model
                 for ( int i = 0; i < obj.ChildCount; i++ )
                 {
                     Component child = obj.GetChild( i );
-                    _saveTimeSlotContent(ref listTsk, child, xmldoc, root, culture);
+                    _saveTimeSlotContent(ref listTsk, packTasks, child, xmldoc, root, culture);
                 }
             }
             else if ( obj is SlideSetting )
@@ -1588,10 +1599,9 @@ namespace ZennoLix.Sign.Model
                         if (p.IsChanged || !File.Exists(targetTskFilePath))
                         {
                             p.Save();
-                            // Packing runs on a background task and is not awaited, so Save can
-                            // return, and config.xml can be written, before the .tsk exists on
-                            // disk.
-                            System.Threading.Tasks.Task.Factory.StartNew( () =>  // Use Task:Parallel: This is very time consume
+                            // Packing runs on a background task, beside the other presentations'
+                            // packing; Save waits for all of them before it returns.
+                            packTasks.Add(System.Threading.Tasks.Task.Factory.StartNew( () =>  // Use Task:Parallel: This is very time consume
                             {
                                 TaskFileInfo.CreateTaskFile(new DirectoryInfo(p.FullPath), targetTskFilePath);
                                 // When the presentation is not already inside the user unzip
@@ -1602,7 +1612,7 @@ namespace ZennoLix.Sign.Model
                                     string cacheFolder = this._get_userunzip_cache_folder(targetTskFilePath);
                                     this.CopyFolderContents(p.FullPath, cacheFolder);
                                 }
-                            } );
+                            } ));
                         }
                         xnode_presentation.InnerText = p.UUID.ToString();
                     }

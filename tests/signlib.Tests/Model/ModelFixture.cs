@@ -45,11 +45,11 @@ namespace signlib.Tests.Model
         }
 
         /// <summary>
-        /// Saving packs the presentations into .tsk files in the background; this waits for them.
+        /// Saving packs the presentations into .tsk files; once the save has returned, each is whole.
         /// </summary>
-        public static void WaitForFile(string path)
+        public static void AssertPacked(string path)
         {
-            Assert.True(SpinWait.SpinUntil(() => _complete(path), 30000), "missing " + path);
+            Assert.True(_complete(path), "missing or partial " + path);
         }
 
         private static bool _complete(string path)

@@ -43,7 +43,7 @@ namespace signlib.Tests.Model
             first = _fx.NewPresentation();
             _edit.AddPresentation(first);
             Assert.True(_playlists.SavePlaylist(id));
-            ModelFixture.WaitForFile(Path.Combine(_playlists.GetPlaylist(id).RootDirectory, first.UUID + ".tsk"));
+            ModelFixture.AssertPacked(Path.Combine(_playlists.GetPlaylist(id).RootDirectory, first.UUID + ".tsk"));
             return id;
         }
 
@@ -155,7 +155,7 @@ namespace signlib.Tests.Model
             Assert.True(_playlists.SavePlaylist(id));
             string dir = _playlists.GetPlaylist(id).RootDirectory;
             foreach (var p in new[] { p2, p3, p4 })
-                ModelFixture.WaitForFile(Path.Combine(dir, p.UUID + ".tsk"));
+                ModelFixture.AssertPacked(Path.Combine(dir, p.UUID + ".tsk"));
 
             Assert.True(_playlists.ReloadPlaylist(id));
             var playlist = _playlists.GetCompletePlaylist(id);
@@ -229,7 +229,7 @@ namespace signlib.Tests.Model
             _edit.AddPresentation(p);
             _playlists.AddPlayer(id, Guid.NewGuid());
             string dir = _playlists.GetPlaylist(id).RootDirectory;
-            ModelFixture.WaitForFile(Path.Combine(dir, p.UUID + ".tsk"));
+            ModelFixture.AssertPacked(Path.Combine(dir, p.UUID + ".tsk"));
 
             var playlist = (Playlist)_playlists.GetPlaylist(id);
             var statuses = new List<BackupStatus>();
